@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace DrabeTo
+{
+	public class Clipboard
+	{
+		public static string Text { get => GUIUtility.systemCopyBuffer; set => GUIUtility.systemCopyBuffer = value; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace DrabeTo
+{
+	public interface IAnonymousInit
+	{
+		void OnAnonymousInit();
+	}
+}

@@ -1,0 +1,7 @@
+namespace DrabeTo.Repo
+{
+	using DrabeTo.Crates;
+	using Google.Protobuf;
+	using Google.Protobuf.Collections;
+	using Google.Protobuf.Reflection;
+}
