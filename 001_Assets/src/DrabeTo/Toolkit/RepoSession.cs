@@ -108,6 +108,10 @@ namespace DrabeTo.Repo
 
 	public enum NodeOp {
 		[pbr::OriginalName("NodeUpdate")] NodeUpdate = 0,
+		/// <summary>
+		/// Ret carries the entry that a get request asked for.
+		/// </summary>
+		[pbr::OriginalName("Ret")] Ret = 1,
 		[pbr::OriginalName("NodeRemove")] NodeRemove = 2,
 		[pbr::OriginalName("NodeRemoveAll")] NodeRemoveAll = 3,
 		/// <summary>

@@ -1,0 +1,33 @@
+using DrabeTo;
+using UnityEngine;
+
+namespace Plan
+{
+	/// <summary>
+	/// The app's start: the scene holds one. It starts the app's services, ticks them each frame and shuts them down on quit.
+	/// </summary>
+	public class AppSession : MonoBehaviour
+	{
+		public const string kAppDomainName = "plan-systems.org";
+
+		public static AppSession Instance { get; private set; }
+
+		async void Awake()
+		{
+			Instance = this;
+			DownloadMgr.Startup();
+			await App.Startup(new AppParams { AppDomainName = kAppDomainName });
+		}
+
+		void Update()
+		{
+			Runtime.Instance.Tick(Time.deltaTime);
+		}
+
+		void OnApplicationQuit()
+		{
+			Runtime.Instance.Shutdown();	// App flushes its settings as its timer is removed
+			DownloadMgr.Shutdown();
+		}
+	}
+}

@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+	/// <summary>Plays the Unity player's part for a test: a fresh data folder, a view loaded, frames run.</summary>
+	public sealed class TestPlayer : IDisposable
+	{
+		public readonly string DataDir = Path.Combine(Path.GetTempPath(), "plan-test-" + Guid.NewGuid().ToString("N"));
+
+		public TestPlayer()
+		{
+			Player.Reset();
+			Directory.CreateDirectory(DataDir);
+			Player.DataDir = DataDir;
+			DrabeTo.App.Instance = null;
+		}
+
+		public GameObject Load(string view = "Main")
+		{
+			var go = Player.LoadScene(view);
+			Frames(1);
+			return go;
+		}
+
+		public void Frames(int n)
+		{
+			for (int i = 0; i < n; i++) Player.Step(1f / 60);
+		}
+
+		/// <summary>Runs frames (in real time) until the condition holds; fails after the timeout.</summary>
+		public void RunUntil(Func<bool> condition, float timeoutSecs = 10)
+		{
+			var until = DateTime.UtcNow.AddSeconds(timeoutSecs);
+			while (!condition()) {
+				Assert.True(DateTime.UtcNow < until, "timed out");
+				Player.Step(1f / 60);
+				Thread.Sleep(5);
+			}
+		}
+
+		public void Dispose()
+		{
+			Player.Quit();
+			try { Directory.Delete(DataDir, true); } catch (IOException) { }
+		}
+	}
+}
