@@ -11,10 +11,11 @@ namespace Tests
 	/// <summary>Plays the Unity player's part for a test: a fresh data folder, a view loaded, frames run.</summary>
 	public sealed class TestPlayer : IDisposable
 	{
-		public readonly string DataDir = Path.Combine(Path.GetTempPath(), "plan-test-" + Guid.NewGuid().ToString("N"));
+		public readonly string DataDir;
 
-		public TestPlayer()
+		public TestPlayer(string dataDir = null)
 		{
+			DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "plan-test-" + Guid.NewGuid().ToString("N"));
 			Player.Reset();
 			Directory.CreateDirectory(DataDir);
 			Player.DataDir = DataDir;
@@ -47,7 +48,7 @@ namespace Tests
 		public void Dispose()
 		{
 			Player.Quit();
-			try { Directory.Delete(DataDir, true); } catch (IOException) { }
+			try { Directory.Delete(DataDir, true); } catch (Exception) { }
 		}
 	}
 }

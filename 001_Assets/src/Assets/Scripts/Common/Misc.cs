@@ -312,7 +312,7 @@ namespace DrabeTo
                     msg = "Completed";
                     break;
                 case DownloadStatus.Aborted:
-                    msg = "Canceled";
+                    msg = msg ?? "Canceled";
                     break;
             }
             if(msg != null) {

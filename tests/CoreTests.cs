@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using DrabeTo;
+using Xunit;
+
+namespace Tests
+{
+	public class CoreTests
+	{
+		[Fact]
+		public void StartLoadsSettingsAndAppVarsTicksAndWritesSettingsOnQuit()
+		{
+			string settingsFile;
+			using (var player = new TestPlayer()) {
+				player.Load();
+				Assert.Equal("plan-systems.org", App.Vars.HostDomain);
+				Assert.Equal("127.0.0.1:5192", App.Settings.GetStr("repo/grpc-host"));
+				bool ran = false;
+				Runtime.EnqueueAction(() => ran = true, 0.5f);
+				player.Frames(20);
+				Assert.False(ran);
+				player.Frames(20);
+				Assert.True(ran);
+				App.Settings.PutStr("user/name", "ada");
+				settingsFile = Path.Combine(player.DataDir, "app-settings.json");
+				Player_Quit();
+				Assert.Contains("\"user/name\":\"ada\"", File.ReadAllText(settingsFile));
+			}
+		}
+
+		static void Player_Quit() => UnityEngine.Player.Quit();
+
+		[Fact]
+		public void SettingsRoundTripThroughTheFile()
+		{
+			string dir;
+			using (var player = new TestPlayer()) {
+				player.Load();
+				App.Settings.PutStr("ch/home", "plan-systems.org/abc");
+				dir = player.DataDir;
+				UnityEngine.Player.Quit();
+				using (var again = new TestPlayer(dir)) {
+					again.Load();
+					Assert.Equal("plan-systems.org/abc", App.Settings.GetStr("ch/home"));
+				}
+			}
+		}
+
+		[Fact]
+		public void LocalAppVarsWinAndACorruptCopyFallsBackToTheFactory()
+		{
+			using (var player = new TestPlayer()) {
+				var local = Path.Combine(player.DataDir, "plan-systems.org");
+				Directory.CreateDirectory(local);
+				File.WriteAllText(Path.Combine(local, App.kAppVarsFilename), "{\"HostDomain\":\"example.test\"}");
+				player.Load();
+				Assert.Equal("example.test", App.Vars.HostDomain);
+				Assert.Equal("https://example.test/link/x/y", App.FormPublicURL("x/y"));
+				Assert.Equal("example.test/ch1", App.UnwrapDeepLink("https://example.test/.link/ch1"));
+			}
+			using (var player = new TestPlayer()) {
+				var local = Path.Combine(player.DataDir, "plan-systems.org");
+				Directory.CreateDirectory(local);
+				File.WriteAllText(Path.Combine(local, App.kAppVarsFilename), "{not json");
+				player.Load();
+				Assert.Equal("plan-systems.org", App.Vars.HostDomain);
+			}
+		}
+
+		static HttpListener serve(byte[] body, out string baseURL)
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			baseURL = "http://127.0.0.1:" + port + "/";
+			var http = new HttpListener();
+			http.Prefixes.Add(baseURL);
+			http.Start();
+			new Thread(() => {
+				try {
+					while (http.IsListening) {
+						var ctx = http.GetContext();
+						if (ctx.Request.Url.AbsolutePath == "/file.bin") {
+							ctx.Response.ContentLength64 = body.Length;
+							for (int i = 0; i < 4; i++) {	// slowly, so that the transfer is seen
+								ctx.Response.OutputStream.Write(body, i * body.Length / 4, body.Length / 4);
+								ctx.Response.OutputStream.Flush();
+								Thread.Sleep(400);
+							}
+						} else {
+							ctx.Response.StatusCode = 404;
+						}
+						ctx.Response.Close();
+					}
+				} catch (Exception) { }
+			}) { IsBackground = true }.Start();
+			return http;
+		}
+
+		Download download(TestPlayer player, string url, List<string> updates)
+		{
+			var dl = new Download(url) { DstDir = player.DataDir };
+			int mainThread = Thread.CurrentThread.ManagedThreadId;
+			dl.OnStatusUpdate += d => {
+				Assert.Equal(mainThread, Thread.CurrentThread.ManagedThreadId);
+				updates.Add(d.Status + ": " + d.StatusMsg);
+			};
+			dl.AddToQueue();
+			player.RunUntil(() => dl.IsFinished && updates.Count > 0 && updates.Last().StartsWith(dl.Status.ToString()));
+			return dl;
+		}
+
+		[Fact]
+		public void DownloadFetchesAFileWithStatusUpdates()
+		{
+			var body = Encoding.UTF8.GetBytes(new string('x', 100000));
+			using (var http = serve(body, out var url))
+			using (var player = new TestPlayer()) {
+				player.Load();
+				var updates = new List<string>();
+				var dl = download(player, url + "file.bin", updates);
+				Assert.Equal(DownloadStatus.Completed, dl.Status);
+				Assert.Contains(updates, u => u.StartsWith("Transferring: ") && u.EndsWith(" / 0 MB"));
+				Assert.Equal("Completed: Completed", updates.Last());
+				Assert.Equal(body, File.ReadAllBytes(Path.Combine(player.DataDir, "file.bin")));
+			}
+		}
+
+		[Fact]
+		public void DownloadOfAMissingURLIsAbortedWithItsReason()
+		{
+			using (var http = serve(new byte[0], out var url))
+			using (var player = new TestPlayer()) {
+				player.Load();
+				var updates = new List<string>();
+				var dl = download(player, url + "missing.bin", updates);
+				Assert.Equal(DownloadStatus.Aborted, dl.Status);
+				Assert.Equal("Aborted: Fetch error", updates.Last());
+			}
+		}
+
+		[Fact]
+		public void TriePutsGetsRemovesAndIteratesInKeyOrder()
+		{
+			var trie = new SuperTrie<int>(SuperTrieOpts.kCaseInsensitive);
+			trie.Put("crates/Zeta", 1);
+			trie.Put("crates/alpha", 2);
+			trie.Put("crates/alpha/skies", 3);
+			trie.Put("beta", 4);
+			Assert.True(trie.TryGetValue("CRATES/ZETA", out var v) && v == 1);
+			trie.Put("Beta", 5);
+			Assert.Equal(4, trie.Count);
+			Assert.True(trie.Remove("crates/zeta"));
+			Assert.False(trie.Remove("crates/zeta"));
+			Assert.False(trie.TryGetValue("crates/Zeta", out _));
+
+			var keys = new List<string>();
+			var values = new List<int>();
+			var itr = trie.NewIterator();
+			while (itr.MoveNext()) {
+				keys.Add(itr.CurrentKeyPath().ToString());
+				values.Add(itr.Current);
+			}
+			Assert.Equal(new[] { "beta", "crates/alpha", "crates/alpha/skies" }, keys);
+			Assert.Equal(new[] { 5, 2, 3 }, values);
+
+			var shallow = new SuperTrieItr<int>(trie, SuperTrieItrOpts.kShallowValues);
+			var top = new List<string>();
+			while (shallow.MoveNext()) top.Add(shallow.CurrentKeyPath().ToString());
+			Assert.Equal(new[] { "beta" }, top);
+		}
+
+		[Fact]
+		public void CaseSensitiveTrieKeepsCasesApart()
+		{
+			var trie = new SuperTrie<string>(SuperTrieOpts.kCaseSensitive);
+			trie.Put("Sky", "upper");
+			trie.Put("sky", "lower");
+			Assert.Equal("upper", trie["Sky"]);
+			Assert.Equal("lower", trie["sky"]);
+			Assert.Null(trie["SKY"]);
+		}
+	}
+}
