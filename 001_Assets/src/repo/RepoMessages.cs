@@ -13,14 +13,8 @@ using scg = global::System.Collections.Generic;
 namespace DrabeTo.Repo {
 
   #region Messages
-  /// <summary>
-  /// MessageTypes[1]
-  /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class TxOp : pb::IMessage<TxOp>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<TxOp> _parser = new pb::MessageParser<TxOp>(() => new TxOp());
     private pb::UnknownFieldSet _unknownFields;
@@ -141,25 +135,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (chStateURI_ != null) {
-        output.WriteRawTag(26);
-        output.WriteMessage(ChStateURI);
-      }
-      if (ChannelGenesis != false) {
-        output.WriteRawTag(32);
-        output.WriteBool(ChannelGenesis);
-      }
-      entries_.WriteTo(output, _repeated_entries_codec);
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -176,7 +154,6 @@ namespace DrabeTo.Repo {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -217,40 +194,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 26: {
-            if (chStateURI_ == null) {
-              ChStateURI = new global::DrabeTo.Repo.ChStateURI();
-            }
-            input.ReadMessage(ChStateURI);
-            break;
-          }
-          case 32: {
-            ChannelGenesis = input.ReadBool();
-            break;
-          }
-          case 50: {
-            entries_.AddEntriesFrom(input, _repeated_entries_codec);
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -282,18 +228,11 @@ namespace DrabeTo.Repo {
         }
       }
     }
-    #endif
 
   }
 
-  /// <summary>
-  /// MessageTypes[2]
-  /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class EnclaveAccess : pb::IMessage<EnclaveAccess>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<EnclaveAccess> _parser = new pb::MessageParser<EnclaveAccess>(() => new EnclaveAccess());
     private pb::UnknownFieldSet _unknownFields;
@@ -400,24 +339,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (Keypath.Length != 0) {
-        output.WriteRawTag(10);
-        output.WriteString(Keypath);
-      }
-      if (Passhash.Length != 0) {
-        output.WriteRawTag(42);
-        output.WriteBytes(Passhash);
-      }
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -433,7 +357,6 @@ namespace DrabeTo.Repo {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -469,33 +392,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 10: {
-            Keypath = input.ReadString();
-            break;
-          }
-          case 42: {
-            Passhash = input.ReadBytes();
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -520,18 +419,11 @@ namespace DrabeTo.Repo {
         }
       }
     }
-    #endif
 
   }
 
-  /// <summary>
-  /// MessageTypes[3]
-  /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class ChReq : pb::IMessage<ChReq>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<ChReq> _parser = new pb::MessageParser<ChReq>(() => new ChReq());
     private pb::UnknownFieldSet _unknownFields;
@@ -698,40 +590,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (ReqOp != global::DrabeTo.Repo.ChReqOp.Auto) {
-        output.WriteRawTag(8);
-        output.WriteEnum((int) ReqOp);
-      }
-      if (ReqID != 0) {
-        output.WriteRawTag(16);
-        output.WriteInt32(ReqID);
-      }
-      if (ChURI.Length != 0) {
-        output.WriteRawTag(26);
-        output.WriteString(ChURI);
-      }
-      if (chStateURI_ != null) {
-        output.WriteRawTag(34);
-        output.WriteMessage(ChStateURI);
-      }
-      if (getOp_ != null) {
-        output.WriteRawTag(82);
-        output.WriteMessage(GetOp);
-      }
-      if (txOp_ != null) {
-        output.WriteRawTag(90);
-        output.WriteMessage(TxOp);
-      }
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -763,7 +624,6 @@ namespace DrabeTo.Repo {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -832,58 +692,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 8: {
-            ReqOp = (global::DrabeTo.Repo.ChReqOp) input.ReadEnum();
-            break;
-          }
-          case 16: {
-            ReqID = input.ReadInt32();
-            break;
-          }
-          case 26: {
-            ChURI = input.ReadString();
-            break;
-          }
-          case 34: {
-            if (chStateURI_ == null) {
-              ChStateURI = new global::DrabeTo.Repo.ChStateURI();
-            }
-            input.ReadMessage(ChStateURI);
-            break;
-          }
-          case 82: {
-            if (getOp_ == null) {
-              GetOp = new global::DrabeTo.Repo.GetOp();
-            }
-            input.ReadMessage(GetOp);
-            break;
-          }
-          case 90: {
-            if (txOp_ == null) {
-              TxOp = new global::DrabeTo.Repo.TxOp();
-            }
-            input.ReadMessage(TxOp);
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -933,18 +744,11 @@ namespace DrabeTo.Repo {
         }
       }
     }
-    #endif
 
   }
 
-  /// <summary>
-  /// MessageTypes[4]
-  /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class Node : pb::IMessage<Node>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<Node> _parser = new pb::MessageParser<Node>(() => new Node());
     private pb::UnknownFieldSet _unknownFields;
@@ -1366,108 +1170,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (Op != global::DrabeTo.Repo.NodeOp.NodeUpdate) {
-        output.WriteRawTag(8);
-        output.WriteEnum((int) Op);
-      }
-      if (ReqID != 0) {
-        output.WriteRawTag(16);
-        output.WriteInt32(ReqID);
-      }
-      if (Keypath.Length != 0) {
-        output.WriteRawTag(42);
-        output.WriteString(Keypath);
-      }
-      if (RevID != 0L) {
-        output.WriteRawTag(80);
-        output.WriteInt64(RevID);
-      }
-      if (ParentRevID != 0L) {
-        output.WriteRawTag(88);
-        output.WriteInt64(ParentRevID);
-      }
-      if (TypeID.Length != 0) {
-        output.WriteRawTag(122);
-        output.WriteString(TypeID);
-      }
-      if (GlyphURI.Length != 0) {
-        output.WriteRawTag(162, 1);
-        output.WriteString(GlyphURI);
-      }
-      if (ScaleMode != global::DrabeTo.Repo.NodeScaleMode.AutoScale) {
-        output.WriteRawTag(168, 1);
-        output.WriteEnum((int) ScaleMode);
-      }
-      if (Text.Length != 0) {
-        output.WriteRawTag(178, 1);
-        output.WriteString(Text);
-      }
-      if (TextFormat != global::DrabeTo.Repo.TextFormat.PlainText) {
-        output.WriteRawTag(184, 1);
-        output.WriteEnum((int) TextFormat);
-      }
-      if (Str.Length != 0) {
-        output.WriteRawTag(194, 1);
-        output.WriteString(Str);
-      }
-      if (Int != 0L) {
-        output.WriteRawTag(200, 1);
-        output.WriteInt64(Int);
-      }
-      if (Attachment.Length != 0) {
-        output.WriteRawTag(242, 1);
-        output.WriteBytes(Attachment);
-      }
-      if (AssetURI.Length != 0) {
-        output.WriteRawTag(154, 2);
-        output.WriteString(AssetURI);
-      }
-      if (X1 != 0D) {
-        output.WriteRawTag(201, 2);
-        output.WriteDouble(X1);
-      }
-      if (X2 != 0D) {
-        output.WriteRawTag(209, 2);
-        output.WriteDouble(X2);
-      }
-      if (X3 != 0D) {
-        output.WriteRawTag(217, 2);
-        output.WriteDouble(X3);
-      }
-      if (Scale1 != 0F) {
-        output.WriteRawTag(157, 3);
-        output.WriteFloat(Scale1);
-      }
-      if (Scale2 != 0F) {
-        output.WriteRawTag(165, 3);
-        output.WriteFloat(Scale2);
-      }
-      if (Scale3 != 0F) {
-        output.WriteRawTag(173, 3);
-        output.WriteFloat(Scale3);
-      }
-      if (Rotate1 != 0F) {
-        output.WriteRawTag(229, 3);
-        output.WriteFloat(Rotate1);
-      }
-      if (Rotate2 != 0F) {
-        output.WriteRawTag(237, 3);
-        output.WriteFloat(Rotate2);
-      }
-      if (Rotate3 != 0F) {
-        output.WriteRawTag(245, 3);
-        output.WriteFloat(Rotate3);
-      }
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -1567,7 +1272,6 @@ namespace DrabeTo.Repo {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -1729,117 +1433,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 8: {
-            Op = (global::DrabeTo.Repo.NodeOp) input.ReadEnum();
-            break;
-          }
-          case 16: {
-            ReqID = input.ReadInt32();
-            break;
-          }
-          case 42: {
-            Keypath = input.ReadString();
-            break;
-          }
-          case 80: {
-            RevID = input.ReadInt64();
-            break;
-          }
-          case 88: {
-            ParentRevID = input.ReadInt64();
-            break;
-          }
-          case 122: {
-            TypeID = input.ReadString();
-            break;
-          }
-          case 162: {
-            GlyphURI = input.ReadString();
-            break;
-          }
-          case 168: {
-            ScaleMode = (global::DrabeTo.Repo.NodeScaleMode) input.ReadEnum();
-            break;
-          }
-          case 178: {
-            Text = input.ReadString();
-            break;
-          }
-          case 184: {
-            TextFormat = (global::DrabeTo.Repo.TextFormat) input.ReadEnum();
-            break;
-          }
-          case 194: {
-            Str = input.ReadString();
-            break;
-          }
-          case 200: {
-            Int = input.ReadInt64();
-            break;
-          }
-          case 242: {
-            Attachment = input.ReadBytes();
-            break;
-          }
-          case 282: {
-            AssetURI = input.ReadString();
-            break;
-          }
-          case 329: {
-            X1 = input.ReadDouble();
-            break;
-          }
-          case 337: {
-            X2 = input.ReadDouble();
-            break;
-          }
-          case 345: {
-            X3 = input.ReadDouble();
-            break;
-          }
-          case 413: {
-            Scale1 = input.ReadFloat();
-            break;
-          }
-          case 421: {
-            Scale2 = input.ReadFloat();
-            break;
-          }
-          case 429: {
-            Scale3 = input.ReadFloat();
-            break;
-          }
-          case 485: {
-            Rotate1 = input.ReadFloat();
-            break;
-          }
-          case 493: {
-            Rotate2 = input.ReadFloat();
-            break;
-          }
-          case 501: {
-            Rotate3 = input.ReadFloat();
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -1948,18 +1544,11 @@ namespace DrabeTo.Repo {
         }
       }
     }
-    #endif
 
   }
 
-  /// <summary>
-  /// MessageTypes[5]
-  /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class ReqErr : pb::IMessage<ReqErr>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<ReqErr> _parser = new pb::MessageParser<ReqErr>(() => new ReqErr());
     private pb::UnknownFieldSet _unknownFields;
@@ -2066,24 +1655,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (Code != global::DrabeTo.Repo.ErrCode.NoErr) {
-        output.WriteRawTag(8);
-        output.WriteEnum((int) Code);
-      }
-      if (Msg.Length != 0) {
-        output.WriteRawTag(18);
-        output.WriteString(Msg);
-      }
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -2099,7 +1673,6 @@ namespace DrabeTo.Repo {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -2135,33 +1708,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 8: {
-            Code = (global::DrabeTo.Repo.ErrCode) input.ReadEnum();
-            break;
-          }
-          case 18: {
-            Msg = input.ReadString();
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -2186,18 +1735,11 @@ namespace DrabeTo.Repo {
         }
       }
     }
-    #endif
 
   }
 
-  /// <summary>
-  /// MessageTypes[6]
-  /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class Tx : pb::IMessage<Tx>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<Tx> _parser = new pb::MessageParser<Tx>(() => new Tx());
     private pb::UnknownFieldSet _unknownFields;
@@ -2319,28 +1861,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (TID.Length != 0) {
-        output.WriteRawTag(10);
-        output.WriteBytes(TID);
-      }
-      if (Hash.Length != 0) {
-        output.WriteRawTag(18);
-        output.WriteBytes(Hash);
-      }
-      if (txOp_ != null) {
-        output.WriteRawTag(82);
-        output.WriteMessage(TxOp);
-      }
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -2360,7 +1883,6 @@ namespace DrabeTo.Repo {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -2405,40 +1927,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 10: {
-            TID = input.ReadBytes();
-            break;
-          }
-          case 18: {
-            Hash = input.ReadBytes();
-            break;
-          }
-          case 82: {
-            if (txOp_ == null) {
-              TxOp = new global::DrabeTo.Repo.TxOp();
-            }
-            input.ReadMessage(TxOp);
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -2470,18 +1961,11 @@ namespace DrabeTo.Repo {
         }
       }
     }
-    #endif
 
   }
 
-  /// <summary>
-  /// MessageTypes[7]
-  /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class ChStateURI : pb::IMessage<ChStateURI>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<ChStateURI> _parser = new pb::MessageParser<ChStateURI>(() => new ChStateURI());
     private pb::UnknownFieldSet _unknownFields;
@@ -2618,32 +2102,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (DomainName.Length != 0) {
-        output.WriteRawTag(10);
-        output.WriteString(DomainName);
-      }
-      if (ChIDTID.Length != 0) {
-        output.WriteRawTag(18);
-        output.WriteBytes(ChIDTID);
-      }
-      if (ChID.Length != 0) {
-        output.WriteRawTag(26);
-        output.WriteString(ChID);
-      }
-      if (StateURI.Length != 0) {
-        output.WriteRawTag(34);
-        output.WriteString(StateURI);
-      }
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -2667,7 +2128,6 @@ namespace DrabeTo.Repo {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -2715,41 +2175,9 @@ namespace DrabeTo.Repo {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 10: {
-            DomainName = input.ReadString();
-            break;
-          }
-          case 18: {
-            ChIDTID = input.ReadBytes();
-            break;
-          }
-          case 26: {
-            ChID = input.ReadString();
-            break;
-          }
-          case 34: {
-            StateURI = input.ReadString();
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -2782,7 +2210,6 @@ namespace DrabeTo.Repo {
         }
       }
     }
-    #endif
 
   }
 

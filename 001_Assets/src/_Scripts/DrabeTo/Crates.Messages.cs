@@ -65,11 +65,8 @@ namespace DrabeTo.Crates {
   /// <summary>
   /// MessageTypes[0]: a key/value pair (AppVars.Links).
   /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class KVEntry : pb::IMessage<KVEntry>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<KVEntry> _parser = new pb::MessageParser<KVEntry>(() => new KVEntry());
     private pb::UnknownFieldSet _unknownFields;
@@ -176,24 +173,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (Key.Length != 0) {
-        output.WriteRawTag(10);
-        output.WriteString(Key);
-      }
-      if (Value.Length != 0) {
-        output.WriteRawTag(18);
-        output.WriteString(Value);
-      }
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -209,7 +191,6 @@ namespace DrabeTo.Crates {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -245,33 +226,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 10: {
-            Key = input.ReadString();
-            break;
-          }
-          case 18: {
-            Value = input.ReadString();
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -296,18 +253,14 @@ namespace DrabeTo.Crates {
         }
       }
     }
-    #endif
 
   }
 
   /// <summary>
   /// MessageTypes[2]: one asset of a bundle (BundleManifest.Assets).
   /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class AssetEntry : pb::IMessage<AssetEntry>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<AssetEntry> _parser = new pb::MessageParser<AssetEntry>(() => new AssetEntry());
     private pb::UnknownFieldSet _unknownFields;
@@ -399,20 +352,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (AssetID.Length != 0) {
-        output.WriteRawTag(10);
-        output.WriteString(AssetID);
-      }
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -424,7 +366,6 @@ namespace DrabeTo.Crates {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -454,29 +395,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 10: {
-            AssetID = input.ReadString();
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -497,18 +418,14 @@ namespace DrabeTo.Crates {
         }
       }
     }
-    #endif
 
   }
 
   /// <summary>
   /// MessageTypes[4]: what identifies a crate build (_CrateInfo.pb, CrateManifest.Info, CrateSnapshot.Crates).
   /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class CrateInfo : pb::IMessage<CrateInfo>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<CrateInfo> _parser = new pb::MessageParser<CrateInfo>(() => new CrateInfo());
     private pb::UnknownFieldSet _unknownFields;
@@ -698,41 +615,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (CrateURI.Length != 0) {
-        output.WriteRawTag(10);
-        output.WriteString(CrateURI);
-      }
-      if (CrateName.Length != 0) {
-        output.WriteRawTag(18);
-        output.WriteString(CrateName);
-      }
-      if (PublisherName.Length != 0) {
-        output.WriteRawTag(26);
-        output.WriteString(PublisherName);
-      }
-      if (BuildID.Length != 0) {
-        output.WriteRawTag(34);
-        output.WriteString(BuildID);
-      }
-      if (URL.Length != 0) {
-        output.WriteRawTag(42);
-        output.WriteString(URL);
-      }
-      tags_.WriteTo(output, _repeated_tags_codec);
-      if (InstID != 0) {
-        output.WriteRawTag(56);
-        output.WriteUInt32(InstID);
-      }
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -765,7 +650,6 @@ namespace DrabeTo.Crates {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -827,53 +711,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 10: {
-            CrateURI = input.ReadString();
-            break;
-          }
-          case 18: {
-            CrateName = input.ReadString();
-            break;
-          }
-          case 26: {
-            PublisherName = input.ReadString();
-            break;
-          }
-          case 34: {
-            BuildID = input.ReadString();
-            break;
-          }
-          case 42: {
-            URL = input.ReadString();
-            break;
-          }
-          case 50: {
-            tags_.AddEntriesFrom(input, _repeated_tags_codec);
-            break;
-          }
-          case 56: {
-            InstID = input.ReadUInt32();
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -918,18 +758,14 @@ namespace DrabeTo.Crates {
         }
       }
     }
-    #endif
 
   }
 
   /// <summary>
   /// MessageTypes[5]: the contents of an installed crate (_CrateManifest.pb).
   /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class CrateManifest : pb::IMessage<CrateManifest>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<CrateManifest> _parser = new pb::MessageParser<CrateManifest>(() => new CrateManifest());
     private pb::UnknownFieldSet _unknownFields;
@@ -1053,25 +889,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (info_ != null) {
-        output.WriteRawTag(10);
-        output.WriteMessage(Info);
-      }
-      if (IconBundleName.Length != 0) {
-        output.WriteRawTag(18);
-        output.WriteString(IconBundleName);
-      }
-      bundles_.WriteTo(output, _repeated_bundles_codec);
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -1088,7 +908,6 @@ namespace DrabeTo.Crates {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -1129,40 +948,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 10: {
-            if (info_ == null) {
-              Info = new global::DrabeTo.Crates.CrateInfo();
-            }
-            input.ReadMessage(Info);
-            break;
-          }
-          case 18: {
-            IconBundleName = input.ReadString();
-            break;
-          }
-          case 26: {
-            bundles_.AddEntriesFrom(input, _repeated_bundles_codec);
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -1194,18 +982,14 @@ namespace DrabeTo.Crates {
         }
       }
     }
-    #endif
 
   }
 
   /// <summary>
   /// MessageTypes[6]: a list of available crates (_CrateSnapshot.pb / .json).
   /// </summary>
-  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class CrateSnapshot : pb::IMessage<CrateSnapshot>
-  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
-  #endif
   {
     private static readonly pb::MessageParser<CrateSnapshot> _parser = new pb::MessageParser<CrateSnapshot>(() => new CrateSnapshot());
     private pb::UnknownFieldSet _unknownFields;
@@ -1314,21 +1098,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void WriteTo(pb::CodedOutputStream output) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
-    #else
-      if (CrateURL.Length != 0) {
-        output.WriteRawTag(10);
-        output.WriteString(CrateURL);
-      }
-      crates_.WriteTo(output, _repeated_crates_codec);
-      if (_unknownFields != null) {
-        _unknownFields.WriteTo(output);
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
@@ -1341,7 +1113,6 @@ namespace DrabeTo.Crates {
         _unknownFields.WriteTo(ref output);
       }
     }
-    #endif
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -1373,33 +1144,9 @@ namespace DrabeTo.Crates {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public void MergeFrom(pb::CodedInputStream input) {
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       input.ReadRawMessage(this);
-    #else
-      uint tag;
-      while ((tag = input.ReadTag()) != 0) {
-      if ((tag & 7) == 4) {
-        // Abort on any end group tag.
-        return;
-      }
-      switch(tag) {
-          default:
-            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
-            break;
-          case 10: {
-            CrateURL = input.ReadString();
-            break;
-          }
-          case 18: {
-            crates_.AddEntriesFrom(input, _repeated_crates_codec);
-            break;
-          }
-        }
-      }
-    #endif
     }
 
-    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
@@ -1424,7 +1171,6 @@ namespace DrabeTo.Crates {
         }
       }
     }
-    #endif
 
   }
 
