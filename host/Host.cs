@@ -113,5 +113,10 @@ static class Host
 		if (get("isOn") is bool on) sb.Append(on ? " [x]" : " [ ]");
 		if (type.Name.Contains("Slider") && get("value") is float value) sb.Append(" value=").Append(value.ToString("0.###", kInv));
 		if (get("sprite") is UnityEngine.Object sprite && sprite) sb.Append(" sprite=").Append(sprite.name);
+		foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			if (f.GetValue(c) is Linefy.Dots dots) {
+				sb.Append(" dots=").Append(dots.count);
+				for (int i = 0; i < Math.Min(3, dots.count); i++) sb.Append(' ').Append(fmt(dots[i].position));
+			}
 	}
 }

@@ -1,0 +1,79 @@
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Linefy;
+using Plan;
+using Plan.Glyph;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	public class GlyphTests
+	{
+		// J7: the app's door makes a glyph picture from seed bytes; same seed, same pixels; other seed, other pixels.
+		[Fact]
+		public void GenerateGlyph_SameSeedSamePixels()
+		{
+			using var player = new TestPlayer();
+			player.Load("Main");
+			var app = AppSession.Instance;
+			var a = app.GenerateGlyph(Encoding.UTF8.GetBytes("ch-one"), null);
+			var again = app.GenerateGlyph(Encoding.UTF8.GetBytes("ch-one"), null);
+			var b = app.GenerateGlyph(Encoding.UTF8.GetBytes("ch-two"), null);
+
+			Assert.Equal((64, 64), (a.width, a.height));
+			Color32[] pa = a.GetPixels32(), pb = b.GetPixels32();
+			Assert.Contains(pa, p => p.r + p.g + p.b > 0);
+			Assert.Equal(pa, again.GetPixels32());
+			Assert.NotEqual(pa, pb);
+
+			var wide = app.GenerateGlyph(Encoding.UTF8.GetBytes("ch-one"), new GlyphViewport(64, 16));
+			Assert.Equal((64, 16), (wide.width, wide.height));
+		}
+
+		// Both renderers export their points (E8's 240 roots, HexDot's 91 hex cells), sized and placed.
+		[Fact]
+		public void Renderers_ExportPoints()
+		{
+			var renderers = new (IGlyphRenderer, int)[] { (new E8(), 240), (ScriptableObject.CreateInstance<HexDot>(), 91) };
+			foreach (var (renderer, n) in renderers) {
+				renderer.SetupRenderer(new MersenneTwister());
+				renderer.ResetSeed(new byte[] { 7, 7, 7 });
+				var pts = new GlyphPts();
+				renderer.ExportGlyph(0f, pts);
+				var used = pts.Pts.Take(pts.Count).ToArray();
+				Assert.Equal(n, pts.Count);
+				Assert.All(used, p => Assert.True(p.radius > 0f && Mathf.Abs(p.x) < 2f && Mathf.Abs(p.y) < 2f && p.color.a > 0f));
+				Assert.True(used.Select(p => (p.x, p.y)).Distinct().Count() > n / 2);
+			}
+		}
+
+		// J8: the sheet's dots move each frame while it tracks time, hold still when not, and change on a new seed.
+		[Fact]
+		public void GlyphSheet_DotsFollowTime()
+		{
+			using var player = new TestPlayer();
+			var sheet = player.Load("GlyphSheet").GetComponent<GlyphSheet>();
+			var field = typeof(GlyphSheet).GetField("_dots", BindingFlags.Instance | BindingFlags.NonPublic);
+			Vector3[] positions() { var d = (Dots)field.GetValue(sheet); return Enumerable.Range(0, d.count).Select(i => d[i].position).ToArray(); }
+
+			player.Frames(2);
+			var p0 = positions();
+			Assert.Equal(240, p0.Length);
+			player.Frames(1);
+			var p1 = positions();
+			Assert.NotEqual(p0, p1);
+
+			sheet._trackWithTime = false;
+			player.Frames(1);
+			var held = positions();
+			player.Frames(3);
+			Assert.Equal(held, positions());
+
+			sheet.RandomSeed();
+			player.Frames(1);
+			Assert.NotEqual(held, positions());
+		}
+	}
+}
