@@ -9,7 +9,7 @@ namespace UnityEngine
 		public static int PropertyToID(string name) => name.GetHashCode();
 	}
 
-	public class Material : Object
+	public partial class Material : Object
 	{
 		readonly Dictionary<string, object> _props = new Dictionary<string, object>();
 		public Material(Shader shader) { this.shader = shader; }
@@ -25,7 +25,7 @@ namespace UnityEngine
 
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
-	public class Camera : Behaviour
+	public partial class Camera : Behaviour
 	{
 		public static Camera main { get { foreach (var c in Object.FindObjectsOfType<Camera>()) if (c.CompareTag("MainCamera")) return c; return null; } }
 		public float fieldOfView = 60f;

@@ -15,7 +15,7 @@ namespace DrabeTo.Gizmo
             Shape = _borderTorus;
             _borderTorus.WireRenderDesc.NumTubeSlices = 0;
             
-            DragSession = new GizmoSglAxisRotationDrag();
+            DragSession = _rotationDrag;
             Rmax = Gizmo.Ctx.RtAxisRadius;
             Rmin = Rmax - Gizmo.Ctx.AxisLineRadius * 1.7f;
         }

@@ -219,7 +219,7 @@ namespace DrabeTo
         }
     }
 
-    public static class CameraEx
+    public static partial class CameraEx
     {
         public static float ScreenDPI() {
             float dpi = Screen.dpi;

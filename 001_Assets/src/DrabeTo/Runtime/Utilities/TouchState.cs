@@ -20,5 +20,8 @@ namespace DrabeTo
 		Ending = 6,     /* Ending is a context state used internally -- when act for this frame, touch is terminate.  Not a valid state for client. */	
 		Canceled = 7,   /* Canceled is a context state used internally -- when act for this frame, touch is terminate.  Not a valid state for client. */
 
+		FirstPress = Tap,       /* Tap..Dragging: a press under way (after Starting, before Ending) */
+		LastPress = Dragging,
+
 	}
 }

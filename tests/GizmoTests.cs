@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using DrabeTo;
+using DrabeTo.Gizmo;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// The transform gizmo (J9): the GizmoTest view, driven by the mouse as the host drives it.
+	public class GizmoTests : IDisposable
+	{
+		readonly TestPlayer _player = new TestPlayer();
+		readonly GizmoCtx _ctx;
+		readonly Transform _t1, _t2;
+
+		public GizmoTests()
+		{
+			_player.Load("GizmoTest");
+			_player.Frames(2);
+			_ctx = Player.FindPath("GizmoTest/Camera").GetComponent<GizmoCtx>();
+			_t1 = Player.FindPath("GizmoTest/Target1").transform;
+			_t2 = Player.FindPath("GizmoTest/Target2").transform;
+		}
+
+		public void Dispose() => _player.Dispose();
+
+		// A world point `units` gizmo size units from the target along dir (handles keep their size on screen).
+		Vector3 handlePt(Transform t, Vector3 dir, float units) =>
+			t.position + dir.normalized * units * CameraEx.EstimateZoomFactor(_ctx.RenderCamera, t.position);
+
+		Vector2 screen(Vector3 world) => _ctx.RenderCamera.WorldToScreenPoint(world);
+
+		void press(Vector2 at) { Input.SetMouse(at, true); _player.Frames(2); }
+		void moveTo(Vector2 at) { Input.SetMouse(at); _player.Frames(1); }
+		void release() { Input.SetMouse(Input.mousePosition, false); _player.Frames(2); }
+
+		void drag(Vector3 fromWorld, Vector3 toWorld)
+		{
+			press(screen(fromWorld));
+			moveTo(screen(Vector3.Lerp(fromWorld, toWorld, 0.5f)));
+			moveTo(screen(toWorld));
+			release();
+		}
+
+		[Fact]
+		public void DraggingAMoveHandleMovesTheTargetAlongThatAxisOnly()
+		{
+			Vector3 grab = handlePt(_t1, Vector3.right, 7.5f);
+			drag(grab, grab + Vector3.right * 1.2f);
+
+			Assert.Equal(-3f + 1.2f, _t1.position.x, 2);
+			Assert.Equal(0f, _t1.position.y, 4);
+			Assert.Equal(0f, _t1.position.z, 4);
+			Assert.Equal(Quaternion.identity, _t1.rotation);
+			Assert.Equal(Vector3.one, _t1.localScale);
+			Assert.Equal(new Vector3(3, 0, 0), _t2.position);
+		}
+
+		[Fact]
+		public void DraggingAScaleHandleScalesTheTargetOnThatAxis()
+		{
+			Vector3 grab = handlePt(_t1, Vector3.down, 11.5f);
+			drag(grab, _t1.position + (grab - _t1.position) * 1.5f);
+
+			Assert.Equal(1.5f, _t1.localScale.y, 2);
+			Assert.Equal(1f, _t1.localScale.x);
+			Assert.Equal(1f, _t1.localScale.z);
+			Assert.Equal(new Vector3(-3, 0, 0), _t1.position);
+		}
+
+		[Fact]
+		public void DraggingARotationRingRotatesTheTargetAboutItsAxis()
+		{
+			Vector3 grab = handlePt(_t1, new Vector3(1, 0, -1), 10f);
+			press(screen(grab));
+			var ring = (GizmoRotationSlider) _ctx.HoveredGizmo.HoveredHandle;
+			float reported = 0f;
+			for (int i = 1; i <= 4; i++) {
+				moveTo(screen(grab + new Vector3(1, 0, 1) * 0.2f * i));
+				reported += ring.RelativeDragRotation;
+			}
+			release();
+
+			Assert.Equal(GizmoHandle.RtYSlider, ring.Id);
+			float angle = Quaternion.Angle(Quaternion.identity, _t1.rotation);
+			Assert.True(angle > 10f, "turned " + angle);
+			Assert.True((_t1.rotation * Vector3.up - Vector3.up).magnitude < 1e-4f);
+			Assert.Equal(angle, Mathf.Abs(reported), 1);
+			Assert.Equal(new Vector3(-3, 0, 0), _t1.position);
+		}
+
+		[Fact]
+		public void APressThatMissesEveryHandleChangesNothing()
+		{
+			press(new Vector2(60, 60));
+			Assert.Null(_ctx.HoveredGizmo);
+			moveTo(new Vector2(160, 120));
+			release();
+
+			foreach (var t in new[] { _t1, _t2 }) {
+				Assert.Equal(Quaternion.identity, t.rotation);
+				Assert.Equal(Vector3.one, t.localScale);
+			}
+			Assert.Equal(new Vector3(-3, 0, 0), _t1.position);
+			Assert.Equal(new Vector3(3, 0, 0), _t2.position);
+		}
+
+		[Fact]
+		public void DragStartAndDragEndReachTheTarget()
+		{
+			var probe = new GameObject("Probe").AddComponent<Probe>();
+			probe.transform.position = new Vector3(0, 0, 6);
+			_ctx.CreateTRSGizmo(probe).IsEnabled = true;
+			_player.Frames(1);
+
+			Vector3 grab = handlePt(probe.transform, Vector3.up, 7.5f);
+			drag(grab, grab + Vector3.up);
+			Assert.Equal(new[] { GizmoEvent.GizmoAttached, GizmoEvent.DragStart, GizmoEvent.DragEnd }, probe.Events);
+			Assert.Equal(1f, probe.transform.position.y, 2);
+		}
+
+		class Probe : MonoBehaviour, IGizmoTarget
+		{
+			public readonly List<GizmoEvent> Events = new List<GizmoEvent>();
+			public void OnGizmoEvent(DrabeTo.Gizmo.Gizmo gizmo, GizmoEvent gizmoEvent) => Events.Add(gizmoEvent);
+			public Transform GizmoTargetTransform => transform;
+		}
+	}
+}
