@@ -1,4 +1,5 @@
 using DrabeTo;
+using DrabeTo.Repo;
 using UnityEngine;
 
 namespace Plan
@@ -12,11 +13,17 @@ namespace Plan
 
 		public static AppSession Instance { get; private set; }
 
+		/// <summary>The session with the repo server named by the "repo/grpc-host" setting, once connected.</summary>
+		public RepoSession RepoSess { get; private set; }
+
 		async void Awake()
 		{
 			Instance = this;
 			DownloadMgr.Startup();
 			await App.Startup(new AppParams { AppDomainName = kAppDomainName });
+			var repoSess = new RepoSession { GrpcHostAddr = App.Settings.GetStr("repo/grpc-host") };
+			await repoSess.AutoConnect();
+			RepoSess = repoSess;
 		}
 
 		void Update()
@@ -28,6 +35,7 @@ namespace Plan
 		{
 			Runtime.Instance.Shutdown();	// App flushes its settings as its timer is removed
 			DownloadMgr.Shutdown();
+			RepoSess?.ShutdownAsync();
 		}
 	}
 }

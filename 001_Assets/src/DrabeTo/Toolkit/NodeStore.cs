@@ -15,6 +15,7 @@ namespace DrabeTo.Repo
 	{
 		Disconnected,               /* Event signals loss of connection to repo host service */
 		SyncComplete,               /* Event indicates all domains successfully synced */
+		NodeClosing,                /* Event asks the node's owner to close it */
 	}
 
 	public interface INodeProtocol

@@ -64,6 +64,10 @@ namespace DrabeTo.Repo
 	public enum NodeScaleMode {
 		[pbr::OriginalName("AutoScale")] AutoScale = 0,
 		[pbr::OriginalName("FixedScale")] FixedScale = 1,
+		/// <summary>
+		/// SelfScale: the node keeps its own scale (not AutoScale); the same value as FixedScale.
+		/// </summary>
+		[pbr::OriginalName("SelfScale", PreferredAlias = false)] SelfScale = 1,
 	}
 
 	public enum ChReqOp {
@@ -108,6 +112,10 @@ namespace DrabeTo.Repo
 
 	public enum NodeOp {
 		[pbr::OriginalName("NodeUpdate")] NodeUpdate = 0,
+		/// <summary>
+		/// DidChange: a node that changed (came in, or is being made), the same value as NodeUpdate.
+		/// </summary>
+		[pbr::OriginalName("DidChange", PreferredAlias = false)] DidChange = 0,
 		/// <summary>
 		/// Ret carries the entry that a get request asked for.
 		/// </summary>

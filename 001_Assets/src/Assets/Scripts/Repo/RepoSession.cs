@@ -200,7 +200,7 @@ namespace DrabeTo.Repo {
                 var reqStream = _sess.RequestStream;
                 var cancelToken = _sessCancel.Token;
                 while (true) {
-                    _reqOutboxCount.Wait(cancelToken);
+                    await _reqOutboxCount.WaitAsync(cancelToken);
                     if (_reqOutbox.TryDequeue(out var reqMsg)) {
                         await reqStream.WriteAsync(reqMsg);
                     }

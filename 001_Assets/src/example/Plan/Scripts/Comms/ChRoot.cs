@@ -7,7 +7,6 @@ using Google.Protobuf;
 
 using DrabeTo;
 using DrabeTo.Repo;
-using DrabeTo.Log;
 
 
 namespace Plan {

@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using DrabeTo.Repo;
+using Google.Protobuf;
+using Plan;
+using RepoStub;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>Part 2: the repo client (RepoSession, NodeStore, AttribStore) against the stand-in repo server.</summary>
+	public sealed class RepoTests : IDisposable
+	{
+		const string kAttribsPath = "__index__/plan/ch/attribs/";	// ChRoot.kChAttribsPath
+		readonly TestPlayer _player = new TestPlayer();
+		readonly RepoServer _server = new RepoServer(0).Start();
+
+		/// <summary>Stands where ChRoot will stand once it joins the build: an AttribStore that parents the channel's nodes.</summary>
+		sealed class Ch : AttribStore, INodeParent
+		{
+			public RepoSession RepoSess { get; set; }
+			public NodeURI NodeURI { get; set; }
+		}
+
+		/// <summary>Writes down what a NodeStore tells its protocol.</summary>
+		sealed class Recorder : INodeProtocol
+		{
+			public readonly List<string> Log = new List<string>();
+			public KeypathScope NodeScope { get { return KeypathScope.ShallowAndDeep; } }
+			public void OnNodeChanged(NodeStore sender, Node node) { Log.Add("changed " + node.Keypath + "=" + node.Text); }
+			public bool OnNodeRemoved(string keypath, bool removeAll) { Log.Add("removed " + keypath + (removeAll ? " all" : "")); return false; }
+			public bool OnNodeEvent(NodeEvent e) { Log.Add(e.EventID + (e.ReqErr != null ? " " + e.ReqErr.Code : "")); return false; }
+		}
+
+		public void Dispose()
+		{
+			_player.Dispose();
+			_server.Stop();
+		}
+
+		RepoSession connect()
+		{
+			var sess = new RepoSession { GrpcHostAddr = "127.0.0.1:" + _server.Port };
+			var connecting = sess.AutoConnect();
+			_player.RunUntil(() => connecting.IsCompleted);
+			return sess;
+		}
+
+		/// <summary>Makes a channel with the request ChRoot.CreateChannelGenesisReq forms; returns its URI.</summary>
+		string genesis(RepoSession sess, string name)
+		{
+			var req = new ChReq { ChURI = "plan-systems.org", TxOp = new TxOp { ChannelGenesis = true } };
+			req.TxOp.Entries.Add(new Node { Keypath = "__index__", TypeID = "plan/ch/notes", Attachment = ByteString.CopyFrom(Guid.NewGuid().ToByteArray()) });
+			req.TxOp.Entries.Add(new Node { Keypath = kAttribsPath + "name", Str = name });
+			Node done = null;
+			sess.IssueReq(req, msg => { if (msg.IsCompletionMsg) done = msg; });
+			_player.RunUntil(() => done != null);
+			Assert.Null(done.Err);
+			return "plan-systems.org/" + done.Str;
+		}
+
+		void put(RepoSession sess, string chURI, Node node)
+		{
+			bool done = false;
+			ReqErr error = null;
+			sess.PutEntry(node, chURI, err => { error = err; done = true; });
+			_player.RunUntil(() => done);
+			Assert.Null(error);
+		}
+
+		[Fact]
+		public void J4_AppSessionConnects_GetsPutsAndCancels()
+		{
+			string varsDir = Path.Combine(_player.DataDir, AppSession.kAppDomainName);
+			Directory.CreateDirectory(varsDir);
+			File.WriteAllText(Path.Combine(varsDir, "stargate-app-vars.json"),
+				"{\"HostDomain\":\"plan-systems.org\",\"Settings\":{\"repo/grpc-host\":\"127.0.0.1:" + _server.Port + "\"}}");
+			_player.Load("Main");
+			_player.RunUntil(() => AppSession.Instance.RepoSess != null);
+			var sess = AppSession.Instance.RepoSess;
+			string chURI = genesis(sess, "J4");
+
+			put(sess, chURI, new Node { Keypath = "notes/a", Text = "hello" });
+			Node got = null;
+			sess.GetEntry(chURI, "notes/a", (node, err) => got = node);
+			_player.RunUntil(() => got != null);
+			Assert.Equal("hello", got.Text);
+
+			var syncReq = new ChReq { ChURI = chURI, GetOp = new GetOp { Keypath = "notes/", Scope = KeypathScope.Shallow, MaintainSync = true } };
+			var msgs = new List<Node>();
+			sess.IssueReq(syncReq, msgs.Add);
+			_player.RunUntil(() => msgs.Count == 2);
+			Assert.Equal(new[] { NodeOp.NodeUpdate, NodeOp.ChSyncResume }, new[] { msgs[0].Op, msgs[1].Op });
+			sess.CancelReq(syncReq.ReqID);
+			_player.RunUntil(() => msgs.Count == 3);
+			Assert.Equal(ErrCode.ReqCanceled, msgs[2].Err.Code);
+		}
+
+		[Fact]
+		public void J5_NodeStoreKeepsSubtreeInSync_WhileAnotherClientCommits()
+		{
+			RepoSession sess = connect(), other = connect();
+			string chURI = genesis(sess, "J5");
+			put(other, chURI, new Node { Keypath = "notes/a", Text = "first" });
+
+			var rec = new Recorder();
+			var store = new NodeStore(rec);
+			store.StartSync(new Ch { RepoSess = sess, NodeURI = new NodeURI(chURI) }, "notes");
+			_player.RunUntil(() => rec.Log.Count == 2);
+
+			put(other, chURI, new Node { Keypath = "talk0/x", Text = "elsewhere" });
+			put(other, chURI, new Node { Keypath = "notes/b/c", Text = "deep" });
+			_player.RunUntil(() => rec.Log.Count == 4);
+
+			var a = new Node { Keypath = "notes/a" };
+			Node second = Node.NewRev(a);
+			second.Text = "second";
+			store.PutNode(second);
+			_player.RunUntil(() => rec.Log.Count == 6);
+			put(other, chURI, Node.RemoveNodeRev(a, true));
+			_player.RunUntil(() => rec.Log.Count == 8);
+			store.CancelSync();
+
+			Assert.Equal(new[] {
+				"changed notes/a=first", "SyncComplete", "changed notes/b/c=deep", "SyncComplete",
+				"changed notes/a=second", "SyncComplete", "removed notes/a all", "SyncComplete", "Disconnected" }, rec.Log);
+		}
+
+		[Fact]
+		public void J6_GenesisThenOpen_AttributesSyncAndCommit()
+		{
+			RepoSession sess = connect(), other = connect();
+			string chURI = genesis(sess, "Plans");
+
+			Node index = null;		// as ChRoot.Reset reads it
+			sess.GetEntry(chURI, "__index__", (node, err) => index = node);
+			_player.RunUntil(() => index != null);
+			Assert.Equal("plan/ch/notes", index.TypeID);
+
+			var ch = new Ch { RepoSess = sess, NodeURI = new NodeURI(chURI) };
+			var changes = new List<string>();
+			ch.AttribChangedDelegate = (key, value) => changes.Add(key + "=" + value);
+			ch.StartSync(ch, kAttribsPath);
+			_player.RunUntil(() => changes.Count == 1);
+			Assert.Equal("Plans", ch.GetStr("name"));
+
+			ch.PutStr("glyph", "sys/glyph");
+			_player.RunUntil(() => changes.Count == 2);
+			Assert.Equal("glyph=sys/glyph", changes[1]);
+
+			var viewer = new Ch { RepoSess = other, NodeURI = new NodeURI(chURI) };
+			viewer.StartSync(viewer, kAttribsPath);
+			_player.RunUntil(() => viewer.GetStr("glyph") != null);
+			Assert.Equal("sys/glyph", viewer.GetStr("glyph"));
+			Assert.Equal("Plans", viewer.GetStr("name"));
+		}
+
+		[Fact]
+		public void GetOfMissingEntry_ReportsError()
+		{
+			var sess = connect();
+			string chURI = genesis(sess, "x");
+			ReqErr error = null;
+			sess.GetEntry(chURI, "notes/none", (node, err) => error = err);
+			_player.RunUntil(() => error != null);
+			Assert.Equal(ErrCode.InvalidKeypath, error.Code);
+		}
+
+		[Fact]
+		public void ServerGone_SyncDisconnects_AndCommitIsDiscarded()
+		{
+			var sess = connect();
+			string chURI = genesis(sess, "x");
+			var rec = new Recorder();
+			new NodeStore(rec).StartSync(new Ch { RepoSess = sess, NodeURI = new NodeURI(chURI) }, "notes");
+			_player.RunUntil(() => rec.Log.Count == 1);
+
+			_server.Stop();
+			_player.RunUntil(() => rec.Log.Count == 2);
+			Assert.Equal("Disconnected Disconnected", rec.Log[1]);
+
+			ReqErr error = null;
+			sess.PutEntry(new Node { Keypath = "notes/a" }, chURI, err => error = err);
+			Assert.NotNull(error);
+		}
+	}
+}
