@@ -24,6 +24,7 @@ namespace UnityEngine
 		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
 		public int tapCount { get; set; }
+		public float pressure { get; set; }
 	}
 
 	public static class Input
