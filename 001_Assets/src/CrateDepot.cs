@@ -468,13 +468,12 @@ namespace DrabeTo.Crates
 		{
 			string factoryPath = App.GetFactoryPath (kCratesPath);
 			var factorySnapshot = await ReadSnapshot (factoryPath);
+			_factoryCatalog = new CrateArchive();
 			if (factorySnapshot == null) {
 				Debug.LogError("ReadSnapshot failed for '" + factoryPath + "'");
-				return;
+			} else {
+				_factoryCatalog.ApplySnapshot(factorySnapshot);
 			}
-
-			_factoryCatalog = new CrateArchive();
-			_factoryCatalog.ApplySnapshot(factorySnapshot);
 
 			_crateDepotPath = Paths.Join(App.Instance.AppDataPath, kCratesPath);
 			Directory.CreateDirectory (_crateDepotPath);

@@ -24,6 +24,8 @@ namespace DrabeTo.Crates
 		[pbr::OriginalName("IsPlaceable")] IsPlaceable = 8,
 		[pbr::OriginalName("IsRectTransform")] IsRectTransform = 16,
 		[pbr::OriginalName("IsUI")] IsUi = 32,
+		[pbr::OriginalName("IsImage")] IsImage = 64,
+		[pbr::OriginalName("IsGlyph")] IsGlyph = 128,
 		[pbr::OriginalName("HasIcon")] HasIcon = 256,
 		[pbr::OriginalName("IsPrivate")] IsPrivate = 512,
 		[pbr::OriginalName("IsSkybox")] IsSkybox = 1024,

@@ -34,24 +34,25 @@ namespace DrabeTo.Crates {
             "VmFycy5TZXR0aW5nc0VudHJ5Eh4KBUxpbmtzGCggAygLMg8uY3JhdGVzLktW",
             "RW50cnkaNgoUQXBwRG93bmxvYWRVUkxzRW50cnkSCwoDa2V5GAEgASgJEg0K",
             "BXZhbHVlGAIgASgJOgI4ARovCg1TZXR0aW5nc0VudHJ5EgsKA2tleRgBIAEo",
-            "CRINCgV2YWx1ZRgCIAEoCToCOAEiHQoKQXNzZXRFbnRyeRIPCgdBc3NldElE",
-            "GAEgASgJInQKDkJ1bmRsZU1hbmlmZXN0EhMKC0J1bmRsZVRpdGxlGAIgASgJ",
-            "EhQKDEJ1bmRsZU5hbWVJRBgDIAEoCRIiCgZBc3NldHMYCiADKAsyEi5jcmF0",
-            "ZXMuQXNzZXRFbnRyeRITCgtMb2FkQWxsSGludBgUIAEoCCKDAQoJQ3JhdGVJ",
-            "bmZvEhAKCENyYXRlVVJJGAEgASgJEhEKCUNyYXRlTmFtZRgCIAEoCRIVCg1Q",
-            "dWJsaXNoZXJOYW1lGAMgASgJEg8KB0J1aWxkSUQYBCABKAkSCwoDVVJMGAUg",
-            "ASgJEgwKBFRhZ3MYBiADKAkSDgoGSW5zdElEGAcgASgNInEKDUNyYXRlTWFu",
-            "aWZlc3QSHwoESW5mbxgBIAEoCzIRLmNyYXRlcy5DcmF0ZUluZm8SFgoOSWNv",
-            "bkJ1bmRsZU5hbWUYAiABKAkSJwoHQnVuZGxlcxgDIAMoCzIWLmNyYXRlcy5C",
-            "dW5kbGVNYW5pZmVzdCJECg1DcmF0ZVNuYXBzaG90EhAKCENyYXRlVVJMGAEg",
-            "ASgJEiEKBkNyYXRlcxgCIAMoCzIRLmNyYXRlcy5DcmF0ZUluZm9CEaoCDkRy",
-            "YWJlVG8uQ3JhdGVzYgZwcm90bzM="));
+            "CRINCgV2YWx1ZRgCIAEoCToCOAEiXQoKQXNzZXRFbnRyeRIPCgdBc3NldElE",
+            "GAEgASgJEgwKBE5hbWUYAiABKAkSEQoJU2hvcnREZXNjGAMgASgJEg0KBUZs",
+            "YWdzGAQgASgNEg4KBkJvdW5kcxgFIAMoAiJ0Cg5CdW5kbGVNYW5pZmVzdBIT",
+            "CgtCdW5kbGVUaXRsZRgCIAEoCRIUCgxCdW5kbGVOYW1lSUQYAyABKAkSIgoG",
+            "QXNzZXRzGAogAygLMhIuY3JhdGVzLkFzc2V0RW50cnkSEwoLTG9hZEFsbEhp",
+            "bnQYFCABKAgigwEKCUNyYXRlSW5mbxIQCghDcmF0ZVVSSRgBIAEoCRIRCglD",
+            "cmF0ZU5hbWUYAiABKAkSFQoNUHVibGlzaGVyTmFtZRgDIAEoCRIPCgdCdWls",
+            "ZElEGAQgASgJEgsKA1VSTBgFIAEoCRIMCgRUYWdzGAYgAygJEg4KBkluc3RJ",
+            "RBgHIAEoDSJxCg1DcmF0ZU1hbmlmZXN0Eh8KBEluZm8YASABKAsyES5jcmF0",
+            "ZXMuQ3JhdGVJbmZvEhYKDkljb25CdW5kbGVOYW1lGAIgASgJEicKB0J1bmRs",
+            "ZXMYAyADKAsyFi5jcmF0ZXMuQnVuZGxlTWFuaWZlc3QiRAoNQ3JhdGVTbmFw",
+            "c2hvdBIQCghDcmF0ZVVSTBgBIAEoCRIhCgZDcmF0ZXMYAiADKAsyES5jcmF0",
+            "ZXMuQ3JhdGVJbmZvQhGqAg5EcmFiZVRvLkNyYXRlc2IGcHJvdG8z"));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
             new pbr::GeneratedClrTypeInfo(typeof(global::DrabeTo.Crates.KVEntry), global::DrabeTo.Crates.KVEntry.Parser, new[]{ "Key", "Value" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::DrabeTo.Crates.AppVars), global::DrabeTo.Crates.AppVars.Parser, new[]{ "HostDomain", "AppDesc", "OrgHomeURL", "AppHomeURL", "CrateSnapshotURL", "AppDownloadURLs", "Settings", "Links" }, null, null, null, new pbr::GeneratedClrTypeInfo[] { null, null, }),
-            new pbr::GeneratedClrTypeInfo(typeof(global::DrabeTo.Crates.AssetEntry), global::DrabeTo.Crates.AssetEntry.Parser, new[]{ "AssetID" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::DrabeTo.Crates.AssetEntry), global::DrabeTo.Crates.AssetEntry.Parser, new[]{ "AssetID", "Name", "ShortDesc", "Flags", "Bounds" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::DrabeTo.Crates.BundleManifest), global::DrabeTo.Crates.BundleManifest.Parser, new[]{ "BundleTitle", "BundleNameID", "Assets", "LoadAllHint" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::DrabeTo.Crates.CrateInfo), global::DrabeTo.Crates.CrateInfo.Parser, new[]{ "CrateURI", "CrateName", "PublisherName", "BuildID", "URL", "Tags", "InstID" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::DrabeTo.Crates.CrateManifest), global::DrabeTo.Crates.CrateManifest.Parser, new[]{ "Info", "IconBundleName", "Bundles" }, null, null, null, null),
@@ -292,6 +293,10 @@ namespace DrabeTo.Crates {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public AssetEntry(AssetEntry other) : this() {
       assetID_ = other.assetID_;
+      name_ = other.name_;
+      shortDesc_ = other.shortDesc_;
+      flags_ = other.flags_;
+      bounds_ = other.bounds_.Clone();
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -304,6 +309,9 @@ namespace DrabeTo.Crates {
     /// <summary>Field number for the "AssetID" field.</summary>
     public const int AssetIDFieldNumber = 1;
     private string assetID_ = "";
+    /// <summary>
+    /// Path of the asset in its bundle ("group/sub/name"); its crate asset URI is "/&lt;CrateURI>/&lt;AssetID>".
+    /// </summary>
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public string AssetID {
@@ -311,6 +319,62 @@ namespace DrabeTo.Crates {
       set {
         assetID_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
       }
+    }
+
+    /// <summary>Field number for the "Name" field.</summary>
+    public const int NameFieldNumber = 2;
+    private string name_ = "";
+    /// <summary>
+    /// Shown in the asset picker (default: the last part of AssetID).
+    /// </summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Name {
+      get { return name_; }
+      set {
+        name_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "ShortDesc" field.</summary>
+    public const int ShortDescFieldNumber = 3;
+    private string shortDesc_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string ShortDesc {
+      get { return shortDesc_; }
+      set {
+        shortDesc_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "Flags" field.</summary>
+    public const int FlagsFieldNumber = 4;
+    private uint flags_;
+    /// <summary>
+    /// AssetFlags bits (DrabeTo/Toolkit/Crates.cs).
+    /// </summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public uint Flags {
+      get { return flags_; }
+      set {
+        flags_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "Bounds" field.</summary>
+    public const int BoundsFieldNumber = 5;
+    private static readonly pb::FieldCodec<float> _repeated_bounds_codec
+        = pb::FieldCodec.ForFloat(42);
+    private readonly pbc::RepeatedField<float> bounds_ = new pbc::RepeatedField<float>();
+    /// <summary>
+    /// The asset's bounds in its own space: center x, y, z then size x, y, z.
+    /// </summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public pbc::RepeatedField<float> Bounds {
+      get { return bounds_; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -329,6 +393,10 @@ namespace DrabeTo.Crates {
         return true;
       }
       if (AssetID != other.AssetID) return false;
+      if (Name != other.Name) return false;
+      if (ShortDesc != other.ShortDesc) return false;
+      if (Flags != other.Flags) return false;
+      if(!bounds_.Equals(other.bounds_)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -337,6 +405,10 @@ namespace DrabeTo.Crates {
     public override int GetHashCode() {
       int hash = 1;
       if (AssetID.Length != 0) hash ^= AssetID.GetHashCode();
+      if (Name.Length != 0) hash ^= Name.GetHashCode();
+      if (ShortDesc.Length != 0) hash ^= ShortDesc.GetHashCode();
+      if (Flags != 0) hash ^= Flags.GetHashCode();
+      hash ^= bounds_.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -362,6 +434,19 @@ namespace DrabeTo.Crates {
         output.WriteRawTag(10);
         output.WriteString(AssetID);
       }
+      if (Name.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Name);
+      }
+      if (ShortDesc.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(ShortDesc);
+      }
+      if (Flags != 0) {
+        output.WriteRawTag(32);
+        output.WriteUInt32(Flags);
+      }
+      bounds_.WriteTo(ref output, _repeated_bounds_codec);
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -374,6 +459,16 @@ namespace DrabeTo.Crates {
       if (AssetID.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(AssetID);
       }
+      if (Name.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Name);
+      }
+      if (ShortDesc.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(ShortDesc);
+      }
+      if (Flags != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeUInt32Size(Flags);
+      }
+      size += bounds_.CalculateSize(_repeated_bounds_codec);
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -389,6 +484,16 @@ namespace DrabeTo.Crates {
       if (other.AssetID.Length != 0) {
         AssetID = other.AssetID;
       }
+      if (other.Name.Length != 0) {
+        Name = other.Name;
+      }
+      if (other.ShortDesc.Length != 0) {
+        ShortDesc = other.ShortDesc;
+      }
+      if (other.Flags != 0) {
+        Flags = other.Flags;
+      }
+      bounds_.Add(other.bounds_);
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
 
@@ -413,6 +518,23 @@ namespace DrabeTo.Crates {
             break;
           case 10: {
             AssetID = input.ReadString();
+            break;
+          }
+          case 18: {
+            Name = input.ReadString();
+            break;
+          }
+          case 26: {
+            ShortDesc = input.ReadString();
+            break;
+          }
+          case 32: {
+            Flags = input.ReadUInt32();
+            break;
+          }
+          case 42:
+          case 45: {
+            bounds_.AddEntriesFrom(ref input, _repeated_bounds_codec);
             break;
           }
         }
@@ -527,7 +649,7 @@ namespace DrabeTo.Crates {
     public const int URLFieldNumber = 5;
     private string uRL_ = "";
     /// <summary>
-    /// Where the crate file can be downloaded from.
+    /// Where the crate file can be downloaded from (or, for a factory crate, its path).
     /// </summary>
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -824,7 +946,8 @@ namespace DrabeTo.Crates {
     public const int IconBundleNameFieldNumber = 2;
     private string iconBundleName_ = "";
     /// <summary>
-    /// BundleNameID of the bundle that holds the crate's icons.
+    /// BundleNameID of the bundle that holds the crate's icons: each under the AssetID of the asset it shows,
+    /// and the crate's own icon under CrateManifest.kCrateIconID.
     /// </summary>
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -1035,7 +1158,8 @@ namespace DrabeTo.Crates {
     public const int CrateURLFieldNumber = 1;
     private string crateURL_ = "";
     /// <summary>
-    /// Template from which each crate's URL is made.
+    /// Template from which each crate's URL is made (CrateInfo.SetURLFromTemplate): "{CrateURI}", "{BuildID}"
+    /// and "{CrateBuildURI}" are replaced by the crate's; a relative URL is read from the snapshot's folder.
     /// </summary>
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
