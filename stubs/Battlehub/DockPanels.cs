@@ -10,8 +10,17 @@ using UnityEngine.UI;
 
 namespace Battlehub.UIControls
 {
-	/// <summary>The callers import this namespace and call nothing in it.</summary>
-	internal static class UIControls { }
+	public static class RectTransformExtensions
+	{
+		/// <summary>Fills the parent: anchors at its corners, no offsets.</summary>
+		public static void Stretch(this RectTransform rt)
+		{
+			rt.anchorMin = Vector2.zero;
+			rt.anchorMax = Vector2.one;
+			rt.sizeDelta = Vector2.zero;
+			rt.anchoredPosition = Vector2.zero;
+		}
+	}
 }
 
 namespace Battlehub.UIControls.DockPanels

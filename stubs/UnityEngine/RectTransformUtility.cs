@@ -7,6 +7,9 @@ namespace UnityEngine
 		public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos) =>
 			cam != null ? cam.ScreenPointToRay(screenPos) : new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward);
 
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) =>
+			cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : (Vector2)worldPoint;
+
 		public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
 		{
 			worldPoint = Vector3.zero;

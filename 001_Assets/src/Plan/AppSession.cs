@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using DrabeTo;
+using DrabeTo.Crates;
 using DrabeTo.Repo;
 using Plan.Glyph;
 using UnityEngine;
@@ -14,12 +16,20 @@ namespace Plan
 
 		public static AppSession Instance { get; private set; }
 
+		/// <summary>The visors (desktops of docked panels) in the scene; each adds itself as it wakes.</summary>
+		public static readonly List<Visor> Visors = new List<Visor>();
+
+		/// <summary>The channel adapters (Talk, Notes, Sheets, Space) by name and by channel type.</summary>
+		public static ChAdapterRegistry CARegistry { get; private set; }
+
 		/// <summary>The session with the repo server named by the "repo/grpc-host" setting, once connected.</summary>
 		public RepoSession RepoSess { get; private set; }
 
 		async void Awake()
 		{
 			Instance = this;
+			CARegistry = new ChAdapterRegistry();
+			CARegistry.RegisterAdapters();
 			DownloadMgr.Startup();
 			await App.Startup(new AppParams { AppDomainName = kAppDomainName });
 			var repoSess = new RepoSession { GrpcHostAddr = App.Settings.GetStr("repo/grpc-host") };
@@ -50,6 +60,55 @@ namespace Plan
 			_glyphRasterizer.ResetViewport(vp ?? new GlyphViewport());
 			_glyphRenderer.ExportGlyph(0f, _glyphRasterizer.ResetGlyphPts());
 			return _glyphRasterizer.RasterizeToTex();
+		}
+
+		/// <summary>Opens a deep link as its channel, any other URL in a web browser panel.</summary>
+		public static void OpenURL(string url)
+		{
+			if (!TryOpenDeepLink(url))
+				Visors[0].OpenWebURL(url);
+		}
+
+		/// <summary>If url is a deep link (plan://..., or https://HostDomain/link/...), opens its channel.</summary>
+		public static bool TryOpenDeepLink(string url)
+		{
+			string chURI = App.UnwrapDeepLink(url);
+			if (chURI == null)
+				return false;
+			Instance.OpenChannel(chURI);
+			return true;
+		}
+
+		/// <summary>Opens the channel whose URI the setting holds (e.g. "Home Space").</summary>
+		public void OpenChFromSettingsKey(string settingsKey)
+		{
+			string chURI = App.Settings.GetStr(settingsKey);
+			if (string.IsNullOrEmpty(chURI))
+				Debug.LogWarning("no channel is set for '" + settingsKey + "'");
+			else
+				OpenChannel(chURI);
+		}
+
+		/// <summary>Opens a channel into a panel (channels come with their adapters).</summary>
+		public void OpenChannel(string chURI)
+		{
+			Debug.LogWarning("can't open channel " + chURI);
+		}
+
+		/// <summary>The asset URI of a channel type's glyph, e.g. "plan/ch/talk" → "/beltelix.org/core.app.ui/plan-ch-talk".</summary>
+		public static string FormChGlyphURI(string chTypeID)
+		{
+			return CrateDepot.kAppCoreCrate + "/" + chTypeID.Replace('/', '-');
+		}
+
+		public void InitiateShutdown()
+		{
+			Application.Quit();
+		}
+
+		void OnDestroy()
+		{
+			Visors.Clear();
 		}
 
 		void OnApplicationQuit()

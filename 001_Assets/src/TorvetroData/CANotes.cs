@@ -9,9 +9,7 @@ using TMPro;
 
 using DrabeTo;
 using DrabeTo.Repo;
-using DrabeTo.Ledger;
 using Plan.Cmdr;
-using Plan.Banks;
 
 namespace Plan
 {

@@ -8,9 +8,7 @@ using SimpleFileBrowser;
 
 using DrabeTo;
 using DrabeTo.Repo;
-using DrabeTo.Ledger;
 using Plan.Cmdr;
-using Plan.Banks;
 using SLS.Widgets.Table;
 
 

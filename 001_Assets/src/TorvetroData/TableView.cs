@@ -7,7 +7,6 @@ using TMPro;
 
 using SLS.Widgets.Table;
 using DrabeTo.Repo;
-using DrabeTo.Ledger;
 using Plan.Cmdr;
 
 

@@ -6,11 +6,9 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Plan;
 using Plan.Cmdr;
-using Plan.Banks;
 using Plan.Common;
 using DrabeTo;
 using DrabeTo.Crates;
-using DrabeTo.Ledger;
 using DrabeTo.Repo;
 
 

@@ -5,6 +5,7 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] Sprite m_Sprite;
 		public Sprite sprite { get => m_Sprite; set { m_Sprite = value; SetAllDirty(); } }
+		public void SetNativeSize() { if (m_Sprite != null) rectTransform.sizeDelta = m_Sprite.rect.size; }
 	}
 
 	public class RawImage : Graphic

@@ -51,7 +51,8 @@ public enum SurfaceLayers : byte
 /// Status shown on a tab.
 /// </summary>
 public enum TabStatus
- {	Disabled,
+ {	None,
+	Disabled,
 	Fault,
 	Warning,
 	StartingUp,

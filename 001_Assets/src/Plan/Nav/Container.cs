@@ -134,7 +134,7 @@ public class Container : MonoBehaviour, IInputTarget
 		_navTracker.OnContainerRealloc(spaceInfo);
 	}
 
-	public void ResetGrid(string gridType, float planeYRelPos)
+	public void ResetGrid(string gridType, float planeYRelPos = 0f)
 	{
 		if (_grid != null) {
 			GameObject.Destroy(_grid.gameObject);

@@ -78,6 +78,11 @@ namespace Plan
             return domain + '/' + chID;
         }
 		
+		public static void Assert(bool condition)
+		{
+			UnityEngine.Debug.Assert(condition);
+		}
+
 		// shorthand
 		public static long UtcNow()
 		{

@@ -177,7 +177,7 @@ public class CmdrItemAttrib
 								}
 			};
 
-			subMenuEventID	= CmdrEventID.SubMenu0 + _numSubMenus; _numSubMenus++;
+			subMenuEventID	= CmdrEventID.ItemInvoked + _numSubMenus; _numSubMenus++;
 
 			subMenu.IsMenu	= true;
 			if (regenHandler != null) {

@@ -180,7 +180,7 @@ namespace Plan.Cmdr
                     CmdrCtx ctx = _ctxStack[i];
                     ctx.Dimmer.Target = kDimHorizon + (1 - kDimHorizon) / (0.5f * i + 1);
                     ctx.Dimmer.TimeSmooth = kAnimationTime;
-                    ctx.Status = (i == 0) ? CmdrCtxStatus.Active : CmdrCtxStatus.Passive;
+                    ctx.Status = (i == 0) ? CmdrCtxStatus.ActiveForeground : CmdrCtxStatus.ActiveBackground;
                 }
                 _stackOrderChanged = false;
             }

@@ -20,6 +20,11 @@ namespace DrabeTo
         }
     }
 
+    public static class PlanMath
+    {
+        public const float k2PI = 2f * Mathf.PI;
+    }
+
     public static class ColorEx
     {
         public static Color FromByteValues(byte r, byte g, byte b, byte a) => new Color(r / 255f, g / 255f, b / 255f, a / 255f);

@@ -185,8 +185,8 @@ public class NavTracker : MonoBehaviour, ICamControlDelegate
 
 		if(_layers[0] == 0) {
 			_layers[(byte)SurfaceLayers.Nav ] = LayerMask.GetMask("NavSurfaces");
-			_layers[(byte)SurfaceLayers.Sep ] = LayerMask.GetMask("AuxSurfaces");
-			_layers[(byte)SurfaceLayers.All ] = _layers[(byte)SurfaceLayers.Nav] | _layers[(byte)SurfaceLayers.Sep];
+			_layers[(byte)SurfaceLayers.Aux ] = LayerMask.GetMask("AuxSurfaces");
+			_layers[(byte)SurfaceLayers.All ] = _layers[(byte)SurfaceLayers.Nav] | _layers[(byte)SurfaceLayers.Aux];
 		}
 	}
 

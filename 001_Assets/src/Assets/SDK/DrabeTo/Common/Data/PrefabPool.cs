@@ -79,14 +79,14 @@ namespace DrabeTo
 		protected virtual void OnReclaim() { }
 		
 		// Acquire an active copy of this poolable.
-		public T Acquire<T>(Transform dstParent, bool activate=false) where T : Poolable
+		public T Acquire<T>(Transform dstParent, bool activate=false, bool keepWorldPos=false) where T : Poolable
 		{
 			Pool myPool = GetPoolAsPrefab();
 			if ( myPool.AvailableItems.Count == 0 )
 				myPool.GrowPool(4);
 			
 			var result = myPool.AvailableItems.Pop();
-			result.transform.SetParent(dstParent, false);
+			result.transform.SetParent(dstParent, keepWorldPos);
 			result.OnAcquire();
 			if ( activate )
 				result.gameObject.SetActive(true);

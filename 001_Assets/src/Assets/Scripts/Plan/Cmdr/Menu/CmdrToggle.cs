@@ -9,7 +9,7 @@ namespace Plan.Cmdr
   {
     public System.Action<bool> OnToggled;
 
-    public static CmdrToggle AddToMenu(CmdrItem menu, string title, string storeKey, IStore store)
+    public static CmdrToggle AddToMenu(CmdrItem menu, string title, string storeKey, IStore store = null)
     {
       var ctrl = new CmdrToggle() {
         StoreKey = storeKey,

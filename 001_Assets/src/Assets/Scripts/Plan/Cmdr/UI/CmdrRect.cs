@@ -95,7 +95,7 @@ namespace Plan.Cmdr
       if (_moveMode == 0)
         return;
 
-      Vector2 touchDiff = ParentVisor.ScreenToLocalPoint(evt.position, _dragParent) - _touchStartPos;
+      Vector2 touchDiff = (Vector2)ParentVisor.ScreenToLocalPoint(evt.position, _dragParent) - _touchStartPos;
       Vector2 sizeDelta = _startSz;
       Vector2 posDelta = _startPos;
 

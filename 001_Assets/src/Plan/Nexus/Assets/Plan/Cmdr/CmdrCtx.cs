@@ -366,7 +366,7 @@ namespace Plan.Cmdr
     }
 
 
-    public void PushMenu( CmdrItem oncomingMenu, CmdrFlags flags )
+    public void PushMenu( CmdrItem oncomingMenu, CmdrFlags flags = 0 )
     {
       if ( (flags & CmdrFlags.ReplaceState) != 0 )
       {

@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using DrabeTo;
-using DrabeTo.Console;
 using DrabeTo.Crates;
-using DrabeTo.Ex;
 using DrabeTo.Gizmo;
 using DrabeTo.Repo;
 using UnityEngine;
@@ -564,11 +562,11 @@ namespace Plan
           editMenu.AddMenu( "Reposition", "node/reposition", ( ref CmdrEvent setupGizmoEvt ) => 
           {
             var repoMenu = setupGizmoEvt.Item;
-            repoMenu.BindHandler( CmdrEventID.OnCtxEnter, ( ref CmdrEvent enterEvt ) =>
+            repoMenu.BindHandler( CmdrEventID.WillResumeMenu, ( ref CmdrEvent enterEvt ) =>
             {
               enableTRSGizmo(GizmoFlags.Default);
             }, 0 );
-            repoMenu.BindHandler( CmdrEventID.OnCtxExit, ( ref CmdrEvent enterEvt ) =>
+            repoMenu.BindHandler( CmdrEventID.WillPopMenu, ( ref CmdrEvent enterEvt ) =>
             {
               enableTRSGizmo(GizmoFlags.None, true);
             }, 0 );
