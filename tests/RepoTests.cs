@@ -12,16 +12,8 @@ namespace Tests
 	/// <summary>Part 2: the repo client (RepoSession, NodeStore, AttribStore) against the stand-in repo server.</summary>
 	public sealed class RepoTests : IDisposable
 	{
-		const string kAttribsPath = "__index__/plan/ch/attribs/";	// ChRoot.kChAttribsPath
 		readonly TestPlayer _player = new TestPlayer();
 		readonly RepoServer _server = new RepoServer(0).Start();
-
-		/// <summary>Stands where ChRoot will stand once it joins the build: an AttribStore that parents the channel's nodes.</summary>
-		sealed class Ch : AttribStore, INodeParent
-		{
-			public RepoSession RepoSess { get; set; }
-			public NodeURI NodeURI { get; set; }
-		}
 
 		/// <summary>Writes down what a NodeStore tells its protocol.</summary>
 		sealed class Recorder : INodeProtocol
@@ -47,17 +39,27 @@ namespace Tests
 			return sess;
 		}
 
-		/// <summary>Makes a channel with the request ChRoot.CreateChannelGenesisReq forms; returns its URI.</summary>
+		/// <summary>Makes a channel as ChRoot.CreateChannelGenesisReq asks for one; returns its URI.</summary>
 		string genesis(RepoSession sess, string name)
 		{
-			var req = new ChReq { ChURI = "plan-systems.org", TxOp = new TxOp { ChannelGenesis = true } };
-			req.TxOp.Entries.Add(new Node { Keypath = "__index__", TypeID = "plan/ch/notes", Attachment = ByteString.CopyFrom(Guid.NewGuid().ToByteArray()) });
-			req.TxOp.Entries.Add(new Node { Keypath = kAttribsPath + "name", Str = name });
+			var req = ChRoot.CreateChannelGenesisReq(new ChInfo { Domain = "plan-systems.org", ChTypeID = "plan/ch/notes", Name = name });
 			Node done = null;
 			sess.IssueReq(req, msg => { if (msg.IsCompletionMsg) done = msg; });
 			_player.RunUntil(() => done != null);
 			Assert.Null(done.Err);
 			return "plan-systems.org/" + done.Str;
+		}
+
+		/// <summary>Opens a channel as ChRoot.Reset does: its index entry read.</summary>
+		ChRoot open(RepoSession sess, string chURI)
+		{
+			var root = new ChRoot();
+			ReqErr error = null;
+			bool loaded = false;
+			root.Reset(sess, chURI, (r, err) => { error = err; loaded = true; });
+			_player.RunUntil(() => loaded);
+			Assert.Null(error);
+			return root;
 		}
 
 		void put(RepoSession sess, string chURI, Node node)
@@ -106,7 +108,7 @@ namespace Tests
 
 			var rec = new Recorder();
 			var store = new NodeStore(rec);
-			store.StartSync(new Ch { RepoSess = sess, NodeURI = new NodeURI(chURI) }, "notes");
+			store.StartSync(open(sess, chURI), "notes");
 			_player.RunUntil(() => rec.Log.Count == 2);
 
 			put(other, chURI, new Node { Keypath = "talk0/x", Text = "elsewhere" });
@@ -133,24 +135,20 @@ namespace Tests
 			RepoSession sess = connect(), other = connect();
 			string chURI = genesis(sess, "Plans");
 
-			Node index = null;		// as ChRoot.Reset reads it
-			sess.GetEntry(chURI, "__index__", (node, err) => index = node);
-			_player.RunUntil(() => index != null);
-			Assert.Equal("plan/ch/notes", index.TypeID);
-
-			var ch = new Ch { RepoSess = sess, NodeURI = new NodeURI(chURI) };
+			ChRoot ch = open(sess, chURI);
+			Assert.Equal("plan/ch/notes", ch.IndexNode.TypeID);
 			var changes = new List<string>();
 			ch.AttribChangedDelegate = (key, value) => changes.Add(key + "=" + value);
-			ch.StartSync(ch, kAttribsPath);
+			ch.StartSync();
 			_player.RunUntil(() => changes.Count == 1);
-			Assert.Equal("Plans", ch.GetStr("name"));
+			Assert.Equal("Plans", ch.GetStr(ChRoot.kChAttrib_Name));
 
-			ch.PutStr("glyph", "sys/glyph");
+			ch.PutStr(ChRoot.kChAttrib_Glyph, "sys/glyph");
 			_player.RunUntil(() => changes.Count == 2);
 			Assert.Equal("glyph=sys/glyph", changes[1]);
 
-			var viewer = new Ch { RepoSess = other, NodeURI = new NodeURI(chURI) };
-			viewer.StartSync(viewer, kAttribsPath);
+			ChRoot viewer = open(other, chURI);
+			viewer.StartSync();
 			_player.RunUntil(() => viewer.GetStr("glyph") != null);
 			Assert.Equal("sys/glyph", viewer.GetStr("glyph"));
 			Assert.Equal("Plans", viewer.GetStr("name"));
@@ -173,7 +171,7 @@ namespace Tests
 			var sess = connect();
 			string chURI = genesis(sess, "x");
 			var rec = new Recorder();
-			new NodeStore(rec).StartSync(new Ch { RepoSess = sess, NodeURI = new NodeURI(chURI) }, "notes");
+			new NodeStore(rec).StartSync(open(sess, chURI), "notes");
 			_player.RunUntil(() => rec.Log.Count == 1);
 
 			_server.Stop();
