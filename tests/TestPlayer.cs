@@ -20,6 +20,7 @@ namespace Tests
 			Directory.CreateDirectory(DataDir);
 			Player.DataDir = DataDir;
 			DrabeTo.App.Instance = null;
+			DrabeTo.Crates.CrateDepot.Instance = null;
 		}
 
 		public GameObject Load(string view = "Main")

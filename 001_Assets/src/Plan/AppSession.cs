@@ -32,6 +32,7 @@ namespace Plan
 			CARegistry.RegisterAdapters();
 			DownloadMgr.Startup();
 			await App.Startup(new AppParams { AppDomainName = kAppDomainName });
+			await CrateDepot.Startup();
 			var repoSess = new RepoSession { GrpcHostAddr = App.Settings.GetStr("repo/grpc-host") };
 			await repoSess.AutoConnect();
 			RepoSess = repoSess;
@@ -114,6 +115,7 @@ namespace Plan
 		void OnApplicationQuit()
 		{
 			Runtime.Instance.Shutdown();	// App flushes its settings as its timer is removed
+			CrateDepot.Instance?.Shutdown();
 			DownloadMgr.Shutdown();
 			RepoSess?.ShutdownAsync();
 		}
