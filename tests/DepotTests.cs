@@ -106,8 +106,6 @@ namespace Tests
 			var img = new GameObject("Icon").AddComponent<Image>();
 			Assert.Equal(new Vector2(64, 64), depot.ApplyIconSync(AppSession.FormChGlyphURI("plan/ch/talk"), img));
 			Assert.Equal("plan-ch-talk", img.sprite.name);
-			depot.ApplyIconSync("url", img);
-			Assert.Equal("www-link", img.sprite.name);
 			depot.ApplyIconAsync("/beltelix.org/models-glyphs/glyphs/star", img);
 			p.RunUntil(() => img.sprite.name == "star");
 

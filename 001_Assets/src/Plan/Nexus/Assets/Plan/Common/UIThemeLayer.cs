@@ -22,8 +22,8 @@ namespace Plan.Common
 
     public static readonly Dictionary<string, string> ThemeHack = new Dictionary<string, string>
     {
-      {"www/url", "/beltelix.org/core.app.ui/www-link"},
-      {"url", "/beltelix.org/core.app.ui/www-link"}
+      {"www/url", "/vendor.example/core.app.ui/www-link"},
+      {"url", "/vendor.example/core.app.ui/www-link"}
     };
 
 
