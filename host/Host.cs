@@ -62,7 +62,7 @@ static class Host
 				PointerInput.Click(find(words[1]));
 				break;
 			case "drag":
-				PointerInput.Drag(find(words[1]), num(words[2]), num(words[3]));
+				PointerInput.Drag(find(words[1]), num(words[2]), num(words[3]), frame: () => run(1));
 				break;
 			case "scroll":
 				PointerInput.Scroll(find(words[1]), num(words[2]));
@@ -71,11 +71,13 @@ static class Host
 				Keyboard.Type(find(words[1]), string.Join(' ', words.Skip(2)));
 				break;
 			case "key":
-				Input.PressKey(Enum.Parse<KeyCode>(words[1], true));
+				var key = Enum.Parse<KeyCode>(words[1], true);
+				if (words.Length > 2) Input.SetKey(key, words[2] == "down");
+				else Input.PressKey(key);
 				break;
 			case "mouse":
 				bool? pressed = words.Length > 3 ? words[3] == "down" : null;
-				Input.SetMouse(new Vector2(num(words[1]), num(words[2])), pressed);
+				PointerInput.Mouse(new Vector2(num(words[1]), num(words[2])), pressed);
 				break;
 			case "screen":
 				if (words.Length > 1) print(find(words[1]), 0);

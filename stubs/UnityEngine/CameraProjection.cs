@@ -3,8 +3,8 @@ namespace UnityEngine
 {
 	public partial class Camera
 	{
-		public int pixelWidth => Screen.width;
-		public int pixelHeight => Screen.height;
+		public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+		public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
 		public float aspect => pixelWidth / (float)pixelHeight;
 
 		// camera space looks down -z (OpenGL convention); the transform's scale is not part of the view

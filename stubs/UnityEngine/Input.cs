@@ -65,6 +65,8 @@ namespace UnityEngine
 
 		/// <summary>Host: press a key for one frame.</summary>
 		public static void PressKey(KeyCode key) { press(key); _releaseAtEnd.Add(key); }
+		/// <summary>Host: hold a key down (true) or let it go (false).</summary>
+		public static void SetKey(KeyCode key, bool down) { if (down) press(key); else release(key); }
 		/// <summary>Host: move the mouse; button 0 pressed (true), released (false) or left as it is (null).</summary>
 		public static void SetMouse(Vector2 position, bool? pressed = null)
 		{

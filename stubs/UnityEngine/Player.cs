@@ -215,15 +215,16 @@ namespace UnityEngine
 		{
 			foreach (var root in Roots.ToArray()) sendRectChanges(root);
 		}
-		static void sendRectChanges(GameObject go)
+		// sent as a rect's size changes (RectTransform calls this at once) and swept each frame; disabled components get it too
+		internal static void sendRectChanges(GameObject go)
 		{
 			if (!go.activeInHierarchy) return;
 			if (go.transform is RectTransform rt) {
 				var r = rt.rect;
-				if (r != rt._lastSentRect) {
+				if (r != rt._lastSentRect && go.components.TrueForAll(c => !(c is MonoBehaviour m) || m._awoken)) {
 					rt._lastSentRect = r;
 					foreach (var c in go.components.ToArray())
-						if (c is MonoBehaviour mb && mb.isActiveAndEnabled) Invoke(mb, "OnRectTransformDimensionsChange");
+						if (c is MonoBehaviour mb && !mb._destroyed) Invoke(mb, "OnRectTransformDimensionsChange");
 				}
 			}
 			foreach (var child in go.transform._children.ToArray()) sendRectChanges(child.gameObject);

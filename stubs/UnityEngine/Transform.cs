@@ -165,6 +165,7 @@ namespace UnityEngine
 		Vector2 _anchorMin = new Vector2(0.5f, 0.5f), _anchorMax = new Vector2(0.5f, 0.5f), _pivot = new Vector2(0.5f, 0.5f);
 		Vector2 _sizeDelta = new Vector2(100, 100), _anchoredPosition;
 		internal Rect _lastSentRect;
+		internal override void changed() { base.changed(); if (_gameObject != null && gameObject.inScene) Player.sendRectChanges(gameObject); }
 
 		public Vector2 anchorMin { get => _anchorMin; set { _anchorMin = value; changed(); } }
 		public Vector2 anchorMax { get => _anchorMax; set { _anchorMax = value; changed(); } }

@@ -159,8 +159,8 @@ namespace UnityEngine.EventSystems
 		public bool IsPointerOverGameObject(int pointerId = -1) => PointerInput.Over != null;
 	}
 
-	/// <summary>The pointer input the host sends (in place of Unity's input module and raycasters).</summary>
-	public static class PointerInput
+	/// <summary>The pointer input the host sends (in place of Unity's input module and raycasters); it moves Input's mouse too.</summary>
+	public static partial class PointerInput
 	{
 		internal static GameObject Over;
 		static Vector2 centre(GameObject go)
@@ -172,9 +172,10 @@ namespace UnityEngine.EventSystems
 			}
 			return Input.mousePosition;
 		}
-		static PointerEventData press(GameObject target)
+		static PointerEventData press(GameObject target, Vector2? at = null)
 		{
-			var pos = centre(target);
+			var pos = at ?? centre(target);
+			Input.SetMouse(pos, true);
 			var data = new PointerEventData(EventSystem.current) {
 				position = pos, pressPosition = pos, eligibleForClick = true, clickCount = 1, clickTime = Time.unscaledTime,
 				pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = pos },
@@ -190,6 +191,7 @@ namespace UnityEngine.EventSystems
 		}
 		static void release(GameObject target, PointerEventData data, bool click)
 		{
+			Input.SetMouse(data.position, false);
 			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
 			var clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
 			if (click && data.pointerPress == clickHandler && data.eligibleForClick) ExecuteEvents.Execute(clickHandler, data, ExecuteEvents.pointerClickHandler);
@@ -201,23 +203,31 @@ namespace UnityEngine.EventSystems
 		/// <summary>Press and release on the object: down, up, click.</summary>
 		public static void Click(GameObject target) => release(target, press(target), true);
 
-		/// <summary>Press on the object, drag by (dx, dy) pixels in steps, release.</summary>
-		public static void Drag(GameObject target, float dx, float dy, int steps = 4)
+		/// <summary>Press on the object, drag by (dx, dy) pixels in steps, release; frame (if given) runs a frame after the press and each step.</summary>
+		public static void Drag(GameObject target, float dx, float dy, int steps = 4, Action frame = null)
 		{
 			var data = press(target);
+			frame?.Invoke();
 			var step = new Vector2(dx, dy) / steps;
 			for (int i = 0; i < steps; i++) {
-				data.delta = step;
-				data.position += step;
-				if (data.pointerDrag == null) continue;
-				if (!data.dragging) {
-					data.dragging = true;
-					data.eligibleForClick = false;
-					ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
-				}
-				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+				moveTo(data, data.position + step);
+				frame?.Invoke();
 			}
 			release(target, data, false);
+		}
+
+		static void moveTo(PointerEventData data, Vector2 pos)
+		{
+			data.delta = pos - data.position;
+			data.position = pos;
+			Input.SetMouse(pos);
+			if (data.pointerDrag == null || data.delta == Vector2.zero) return;
+			if (!data.dragging) {
+				data.dragging = true;
+				data.eligibleForClick = false;
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+			}
+			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
 		}
 
 		/// <summary>A scroll of dy over the object.</summary>
@@ -225,6 +235,8 @@ namespace UnityEngine.EventSystems
 		{
 			var pos = centre(target);
 			var data = new PointerEventData(EventSystem.current) { position = pos, scrollDelta = new Vector2(0, dy) };
+			Input.SetMouse(pos);
+			Input.SetScroll(dy);
 			ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.scrollHandler);
 		}
 	}

@@ -324,7 +324,7 @@ public class Container : MonoBehaviour, IInputTarget
         // Resize container render target to match
         var sizeV2      = viewport.ScreenRect.size;
         int targetWidth = Mathf.RoundToInt(sizeV2.x);
-        int targetHeight= Mathf.RoundToInt(sizeV2.x);
+        int targetHeight= Mathf.RoundToInt(sizeV2.y);
         if (targetWidth != _renderTexDesc.width || targetHeight != _renderTexDesc.height) {
 			_renderTexDesc = new RenderTextureDescriptor(Mathf.RoundToInt(sizeV2.x), Mathf.RoundToInt(sizeV2.y), RenderTextureFormat.ARGB32);
 			if (Status != ContainerStatus.RenderToTex) {
