@@ -43,7 +43,18 @@ static class Host
 		}
 	}
 
-	static GameObject find(string path) => Player.FindPath(path) ?? throw new ArgumentException("nothing at " + path);
+	// PATH: names from a root, '/'-separated; "Name#2" is the second of the objects so named there.
+	static GameObject find(string path)
+	{
+		GameObject go = null;
+		foreach (var part in path.Trim('/').Split('/')) {
+			var name = part.Split('#');
+			var among = go == null ? Player.SceneRoots : Enumerable.Range(0, go.transform.childCount).Select(i => go.transform.GetChild(i).gameObject);
+			go = among.Where(g => g.name == name[0]).Skip(name.Length > 1 ? int.Parse(name[1]) - 1 : 0).FirstOrDefault()
+				?? throw new ArgumentException("nothing at " + path);
+		}
+		return go;
+	}
 	static float num(string s) => float.Parse(s, kInv);
 
 	static bool command(string line)

@@ -175,8 +175,8 @@ namespace Tests
 			_player.RunUntil(() => rec.Log.Count == 1);
 
 			_server.Stop();
-			_player.RunUntil(() => rec.Log.Count == 2);
-			Assert.Equal("Disconnected Disconnected", rec.Log[1]);
+			_player.RunUntil(() => rec.Log.Count == 3);
+			Assert.Equal(new[] { "Disconnected Disconnected", "NodeClosing Disconnected" }, rec.Log.GetRange(1, 2));
 
 			ReqErr error = null;
 			sess.PutEntry(new Node { Keypath = "notes/a" }, chURI, err => error = err);

@@ -1,4 +1,4 @@
-// Stands in for the repo server: channels of keypath entries held in memory, served over RepoGrpc (Grpc.Core) on 127.0.0.1.
+// Stands in for the repo server: channels of keypath entries held in memory (from a store file, if one is given), served over RepoGrpc (Grpc.Core) on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,6 +64,20 @@ namespace RepoStub
 			return this;
 		}
 
+		/// <summary>Loads channels and their entries from a store file: {"domain/chID": [entry, ...], ...}, each entry a Node in
+		/// protobuf JSON (e.g. {"Keypath": "__index__", "TypeID": "plan/ch/space"}).</summary>
+		public RepoServer Load(string storeFile)
+		{
+			using var doc = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(storeFile));
+			foreach (var ch in doc.RootElement.EnumerateObject()) {
+				var txOp = new TxOp();
+				foreach (var entry in ch.Value.EnumerateArray())
+					txOp.Entries.Add(Node.Parser.ParseJson(entry.GetRawText()));
+				lock (_lock) commit(ch.Name, _chs[ch.Name] = new SortedDictionary<string, Node>(StringComparer.Ordinal), txOp);
+			}
+			return this;
+		}
+
 		public void Stop()
 		{
 			_server?.KillAsync().Wait();
@@ -72,7 +86,10 @@ namespace RepoStub
 
 		static int Main(string[] args)
 		{
-			var server = new RepoServer(args.Length > 0 ? int.Parse(args[0]) : 5192).Start();
+			var server = new RepoServer(args.Length > 0 ? int.Parse(args[0]) : 5192);
+			if (args.Length > 1)
+				server.Load(args[1]);
+			server.Start();
 			Console.WriteLine("repo server listening on 127.0.0.1:" + server.Port + " (Ctrl-C stops it)");
 			var stop = new ManualResetEventSlim();
 			Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };

@@ -1,4 +1,5 @@
-// Stand-in for the SLS Widgets Table store asset: a table of rows (Datum) and columns (text or input). Nothing is drawn.
+// Stand-in for the SLS Widgets Table store asset: a table of rows (Datum) and columns (text or input). Nothing is drawn;
+// `text` tells what a person would read in it.
 // One cell is selected (Initialize selects the first input cell; MoveSelectionRight moves on, row by row); typing into the
 // table's object (`type PATH TEXT`) edits the selected input cell and calls its column's change callback.
 using System;
@@ -85,6 +86,21 @@ namespace SLS.Widgets.Table
 		}
 
 		public void Initialize(Action<Datum, Column> onSelected) => _onSelected = onSelected;
+
+		/// <summary>What is seen: the filled input cells by column header and row label (e.g. "A1=x"), then the selected cell.</summary>
+		public string text
+		{
+			get {
+				var sb = new System.Text.StringBuilder();
+				if (!_rendering) return "";
+				foreach (var d in data)
+					foreach (var c in columns)
+						if (c.isInput && !string.IsNullOrEmpty(d.elements[c.idx].value)) sb.Append(cellName(d, c)).Append('=').Append(d.elements[c.idx].value).Append("  ");
+				if (lastSelectedDatum != null && _selectedColumn != null) sb.Append("selected ").Append(cellName(lastSelectedDatum, _selectedColumn));
+				return sb.ToString();
+			}
+		}
+		static string cellName(Datum d, Column c) => c.header + d.elements[0].value;
 
 		/// <summary>Starts showing the rows; the first input cell is selected.</summary>
 		public void StartRenderEngine()

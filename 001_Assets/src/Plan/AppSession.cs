@@ -90,10 +90,31 @@ namespace Plan
 				OpenChannel(chURI);
 		}
 
-		/// <summary>Opens a channel into a panel (channels come with their adapters).</summary>
+		/// <summary>
+		/// Opens a channel into a panel: its index entry is read, then the adapter for its type is put in a new panel of
+		/// the first visor, bound to the channel, and started (a frame later, once its views have started).
+		/// </summary>
 		public void OpenChannel(string chURI)
 		{
-			Debug.LogWarning("can't open channel " + chURI);
+			if (RepoSess == null) {
+				Debug.LogWarning("can't open channel " + chURI + ": not connected");
+				return;
+			}
+			new ChRoot().Reset(RepoSess, chURI, (chRoot, err) => {
+				string chTypeID = chRoot.IndexNode?.TypeID;
+				ChAdapterInfo info = err == null ? CARegistry.GetAdapterForChTypeID(chTypeID) : null;
+				if (info == null) {
+					Debug.LogWarning("can't open channel " + chURI + ": " + (err != null ? err.Code + " " + err.Msg : "no adapter for type '" + chTypeID + "'"));
+					return;
+				}
+				Visors[0].AddPanel(panel => {
+					ChAdapter ca = info.InstantiateCA(null);
+					ca.BindToChRoot(chRoot);
+					panel.Content = ca;
+					panel.Tab.Text = ca.ChannelName;
+					Runtime.EnqueueAction(ca.OnChannelStart);
+				});
+			});
 		}
 
 		/// <summary>The asset URI of a channel type's glyph, e.g. "plan/ch/talk" → "/beltelix.org/core.app.ui/plan-ch-talk".</summary>

@@ -17,7 +17,6 @@ namespace SpaceTestScene
         {
             ChAdapterInfo info = AppSession.CARegistry.GetAdapterForChTypeID("plan/ch/space");
             var space = (CASpace)info.InstantiateCA(null);
-            space.ChAdapterInfo = info;   // InstantiateCA leaves it unset
             _Panel.Tab = _Tab;
             _Panel.Content = space;
             space.Container.Realloc(new CordSpaceInfo { MinY = -1000, MaxY = +5000 });   // as CASpace.OnChannelStart

@@ -135,6 +135,8 @@ namespace DrabeTo.Repo
                     EventID = NodeEventID.Disconnected,
                     ReqErr = reqErr,
                 });
+                if (reqErr != null)     // the repo ended the sync: its owner closes it
+                    NodeProtocol.OnNodeEvent(new NodeEvent() { EventID = NodeEventID.NodeClosing, ReqErr = reqErr });
             }
         }
 

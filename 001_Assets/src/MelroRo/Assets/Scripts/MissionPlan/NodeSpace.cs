@@ -95,7 +95,7 @@ public class NodeSpace : MonoBehaviour, DrabeTo.Repo.INodeProtocol
 	    Util.Assert(node.Op == NodeOp.DidChange);
 	    _nodes.TryGetValue(node.Keypath, out spNode);
 	    if(spNode == null) {
-	        spNode = _spNodePrefab.Acquire<SpaceNode>(_activeNodes, keepWorldPos:true);
+	        spNode = _spNodePrefab.Acquire<SpaceNode>(_activeNodes, activate:true, keepWorldPos:true);
 	        _nodes[node.Keypath] = spNode;
 	    }
 	    spNode.ResetWithNode(this, node);

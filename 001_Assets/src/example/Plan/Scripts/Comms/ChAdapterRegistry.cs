@@ -63,6 +63,8 @@ public class ChAdapterHelper <T> where T : ChAdapter {
 				return UnityEngine.Object.Instantiate<T> (_prefab, parent, false); 
 			}
 		};
+		var instantiate = chAdapter.InstantiateCA;		// the instance's ChAdapterInfo is this one
+		chAdapter.InstantiateCA = (parent) => { var ca = instantiate(parent); ca.ChAdapterInfo = chAdapter; return ca; };
 
 		return chAdapter;
 	}

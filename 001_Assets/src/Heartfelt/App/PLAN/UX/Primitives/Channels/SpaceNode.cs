@@ -717,7 +717,7 @@ namespace Plan
                     CommitRev(( rev ) => 
                     {
                       rev.TypeID = Node.FormLinkTypeID(chTypeID);
-                      rev.Str = chID;
+                      rev.Str = parentRoot.NodeURI.DomainName + "/" + chID;
                     });
                   }
 
