@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -48,7 +49,7 @@ static class Host
 
 	static bool command(string line)
 	{
-		var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		var words = Regex.Matches(line, "\"([^\"]*)\"|\\S+").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
 		switch (words[0]) {
 			case "quit":
 				return false;
@@ -113,8 +114,20 @@ static class Host
 		if (get("isOn") is bool on) sb.Append(on ? " [x]" : " [ ]");
 		if (type.Name.Contains("Slider") && get("value") is float value) sb.Append(" value=").Append(value.ToString("0.###", kInv));
 		if (get("sprite") is UnityEngine.Object sprite && sprite) sb.Append(" sprite=").Append(sprite.name);
+		if (c is IDragHandler && c.transform is RectTransform rt) {
+			var corners = new Vector3[4];
+			rt.GetWorldCorners(corners);
+			var canvas = c.GetComponentsInParent<Canvas>().LastOrDefault();
+			var cam = canvas != null && canvas.renderMode == RenderMode.ScreenSpaceCamera ? canvas.worldCamera : null;
+			Vector2 min = RectTransformUtility.WorldToScreenPoint(cam, corners[0]), max = RectTransformUtility.WorldToScreenPoint(cam, corners[2]);
+			sb.Append(string.Format(kInv, " rect=({0:0},{1:0} {2:0}x{3:0})", min.x, min.y, max.x - min.x, max.y - min.y));
+		}
+		if (c is IScrollHandler && c.transform.childCount > 0 && c.transform.GetChild(0) is RectTransform content)
+			sb.Append(string.Format(kInv, " scroll=({0:0},{1:0})", content.anchoredPosition.x, content.anchoredPosition.y));
 		foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-			if (f.GetValue(c) is Linefy.Dots dots) {
+			if (f.GetValue(c) is Linefy.Polyline line && line.drawnFrame == Time.frameCount)
+				sb.Append(" line=").Append(fmt(line.GetPosition(0))).Append("..").Append(fmt(line.GetPosition(line.count - 1)));
+			else if (f.GetValue(c) is Linefy.Dots dots) {
 				sb.Append(" dots=").Append(dots.count);
 				for (int i = 0; i < Math.Min(3, dots.count); i++) sb.Append(' ').Append(fmt(dots[i].position));
 			}

@@ -1,5 +1,5 @@
 // Stand-in for the Linefy store asset: Polyline (a line through vertices, drawn together) and PolylineVertex.
-// The polyline keeps its vertices and looks; nothing is drawn.
+// The polyline keeps its vertices and looks; nothing is drawn (the frame of its last Draw is kept).
 using UnityEngine;
 
 namespace Linefy
@@ -44,7 +44,11 @@ namespace Linefy
 		public void SetPosition(int idx, Vector3 position) => _verts[check(idx)].position = position;
 		public void SetWidth(int idx, float width) => _verts[check(idx)].width = width;
 		public void Clear() => count = 0;
-		public void Draw(int layer) { }
+		public void Draw(int layer) => drawnFrame = Time.frameCount;
+
+		/// <summary>What is drawn (for the host's screen): the frame of the last Draw and the vertices' positions.</summary>
+		public int drawnFrame { get; private set; } = -1;
+		public Vector3 GetPosition(int idx) => _verts[check(idx)].position;
 
 		int check(int idx) => idx >= 0 && idx < _count ? idx : throw new System.IndexOutOfRangeException("polyline vertex " + idx + " of " + _count);
 	}

@@ -49,15 +49,25 @@ namespace UnityEngine
 			return go;
 		}
 
-		/// <summary>Finds an object by its path of names from a scene root, '/'-separated.</summary>
+		/// <summary>Finds an object by its path of names from a scene root, '/'-separated. A part names a child (an active
+		/// one first), or the i-th active child of that name ("Name[i]"), or else the active child showing that text.</summary>
 		public static GameObject FindPath(string path)
 		{
-			var parts = path.Trim('/').Split('/', 2);
-			foreach (var root in Roots.ToArray())
-				if (root.name == parts[0])
-					return parts.Length == 1 ? root : root.transform.Find(parts[1])?.gameObject;
-			return null;
+			var parts = path.Trim('/').Split('/');
+			var t = Roots.ToArray().FirstOrDefault(r => r.name == parts[0])?.transform;
+			for (int i = 1; i < parts.Length && t != null; i++) {
+				var kids = t._children.Where(c => c.gameObject._activeSelf).Concat(t._children.Where(c => !c.gameObject._activeSelf)).ToArray();
+				var m = System.Text.RegularExpressions.Regex.Match(parts[i], @"^(.*)\[(\d+)\]$");
+				t = kids.FirstOrDefault(c => c.name == parts[i]) ??
+					(m.Success ? kids.Where(c => c.gameObject._activeSelf && c.name == m.Groups[1].Value).ElementAtOrDefault(int.Parse(m.Groups[2].Value)) :
+					kids.FirstOrDefault(c => shows(c.gameObject, parts[i])));
+			}
+			return t?.gameObject;
 		}
+
+		static bool shows(GameObject go, string text) => go.activeInHierarchy &&
+			(go.components.Any(c => c is Behaviour b && b.enabled && c.GetType().GetProperty("text", BindingFlags.Instance | BindingFlags.Public)?.GetValue(c) as string == text) ||
+			go.transform._children.Any(c => shows(c.gameObject, text)));
 
 		public static IReadOnlyList<GameObject> SceneRoots => Roots.ToArray();
 
@@ -102,6 +112,7 @@ namespace UnityEngine
 			foreach (var root in Roots.ToArray()) DestroyNow(root);
 			Roots.Clear(); _live.Clear(); _toStart.Clear(); _coroutines.Clear(); _toDestroy.Clear();
 			SyncContext.Drain();
+			Resources.clear();
 			QuitRequested = false;
 			Time.reset();
 		}

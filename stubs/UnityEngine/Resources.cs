@@ -69,6 +69,9 @@ namespace UnityEngine
 
 		static object loadRef(string path, Type type) => Load(path, type);
 
+		/// <summary>Forgets the loaded assets (a fresh start loads them anew).</summary>
+		internal static void clear() { lock (_cache) _cache.Clear(); }
+
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{

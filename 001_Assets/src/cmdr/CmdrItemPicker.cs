@@ -82,6 +82,7 @@ public class CmdrItemPicker : CmdrItemControl
 
 			if ( (val == null && string.IsNullOrEmpty(tmp.ItemValue)) || tmp.ItemValue == val) {
 				Subtitle		= tmp.Title;			// initialzie base item with new Title & CellTypeID
+				ItemValue		= tmp.ItemValue;
 				break;
 			}
 		}

@@ -9,16 +9,19 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
-	/// <summary>A call set in a view: the method named on the target (a component, or each component of a GameObject).</summary>
+	/// <summary>A call set in a view: the method named on the target (a component, or each component of a GameObject),
+	/// given the event's argument or else the view's string argument.</summary>
 	[Serializable]
 	public class PersistentCall
 	{
 		public Object target;
 		public string method;
+		public string argument;
 
 		internal void Invoke(object arg)
 		{
 			if (!target || string.IsNullOrEmpty(method)) return;
+			arg ??= argument;
 			if (target is GameObject go) foreach (var c in go.GetComponents<Component>()) call(c, arg);
 			else call(target, arg);
 		}

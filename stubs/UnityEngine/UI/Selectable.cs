@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Selectable : UIBehaviour
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
 	{
 		[SerializeField] bool m_Interactable = true;
 		[SerializeField] Graphic m_TargetGraphic;
@@ -16,6 +16,8 @@ namespace UnityEngine.UI
 		public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
 		public virtual bool IsInteractable() => m_Interactable && CanvasGroup.allowsInteraction(gameObject);
 		public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
+		public virtual void OnPointerDown(PointerEventData eventData) { if (IsInteractable()) Select(); }
+		public virtual void OnPointerUp(PointerEventData eventData) { }
 		protected override void Awake() { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); }
 	}
 

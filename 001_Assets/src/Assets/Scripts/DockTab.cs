@@ -99,7 +99,7 @@ public class DockTab : Tab
 			_tabStatus					= status;
 			if (show)
 			{
-				var c					= StatusColors[(int)_tabStatus];
+				var c					= StatusColors[(int)_tabStatus - 1];	// the colours are for the values after None
 				StatusImg.color			= c;
 			}
 		}

@@ -41,7 +41,12 @@ namespace Plan
 
     public bool HandleActorEvent(ref ActorEvent evt)
     {
-      return false;
+      // an invoked actor that has no menu of its own gets a floating panel tethered to it
+      if (evt.EventID != ActorEventID.ActorInvoked || evt.Actor.CreateCtxThreshold > CmdrDispatch.kNegativeAffinity)
+        return false;
+
+      CreateNewVisorPanel(VisorPanelPrefab, evt.Actor);
+      return true;
     }
 
     public VisorPanel CreateNewVisorPanel(VisorPanel panelPrefab, IActor actor)

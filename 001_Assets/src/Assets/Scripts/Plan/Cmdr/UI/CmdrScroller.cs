@@ -434,7 +434,6 @@ namespace Plan.Cmdr
       }
 
       Vector2 delta = evt.scrollDelta;
-      delta.x = 0f;
       delta.y *= -1f;
       if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) {
         delta.y = delta.x;
