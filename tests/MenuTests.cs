@@ -34,7 +34,7 @@ namespace Tests
 		}
 		static GameObject find(string path) => Player.FindPath(path) ?? throw new Xunit.Sdk.XunitException("nothing at " + path);
 		static void click(TestPlayer p, string path) { PointerInput.Click(find(path)); p.Frames(60); }
-		static void drag(TestPlayer p, GameObject go, float dx, float dy) { PointerInput.Drag(go, dx, dy); p.Frames(60); }
+		static void drag(TestPlayer p, GameObject go, float dx, float dy) { PointerInput.Drag(go, dx, dy, frame: () => p.Frames(1)); p.Frames(60); }
 		static void item(TestPlayer p, string title, string ctx = "System") => click(p, level(ctx) + title + "/_cell-background_");
 		static void type(TestPlayer p, string path, string text) { Keyboard.Type(find(path), text); p.Frames(60); }
 		static string[] texts(string path) => find(path).GetComponentsInChildren<TMP_Text>().Select(t => t.text).Where(t => t.Length > 0).ToArray();
@@ -263,7 +263,7 @@ namespace Tests
 			var content = find(kStack + "System/Scroller/Content").GetComponent<RectTransform>();
 			PointerInput.Scroll(scroller.gameObject, -10);
 			p.Frames(60);
-			Assert.True(content.anchoredPosition.y > 1);
+			Assert.True(content.anchoredPosition.y > 1, content.anchoredPosition + " " + scroller.rect + " " + find(level()).GetComponent<MenuLevel>().ViewSz);
 		}
 
 		// A picker starts from the stored value (subtitle and value) and writes the newly chosen one.
