@@ -119,7 +119,7 @@ namespace Tests
 		{
 			using var p = open();
 			item(p, "Channels");
-			Assert.Equal(new[] { "Channels", "Home Channel", "(None)", "Shared Channel", "(None)" }, texts(level()));
+			Assert.Equal(new[] { "Channels", "Home Channel", "plan-systems.org/home-space", "Shared Channel", "(None)" }, texts(level()));
 			click(p, kStack + "System/Tab/Back");
 			item(p, "PLAN Website");
 			Assert.Equal("https://plan-systems.org", find(kPanel + "WebBrowser(Clone)/Url").GetComponent<TMP_InputField>().text);
@@ -152,7 +152,7 @@ namespace Tests
 		{
 			using var p = open();
 			App.Settings.PutStr("Home Space", "plan-systems.org/home1");
-			Assert.Contains("can't open channel plan-systems.org/home1", logged(() => click(p, kPanel + "SysPanel(Clone)/Home")));
+			Assert.Contains(logged(() => click(p, kPanel + "SysPanel(Clone)/Home")), m => m.StartsWith("can't open channel plan-systems.org/home1"));
 			Assert.Contains("no channel is set for 'Shared Space'", logged(() => click(p, kPanel + "SysPanel(Clone)/Shared")));
 			click(p, kPanel + "SysPanel(Clone)/Crates");
 			Assert.True(find(kPanel + "CrateMgr(Clone)").activeInHierarchy);
@@ -177,7 +177,7 @@ namespace Tests
 			Assert.Equal("https://example.org", url.text);
 			click(p, web + "Forward");
 			Assert.Equal("https://example.com/page", url.text);
-			Assert.Contains("can't open channel plan-systems.org/ch1", logged(() => type(p, web + "Url", "plan://plan-systems.org/ch1")));
+			Assert.Contains(logged(() => type(p, web + "Url", "plan://plan-systems.org/ch1")), m => m.StartsWith("can't open channel plan-systems.org/ch1"));
 		}
 
 		// J19: file dialogs: the crate manager's import opens a select dialog (a typed folder opens it, Cancel closes it);

@@ -32,7 +32,6 @@ namespace UnityEngine.Events
 					if (m.Name != method || m.IsGenericMethod) continue;
 					var ps = m.GetParameters();
 					if (ps.Length == 0) { m.Invoke(on, null); return; }
-					if (arg == null && ps.Length == 1 && ps[0].ParameterType == typeof(string)) arg = "";	// a call's string argument is "" unless set
 					if (ps.Length == 1 && (arg == null || ps[0].ParameterType.IsInstanceOfType(arg))) { m.Invoke(on, new[] { arg }); return; }
 				}
 		}
