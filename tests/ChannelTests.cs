@@ -180,6 +180,12 @@ namespace Tests
 			waitFor(() => texts(cells).Length == 2);
 			Assert.Equal("Second note", texts(cells)[0]);
 			Assert.Equal(new[] { "Second note" }, otherGets("home-notes", "notes").Select(n => n.Text));
+
+			open<CATalk>("home-talk", "Lobby");		// the notes panel hidden, the other client adds a note
+			otherPuts("home-notes", new Node { Keypath = "notes/theirs", TypeID = "plan/node/note", Text = "Their note" });
+			_p.Frames(30);
+			click(kTabs + "Notes");
+			Assert.Equal("Their note", texts(cells + "NoteCell(Clone)[1]")[0]);
 		}
 
 		// J36: a cell typed into the sheet is committed, Tab moves the selection right, and the other client's edit shows.

@@ -22,7 +22,7 @@ namespace Plan
         public NoteCell NewNote ()
         {
             var noteCellObject = Instantiate(_NoteCellPrefab, _ScrollRect.content, false);
-            return noteCellObject.GetComponentInChildren<NoteCell>();
+            return noteCellObject.GetComponentInChildren<NoteCell>(true);   // the panel may be hidden (inactive)
         }
         
         public NoteCell GetNoteByIndex (int idx)
