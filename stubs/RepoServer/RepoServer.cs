@@ -66,7 +66,9 @@ namespace RepoStub
 
 		public void Stop()
 		{
-			_server?.KillAsync().Wait();
+			var server = _server;
+			if (server != null)		// off the caller's thread: its synchronisation context may be the blocked frame loop's
+				Task.Run(() => server.KillAsync()).Wait();
 			_server = null;
 		}
 

@@ -109,6 +109,7 @@ namespace UnityEngine
 		/// <summary>Clears the scene and the loop's state (for a fresh start in tests).</summary>
 		public static void Reset()
 		{
+			attachThread();
 			foreach (var root in Roots.ToArray()) DestroyNow(root);
 			Roots.Clear(); _live.Clear(); _toStart.Clear(); _coroutines.Clear(); _toDestroy.Clear();
 			SyncContext.Drain();
