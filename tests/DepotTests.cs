@@ -17,7 +17,7 @@ namespace Tests
 	public class DepotTests
 	{
 		// Loads the main view and runs frames until AppSession's depot has the factory crates installed
-		static CrateDepot Start(TestPlayer p)
+		internal static CrateDepot Start(TestPlayer p)
 		{
 			p.Load("Main");
 			p.RunUntil(() => CrateDepot.Instance != null && CrateDepot.kFactoryCrateURIs.All(uri => CrateDepot.Instance.GetCrate(uri, out var c) && c.IsInstalled));
@@ -25,9 +25,9 @@ namespace Tests
 		}
 
 		// A crate file as a publisher makes it: its info, its manifest and one bundle holding the view "box"
-		static string MakeCrate(string dir, string crateURI)
+		internal static string MakeCrate(string dir, string crateURI, string crateName = "Things")
 		{
-			var info = new CrateInfo { CrateURI = crateURI, CrateName = "Things", BuildID = "2022.01" };
+			var info = new CrateInfo { CrateURI = crateURI, CrateName = crateName, PublisherName = "Test", BuildID = "2022.01" };
 			var manifest = new CrateManifest { Info = info, Bundles = { new BundleManifest { BundleTitle = "Things", BundleNameID = "things",
 				Assets = { new AssetEntry { AssetID = "box", Flags = (uint)AssetFlags.IsPlaceable } } } } };
 			var bundle = new MemoryStream();
@@ -45,7 +45,7 @@ namespace Tests
 
 		static T Wait<T>(TestPlayer p, Task<T> task) { p.RunUntil(() => task.IsCompleted); return task.Result; }
 
-		static Transform LoadPrefab(TestPlayer p, string assetURI, Action<AssetReq> onReq = null)
+		internal static Transform LoadPrefab(TestPlayer p, string assetURI, Action<AssetReq> onReq = null)
 		{
 			Transform prefab = null;
 			CrateDepot.Instance.LoadPrefab(assetURI, (t, req) => { prefab = t; onReq?.Invoke(req); });

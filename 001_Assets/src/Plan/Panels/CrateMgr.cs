@@ -31,6 +31,7 @@ public class CrateMgr : ContentRect
 		ParentPanel.Tab.VisorActor.ActorAssetID  = "sys/crate";
 		ParentPanel.Tab.VisorActor.GetRootMenu   = GetCrateMgrMenu;
 
+		repopulateScroller();
 		ReloadLatestSnapshot();
 	}
 

@@ -447,6 +447,7 @@ namespace DrabeTo
                                 _download.BytesDownloaded += nRead;
                                 _fileStream.Write(_respBuf, 0, nRead);
                             } else {
+                                _fileStream.Flush(); // the file is read as soon as Completed is seen
                                 _download.Status = DownloadStatus.Completed;
                             }
                             break;
