@@ -12,6 +12,7 @@ namespace Tests
 	public sealed class TestPlayer : IDisposable
 	{
 		public readonly string DataDir;
+		readonly SynchronizationContext _runnersContext = SynchronizationContext.Current;
 
 		public TestPlayer(string dataDir = null)
 		{
@@ -49,6 +50,7 @@ namespace Tests
 		public void Dispose()
 		{
 			Player.Quit();
+			SynchronizationContext.SetSynchronizationContext(_runnersContext);	// the test runner's awaits go on there, not into the frame loop
 			try { Directory.Delete(DataDir, true); } catch (Exception) { }
 		}
 	}

@@ -379,8 +379,7 @@ namespace DrabeTo
             // wait for exit which always sets _isFinished
             _isFinished.Wait();
 
-            release();
-            _download = null;
+            release(); // _download is kept: a read callback that finished the download inline may still be unwinding
         }
 
         void startDownload()
