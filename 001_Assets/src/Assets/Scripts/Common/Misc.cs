@@ -379,8 +379,7 @@ namespace DrabeTo
             // wait for exit which always sets _isFinished
             _isFinished.Wait();
 
-            release();
-            _download = null;
+            release(); // _download is kept: a read callback that finished the download inline may still be unwinding
         }
 
         void startDownload()
@@ -447,6 +446,7 @@ namespace DrabeTo
                                 _download.BytesDownloaded += nRead;
                                 _fileStream.Write(_respBuf, 0, nRead);
                             } else {
+                                _fileStream.Flush(); // the file is read as soon as Completed is seen
                                 _download.Status = DownloadStatus.Completed;
                             }
                             break;
