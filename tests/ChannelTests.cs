@@ -62,7 +62,7 @@ namespace Tests
 			return find(kPanel).GetComponentInChildren<T>();
 		}
 
-		/// <summary>What the other client reads under a keypath of a channel.</summary>
+		// the other client's reads (a subtree, an entry) and commits
 		List<Node> otherGets(string chURI, string keypath)
 		{
 			var got = new List<Node>();
@@ -97,7 +97,7 @@ namespace Tests
 			click(kPanel + "SysPanel(Clone)/Home");
 			waitFor(() => Player.FindPath(kTabs + "Home Space") != null);
 			var space = find(kPanel + "Space(Clone)").GetComponent<CASpace>();
-			Assert.Equal("Space", space.ChAdapterInfo.Name);
+			Assert.Equal("Space", space.ChAdapterInfo.Name);	// InstantiateCA sets it
 			Assert.Equal("plan-ch-space", find(kTabs + "Home Space/Icon").GetComponent<UnityEngine.UI.Image>().sprite.name);
 
 			click(kTabs + "System");
@@ -142,11 +142,7 @@ namespace Tests
 			type(kPanel + "Talk(Clone)/MsgInput", "hello from here");
 			waitFor(() => texts(kPanel + "Talk(Clone)/Messages/Content").Length == 2);
 			Assert.Equal("hello from here", otherGets("home-talk", "talk0")[0].Text);
-			var msg = Node.NewRev(null);
-			msg.TypeID = "plan/node/text";
-			msg.Text = "hi from there";
-			msg.Keypath = "talk0/Bob/" + msg.RevID.ToString("x");
-			otherPuts("home-talk", msg);
+			otherPuts("home-talk", new Node { Keypath = "talk0/Bob/1", TypeID = "plan/node/text", Text = "hi from there" });
 			waitFor(() => texts(kPanel + "Talk(Clone)/Messages/Content").Length == 4);
 			Assert.Equal(new[] { "hello from here", "hi from there" }, texts(kPanel + "Talk(Clone)/Messages/Content").Where((t, i) => i % 2 == 0));
 			Assert.Equal("", find(kPanel + "Talk(Clone)/MsgInput").GetComponent<TMP_InputField>().text);
@@ -204,7 +200,7 @@ namespace Tests
 			Assert.Equal(new[] { "12", "=A1*2", "total" }, otherGets("home-sheets", "sheet0").Select(n => n.Text));
 		}
 
-		/// <summary>The front menu window's name under the panel's command stack.</summary>
+		// the front menu window, the mouse, a tap
 		static string front() { var stack = find(kStack).transform; return stack.GetChild(stack.childCount - 1).name; }
 		void mouse(Vector2 at, bool? pressed) { PointerInput.Mouse(at, pressed); _p.Frames(pressed == false ? 30 : 2); }
 		void tap(Vector2 at) { mouse(at, true); mouse(at, false); }
