@@ -73,36 +73,17 @@ namespace Tests
 			}
 		}
 
-		static HttpListener serve(byte[] body, out string baseURL)
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			baseURL = "http://127.0.0.1:" + port + "/";
-			var http = new HttpListener();
-			http.Prefixes.Add(baseURL);
-			http.Start();
-			new Thread(() => {
-				try {
-					while (http.IsListening) {
-						var ctx = http.GetContext();
-						if (ctx.Request.Url.AbsolutePath == "/file.bin") {
-							ctx.Response.ContentLength64 = body.Length;
-							for (int i = 0; i < 4; i++) {	// slowly, so that the transfer is seen
-								ctx.Response.OutputStream.Write(body, i * body.Length / 4, body.Length / 4);
-								ctx.Response.OutputStream.Flush();
-								Thread.Sleep(400);
-							}
-						} else {
-							ctx.Response.StatusCode = 404;
-						}
-						ctx.Response.Close();
-					}
-				} catch (Exception) { }
-			}) { IsBackground = true }.Start();
-			return http;
-		}
+		static HttpListener serve(byte[] body, out string baseURL) => TestPlayer.Serve(ctx => {
+			if (ctx.Request.Url.AbsolutePath != "/file.bin")
+				return false;
+			ctx.Response.ContentLength64 = body.Length;
+			for (int i = 0; i < 4; i++) {	// slowly, so that the transfer is seen
+				ctx.Response.OutputStream.Write(body, i * body.Length / 4, body.Length / 4);
+				ctx.Response.OutputStream.Flush();
+				Thread.Sleep(400);
+			}
+			return true;
+		}, out baseURL);
 
 		Download download(TestPlayer player, string url, List<string> updates)
 		{

@@ -30,40 +30,17 @@ namespace Tests
 		static void item(TestPlayer p, string title, string ctx) => click(p, level(ctx) + title + "/_cell-background_");
 		static string[] texts(string path) => find(path).GetComponentsInChildren<TMP_Text>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)).ToArray();
 
-		static int freePort()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
-		}
 
 		// Serves the files of a folder on 127.0.0.1
-		static HttpListener serve(string dir, out string baseURL)
-		{
-			baseURL = "http://127.0.0.1:" + freePort() + "/";
-			var http = new HttpListener();
-			http.Prefixes.Add(baseURL);
-			http.Start();
-			new Thread(() => {
-				try {
-					while (http.IsListening) {
-						var ctx = http.GetContext();
-						string file = Path.Combine(dir, ctx.Request.Url.AbsolutePath.TrimStart('/'));
-						if (File.Exists(file)) {
-							byte[] body = File.ReadAllBytes(file);
-							ctx.Response.ContentLength64 = body.Length;
-							ctx.Response.OutputStream.Write(body);
-						} else {
-							ctx.Response.StatusCode = 404;
-						}
-						ctx.Response.Close();
-					}
-				} catch (Exception) { }
-			}) { IsBackground = true }.Start();
-			return http;
-		}
+		static HttpListener serve(string dir, out string baseURL) => TestPlayer.Serve(ctx => {
+			string file = Path.Combine(dir, ctx.Request.Url.AbsolutePath.TrimStart('/'));
+			if (!File.Exists(file))
+				return false;
+			byte[] body = File.ReadAllBytes(file);
+			ctx.Response.ContentLength64 = body.Length;
+			ctx.Response.OutputStream.Write(body);
+			return true;
+		}, out baseURL);
 
 		// Main view loaded with the (factory) app vars pointing the crate snapshot at url, depot started, crate manager opened
 		static void openCrateMgr(TestPlayer p, string url)
@@ -145,7 +122,7 @@ namespace Tests
 		public void CrateMgr_UnreachableSnapshot_ListsInstalledCrates()
 		{
 			using var p = new TestPlayer();
-			openCrateMgr(p, "http://127.0.0.1:" + freePort() + "/latest.json");
+			openCrateMgr(p, "http://127.0.0.1:" + TestPlayer.FreePort() + "/latest.json");
 			var fetch = typeof(CrateMgr).GetField("_getLatest", BindingFlags.Instance | BindingFlags.NonPublic);
 			var mgr = find(kCells).GetComponentInParent<CrateMgr>();
 			p.RunUntil(() => fetch.GetValue(mgr) == null);

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -45,6 +47,35 @@ namespace Tests
 				Player.Step(1f / 60);
 				Thread.Sleep(5);
 			}
+		}
+
+		public static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		/// <summary>An HTTP server on 127.0.0.1: respond answers each request (a 404 if it returns false).</summary>
+		public static HttpListener Serve(Func<HttpListenerContext, bool> respond, out string baseURL)
+		{
+			baseURL = "http://127.0.0.1:" + FreePort() + "/";
+			var http = new HttpListener();
+			http.Prefixes.Add(baseURL);
+			http.Start();
+			new Thread(() => {
+				try {
+					while (http.IsListening) {
+						var ctx = http.GetContext();
+						if (!respond(ctx))
+							ctx.Response.StatusCode = 404;
+						ctx.Response.Close();
+					}
+				} catch (Exception) { }
+			}) { IsBackground = true }.Start();
+			return http;
 		}
 
 		public void Dispose()
