@@ -10,15 +10,11 @@ namespace UnityEngine
 		static readonly Stopwatch _clock = Stopwatch.StartNew();
 		public static float deltaTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static float smoothDeltaTime => deltaTime;
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float timeSinceLevelLoad => time;
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static int frameCount { get; private set; }
 		public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
-		public static double timeAsDouble => time;
 		internal static void advance(float dt)
 		{
 			unscaledDeltaTime = dt;
@@ -38,37 +34,23 @@ namespace UnityEngine
 		public static string persistentDataPath => ensure(Player.DataDir);
 		public static string temporaryCachePath => ensure(Path.Combine(Player.DataDir, "cache"));
 		public static string streamingAssetsPath => Path.Combine(Player.ProjectDir, "001_Assets", "StreamingAssets");
-		public static string dataPath => Path.Combine(Player.ProjectDir, "001_Assets");
 		public static bool isPlaying => true;
-		public static bool isEditor => false;
-		public static bool isMobilePlatform => false;
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static string version => "1.0";
-		public static string productName => "Plan";
-		public static string companyName => "Plan";
-		public static string identifier => "org.plan.app";
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static event Action<string, string, LogType> logMessageReceived;
-		public static event Action quitting;
-		public static event Action<string> deepLinkActivated;
-		public static string absoluteURL { get; internal set; } = "";
 
 		public static void Quit(int exitCode = 0)
 		{
-			quitting?.Invoke();
 			Player.QuitRequested = true;
 		}
 		/// <summary>No browser here: the URL is logged.</summary>
 		public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
 		internal static void log(string msg, string trace, LogType type) => logMessageReceived?.Invoke(msg, trace, type);
-		internal static void raiseDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
 		static string ensure(string dir) { Directory.CreateDirectory(dir); return dir; }
 	}
 
 	public static class Debug
 	{
-		public static bool isDebugBuild => true;
 		static void write(LogType type, object message, Object context = null)
 		{
 			string msg = message?.ToString() ?? "Null";
@@ -80,15 +62,11 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) => write(LogType.Log, string.Format(format, args));
 		public static void LogWarning(object message) => write(LogType.Warning, message);
 		public static void LogWarning(object message, Object context) => write(LogType.Warning, message, context);
-		public static void LogWarningFormat(string format, params object[] args) => write(LogType.Warning, string.Format(format, args));
 		public static void LogError(object message) => write(LogType.Error, message);
 		public static void LogError(object message, Object context) => write(LogType.Error, message, context);
-		public static void LogErrorFormat(string format, params object[] args) => write(LogType.Error, string.Format(format, args));
 		public static void LogException(Exception exception) => write(LogType.Exception, exception);
 		public static void LogException(Exception exception, Object context) => write(LogType.Exception, exception);
 		public static void Assert(bool condition, object message = null) { if (!condition) write(LogType.Assert, message ?? "Assertion failed"); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
 	}
 
 	public static class Screen
@@ -97,8 +75,6 @@ namespace UnityEngine
 		public static int height { get; private set; } = 720;
 		public static float dpi { get; set; } = 96;
 		public static Rect safeArea => new Rect(0, 0, width, height);
-		public static bool fullScreen { get; set; }
-		public static void SetResolution(int w, int h, bool fullscreen = false) { width = w; height = h; }
 	}
 
 	public static class GUIUtility
@@ -108,26 +84,10 @@ namespace UnityEngine
 
 	public class YieldInstruction { }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		public float waitTime { get; set; }
-		float _until = -1;
-		public WaitForSecondsRealtime(float time) { waitTime = time; }
-		public override bool keepWaiting
-		{
-			get {
-				if (_until < 0) _until = Time.realtimeSinceStartup + waitTime;
-				if (Time.realtimeSinceStartup < _until) return true;
-				_until = -1;
-				return false;
-			}
-		}
 	}
 	public sealed class Coroutine : YieldInstruction { internal Player.CoroutineState state; }
 
@@ -138,19 +98,6 @@ namespace UnityEngine
 		public bool MoveNext() => keepWaiting;
 		public virtual void Reset() { }
 	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> _predicate;
-		public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-		public override bool keepWaiting => !_predicate();
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> _predicate;
-		public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-		public override bool keepWaiting => _predicate();
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		public virtual bool isDone { get; protected internal set; }

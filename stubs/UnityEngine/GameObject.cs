@@ -41,7 +41,6 @@ namespace UnityEngine
 		public string tag { get; set; } = "Untagged";
 		public bool activeSelf => _activeSelf;
 		public bool activeInHierarchy => _activeSelf && !_destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-		public bool isStatic { get; set; }
 		internal bool inScene => !_isAsset && !_destroyed;
 
 		public void SetActive(bool value)
@@ -87,7 +86,6 @@ namespace UnityEngine
 			return null;
 		}
 		public Component GetComponent(string type) => components.FirstOrDefault(c => !c._destroyed && c.GetType().Name == type);
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() => components.Where(c => !c._destroyed && c is T).Cast<T>().ToArray();
 		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -141,7 +139,6 @@ namespace UnityEngine
 		public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
 		public T GetComponent<T>() => _gameObject.GetComponent<T>();
 		public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-		public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
 		public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
 		public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
 		public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
@@ -149,11 +146,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>(bool includeInactive = false) => _gameObject.GetComponentInParent<T>(includeInactive);
 		public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
 		public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
-		public void SendMessage(string methodName, object value = null)
-		{
-			foreach (var c in _gameObject.components.ToArray())
-				Player.Invoke(c, methodName, value);
-		}
 	}
 
 	public class Behaviour : Component
@@ -177,7 +169,6 @@ namespace UnityEngine
 	{
 		internal bool _awoken, _started, _onEnabled;
 
-		public bool useGUILayout { get; set; }
 		public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine);
 		public void StopCoroutine(Coroutine routine) => Player.StopCoroutine(routine);
 		public void StopCoroutine(IEnumerator routine) => Player.StopCoroutine(this, routine);

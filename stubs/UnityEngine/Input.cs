@@ -37,11 +37,7 @@ namespace UnityEngine
 		public static Vector2 mouseScrollDelta { get; private set; }
 		public static bool mousePresent => true;
 		public static bool simulateMouseWithTouches { get; set; } = true;
-		public static bool touchSupported => false;
-		public static bool multiTouchEnabled { get; set; }
 		public static bool anyKey => _held.Count > 0;
-		public static bool anyKeyDown => _down.Count > 0;
-		public static string inputString { get; private set; } = "";
 		public static int touchCount => _touches.Count;
 		public static Touch GetTouch(int index) => _touches[index];
 
@@ -60,7 +56,6 @@ namespace UnityEngine
 				default: return 0;
 			}
 		}
-		public static float GetAxis(string axisName) => GetAxisRaw(axisName);
 		static float axis(KeyCode a, KeyCode b) => GetKey(a) || GetKey(b) ? 1 : 0;
 
 		/// <summary>Host: press a key for one frame.</summary>
@@ -88,7 +83,6 @@ namespace UnityEngine
 			foreach (var k in _releaseAtEnd) release(k);
 			_releaseAtEnd.Clear();
 			mouseScrollDelta = Vector2.zero;
-			inputString = "";
 		}
 	}
 
@@ -102,11 +96,6 @@ namespace UnityEngine
 			if (s.Length == 6) v = (v << 8) | 0xff;
 			color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
 			return true;
-		}
-		public static string ToHtmlStringRGBA(Color color)
-		{
-			Color32 c = color;
-			return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
 		}
 	}
 }

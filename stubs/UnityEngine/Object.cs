@@ -12,7 +12,6 @@ namespace UnityEngine
 		internal bool _destroyed;
 
 		public virtual string name { get => _name; set => _name = value; }
-		public HideFlags hideFlags { get; set; }
 		public int GetInstanceID() => _instanceID;
 		public override string ToString() => (name ?? "") + " (" + GetType().Name + ")";
 		public override int GetHashCode() => _instanceID;
@@ -59,13 +58,7 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj, float t = 0f) => Player.Destroy(obj, t);
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => Player.DestroyNow(obj);
-		public static void DontDestroyOnLoad(Object target) { }
 
-		public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object
-		{
-			var all = FindObjectsOfType<T>(includeInactive);
-			return all.Length > 0 ? all[0] : null;
-		}
 		public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
 		{
 			var found = new List<T>();
@@ -74,8 +67,6 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 	}
-
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
 	public class ScriptableObject : Object
 	{
@@ -92,26 +83,17 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute(int minLines = 3, int maxLines = 3) { } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute
 	{
 		public readonly Type[] Types;
 		public RequireComponent(Type type) { Types = new[] { type }; }
 		public RequireComponent(Type type, Type type2) { Types = new[] { type, type2 }; }
 	}
-	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute
 	{
 		public string menuName { get; set; }
 		public string fileName { get; set; }
 		public int order { get; set; }
 	}
-	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 }

@@ -305,7 +305,6 @@ namespace UnityEngine
 				case null: return !endOfFrame;
 				case WaitForEndOfFrame _: return endOfFrame;
 				case WaitForSeconds w: return !endOfFrame && Time.time >= co.WaitUntil;
-				case WaitForSecondsRealtime w: return !endOfFrame && Time.realtimeSinceStartup >= co.WaitUntil;
 				case CustomYieldInstruction cy: return !endOfFrame && !cy.keepWaiting;
 				case AsyncOperation op: return !endOfFrame && op.isDone;
 				case Coroutine c: return !endOfFrame && (c.state == null || c.state.Done);
@@ -339,7 +338,6 @@ namespace UnityEngine
 				}
 				co.Waiting = current;
 				if (current is WaitForSeconds w) co.WaitUntil = Time.time + w.seconds;
-				else if (current is WaitForSecondsRealtime wr) co.WaitUntil = Time.realtimeSinceStartup + wr.waitTime;
 				return;
 			}
 		}

@@ -72,14 +72,6 @@ namespace UnityEngine
 		/// <summary>Forgets the loaded assets (a fresh start loads them anew).</summary>
 		internal static void clear() { lock (_cache) _cache.Clear(); }
 
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-		public static ResourceRequest LoadAsync(string path, Type type)
-		{
-			var req = new ResourceRequest { asset = Load(path, type) };
-			req.complete();
-			return req;
-		}
-
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object
 		{
 			var found = new List<T>();
@@ -89,12 +81,6 @@ namespace UnityEngine
 		}
 
 		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.complete(); return op; }
-		public static void UnloadAsset(Object asset) { }
-	}
-
-	public class ResourceRequest : AsyncOperation
-	{
-		public Object asset { get; internal set; }
 	}
 
 	public class TextAsset : Object

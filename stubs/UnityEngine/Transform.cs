@@ -60,7 +60,6 @@ namespace UnityEngine
 		public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
 		public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
 
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 		public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
 		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
@@ -126,12 +125,6 @@ namespace UnityEngine
 		}
 		public void SetAsFirstSibling() => SetSiblingIndex(0);
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public bool IsChildOf(Transform p)
-		{
-			for (var t = this; t != null; t = t._parent) if (t == p) return true;
-			return false;
-		}
-		public void DetachChildren() { foreach (var c in _children.ToArray()) c.SetParent(null); }
 		public Transform Find(string path)
 		{
 			var t = this;
@@ -273,6 +266,5 @@ namespace UnityEngine
 			var m = localToWorldMatrix;
 			for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint3x4(fourCornersArray[i]);
 		}
-		public void ForceUpdateRectTransforms() { }
 	}
 }
