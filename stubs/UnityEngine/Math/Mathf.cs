@@ -26,8 +26,6 @@ namespace UnityEngine
 		public static float Exp(float power) { return MathF.Exp(power); }
 		public static float Log(float f) { return MathF.Log(f); }
 		public static float Log(float f, float p) { return MathF.Log(f, p); }
-		public static float Log10(float f) { return MathF.Log10(f); }
-		public static float Ceil(float f) { return MathF.Ceiling(f); }
 		public static float Floor(float f) { return MathF.Floor(f); }
 		public static float Round(float f) { return MathF.Round(f); }
 		public static int CeilToInt(float f) { return (int)MathF.Ceiling(f); }
@@ -75,22 +73,10 @@ namespace UnityEngine
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
 		public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
-		public static float LerpAngle(float a, float b, float t)
-		{
-			float delta = Repeat(b - a, 360f);
-			if (delta > 180f) delta -= 360f;
-			return a + delta * Clamp01(t);
-		}
 		public static float MoveTowards(float current, float target, float maxDelta)
 		{
 			if (Abs(target - current) <= maxDelta) return target;
 			return current + Sign(target - current) * maxDelta;
-		}
-		public static float MoveTowardsAngle(float current, float target, float maxDelta)
-		{
-			float delta = DeltaAngle(current, target);
-			if (-maxDelta < delta && delta < maxDelta) return target;
-			return MoveTowards(current, current + delta, maxDelta);
 		}
 		public static float SmoothStep(float from, float to, float t)
 		{
@@ -125,35 +111,13 @@ namespace UnityEngine
 			}
 			return output;
 		}
-		public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-		{
-			target = current + DeltaAngle(current, target);
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, deltaTime);
-		}
 
 		public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
-		public static float PingPong(float t, float length)
-		{
-			t = Repeat(t, length * 2f);
-			return length - Abs(t - length);
-		}
 		public static float DeltaAngle(float current, float target)
 		{
 			float delta = Repeat(target - current, 360f);
 			if (delta > 180f) delta -= 360f;
 			return delta;
-		}
-		public static bool IsPowerOfTwo(int value) { return value > 0 && (value & (value - 1)) == 0; }
-		public static int NextPowerOfTwo(int value)
-		{
-			if (value <= 0) return 0;
-			return (int)System.Numerics.BitOperations.RoundUpToPowerOf2((uint)value);
-		}
-		public static int ClosestPowerOfTwo(int value)
-		{
-			int next = NextPowerOfTwo(value);
-			int prev = next >> 1;
-			return (value - prev) < (next - value) ? prev : next;
 		}
 		public static float GammaToLinearSpace(float value)
 		{

@@ -96,7 +96,6 @@ namespace UnityEngine
 		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
 		public bool isIdentity { get { return this == identity; } }
-		public Matrix4x4 transpose { get { return Transpose(this); } }
 		public Matrix4x4 inverse { get { return Inverse(this); } }
 		public float determinant { get { return Determinant(this); } }
 		public Quaternion rotation
@@ -207,28 +206,7 @@ namespace UnityEngine
 			m.m23 = -(zFar + zNear) / (zFar - zNear);
 			return m;
 		}
-		public static Matrix4x4 Frustum(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 m = zero;
-			m.m00 = 2f * zNear / (right - left);
-			m.m11 = 2f * zNear / (top - bottom);
-			m.m02 = (right + left) / (right - left);
-			m.m12 = (top + bottom) / (top - bottom);
-			m.m22 = -(zFar + zNear) / (zFar - zNear);
-			m.m23 = -2f * zFar * zNear / (zFar - zNear);
-			m.m32 = -1f;
-			return m;
-		}
 
-		public static Matrix4x4 Transpose(Matrix4x4 m)
-		{
-			Matrix4x4 r;
-			r.m00 = m.m00; r.m01 = m.m10; r.m02 = m.m20; r.m03 = m.m30;
-			r.m10 = m.m01; r.m11 = m.m11; r.m12 = m.m21; r.m13 = m.m31;
-			r.m20 = m.m02; r.m21 = m.m12; r.m22 = m.m22; r.m23 = m.m32;
-			r.m30 = m.m03; r.m31 = m.m13; r.m32 = m.m23; r.m33 = m.m33;
-			return r;
-		}
 		public static float Determinant(Matrix4x4 m)
 		{
 			float s0 = m.m00 * m.m11 - m.m10 * m.m01, s1 = m.m00 * m.m12 - m.m10 * m.m02, s2 = m.m00 * m.m13 - m.m10 * m.m03;

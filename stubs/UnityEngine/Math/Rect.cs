@@ -66,10 +66,6 @@ namespace UnityEngine
 			return r;
 		}
 
-		public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
-		{
-			return new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-		}
 		// Point to 0..1 coordinates within the rect (clamped).
 		public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
 		{

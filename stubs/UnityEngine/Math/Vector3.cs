@@ -65,8 +65,6 @@ namespace UnityEngine
 			float mag = value.magnitude;
 			return mag > kEpsilon ? value / mag : zero;
 		}
-		public static float Magnitude(Vector3 v) { return v.magnitude; }
-		public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
 		public static float Dot(Vector3 lhs, Vector3 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z; }
 		public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
 		{
@@ -147,11 +145,6 @@ namespace UnityEngine
 			axis = Cross(na, right);
 			if (axis.sqrMagnitude < 1e-6f) axis = Cross(na, up);
 			return axis;
-		}
-		public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent)
-		{
-			normal = Normalize(normal);
-			tangent = Normalize(ProjectOnPlane(tangent, normal));
 		}
 
 		// Critically damped spring (Game Programming Gems 4, 1.10).
