@@ -184,6 +184,34 @@ namespace Tests
 			Assert.Equal("Their note", texts(cells + "NoteCell(Clone)[1]")[0]);
 		}
 
+		// J35: the other client deletes the open note: the next one shows, then (none left) a cleared editor; nothing is
+		// created. The first note to arrive into the hidden panel, nothing selected, shows once the panel does.
+		[Fact]
+		public void J35_Notes_DeletedByTheOtherClient()
+		{
+			const string notes = kPanel + "Notes(Clone)/", cells = notes + "Picker/Content/";
+			otherPuts("home-notes", new Node { Keypath = "notes/a", TypeID = "plan/node/note", Text = "Note A" });
+			otherPuts("home-notes", new Node { Keypath = "notes/b", TypeID = "plan/node/note", Text = "Note B" });
+			open<CANotes>("home-notes", "Notes");
+			waitFor(() => texts(cells).Length == 4);
+			var editor = find(notes + "Editor").GetComponent<TMP_InputField>();
+			Assert.Equal("Note A", editor.text);
+			otherPuts("home-notes", Node.RemoveNodeRev(otherGet("home-notes", "notes/a"), true));
+			waitFor(() => texts(cells).Length == 2);
+			Assert.Equal("Note B", editor.text);
+			otherPuts("home-notes", Node.RemoveNodeRev(otherGet("home-notes", "notes/b"), true));
+			waitFor(() => texts(cells).Length == 0);
+			_p.Frames(200);
+			Assert.Equal("", editor.text);
+			Assert.Empty(otherGets("home-notes", "notes"));
+
+			open<CATalk>("home-talk", "Lobby");
+			otherPuts("home-notes", new Node { Keypath = "notes/c", TypeID = "plan/node/note", Text = "Note C" });
+			_p.Frames(30);
+			click(kTabs + "Notes");
+			Assert.Equal("Note C", editor.text);
+		}
+
 		// J36: a cell typed into the sheet is committed, Tab moves the selection right, and the other client's edit shows.
 		[Fact]
 		public void J36_Sheets_EditBothWays()
@@ -259,6 +287,23 @@ namespace Tests
 			item(front(), "Open Channel");
 			waitFor(() => Player.FindPath(kTabs + "Talk Channel") != null);
 			Assert.Equal(new[] { "Home Space", "Talk Channel" }, texts(kTabs));
+		}
+
+		// J30: the space's settings (its tab's menu) offer skybox, grid and camera settings; a grid picked is committed
+		// and the space's grid follows.
+		[Fact]
+		public void SpaceSettings_GridPickedIsCommittedAndApplied()
+		{
+			var space = open<CASpace>("home-space", "Home Space");
+			waitFor(() => space.Container.GetComponentInChildren<Plan.DotMatrix.DotPlane>() != null);
+			click(kTabs + "Home Space/Icon");
+			item("Home Space", "Space Settings");
+			Assert.Equal(new[] { "Space Settings", "Skybox", "Grid", "Base 2 Quads", "Hide Altitude Units", "Camera Move Speed", "10.0",
+				"Store Camera State", "Recall Camera State" }, texts(level("Home Space")));
+			item("Home Space", "Grid");
+			item("Home Space", "None");
+			waitFor(() => otherGet("home-space", ChRoot.kChAttribsPath + "grid").Str == "");
+			waitFor(() => space.Container.GetComponentInChildren<Plan.DotMatrix.DotPlane>() == null);
 		}
 
 		// A channel of a type no adapter takes, and a URI no channel has, are reported and open no panel.

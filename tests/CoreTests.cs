@@ -26,30 +26,19 @@ namespace Tests
 				Assert.False(ran);
 				player.Frames(20);
 				Assert.True(ran);
-				App.Settings.PutStr("user/name", "ada");
+				Assert.Equal("/beltelix.org/environments-skies-spaces/sky-blank", App.Settings.GetStr("ch/space/skybox/default"));
+				App.Settings.PutStr("ch/space/skybox/default", "/beltelix.org/environments-skies-spaces/sky-mine");
 				settingsFile = Path.Combine(player.DataDir, "app-settings.json");
 				Player_Quit();
-				Assert.Contains("\"user/name\":\"ada\"", File.ReadAllText(settingsFile));
+				Assert.Contains("\"ch/space/skybox/default\":\"/beltelix.org/environments-skies-spaces/sky-mine\"", File.ReadAllText(settingsFile));
+				using (var again = new TestPlayer(player.DataDir)) {	// a user setting outlives the next start
+					again.Load();
+					Assert.Equal("/beltelix.org/environments-skies-spaces/sky-mine", App.Settings.GetStr("ch/space/skybox/default"));
+				}
 			}
 		}
 
 		static void Player_Quit() => UnityEngine.Player.Quit();
-
-		[Fact]
-		public void SettingsRoundTripThroughTheFile()
-		{
-			string dir;
-			using (var player = new TestPlayer()) {
-				player.Load();
-				App.Settings.PutStr("ch/home", "plan-systems.org/abc");
-				dir = player.DataDir;
-				UnityEngine.Player.Quit();
-				using (var again = new TestPlayer(dir)) {
-					again.Load();
-					Assert.Equal("plan-systems.org/abc", App.Settings.GetStr("ch/home"));
-				}
-			}
-		}
 
 		[Fact]
 		public void LocalAppVarsWinAndACorruptCopyFallsBackToTheFactory()

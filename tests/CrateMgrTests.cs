@@ -85,6 +85,7 @@ namespace Tests
 			Keyboard.Type(find("FileBrowser"), crateFile);
 			p.RunUntil(() => Player.FindPath(level("Crate Manager") + "More") != null);
 			Assert.Equal(new[] { "More", "test.org/more/2022.01\nImport successful" }, texts(level("Crate Manager") + "More"));
+			Assert.Null(Player.FindPath("FileBrowser"));	// the result shown, the dialog not asked for again
 			Assert.Equal("box", DepotTests.LoadPrefab(p, "/test.org/more/box").name);
 		}
 

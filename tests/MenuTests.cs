@@ -98,11 +98,13 @@ namespace Tests
 			Assert.Equal(new[] { "Default Skybox", "/plan-systems.org/sky/blue" }, texts(level() + "Default Skybox"));
 		}
 
-		// J14: a toggle flips its setting and its switch picture.
+		// J14: a toggle flips its setting and its switch picture (its cell taken from the pool, as after another menu).
 		[Fact]
 		public void Toggle_FlipsSetting()
 		{
 			using var p = open();
+			item(p, "Channels");
+			click(p, kStack + "System/Tab/Back");
 			item(p, "Settings");
 			string toggle = level() + "Hide Altitude Units/ToggleSection(Clone)/Toggle";
 			click(p, toggle);
@@ -120,6 +122,11 @@ namespace Tests
 			using var p = open();
 			item(p, "Channels");
 			Assert.Equal(new[] { "Channels", "Home Channel", "plan-systems.org/home-space", "Shared Channel", "(None)" }, texts(level()));
+			item(p, "Home Channel");
+			type(p, level() + "ItemCell(Clone)[1]/TextEditSection(Clone)/Input", "plan-systems.org/home-notes");
+			click(p, level() + "Submit/ButtonSection(Clone)/Button");
+			Assert.Equal(new[] { "Channels", "Home Channel", "plan-systems.org/home-notes", "Shared Channel", "(None)" }, texts(level()));
+			Assert.Equal(4, find(level()).transform.childCount);	// the menu rebuilt: no stale cells left
 			click(p, kStack + "System/Tab/Back");
 			item(p, "PLAN Website");
 			Assert.Equal("https://plan-systems.org", find(kPanel + "WebBrowser(Clone)/Url").GetComponent<TMP_InputField>().text);

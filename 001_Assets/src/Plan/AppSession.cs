@@ -32,6 +32,9 @@ namespace Plan
 			CARegistry.RegisterAdapters();
 			DownloadMgr.Startup();
 			await App.Startup(new AppParams { AppDomainName = kAppDomainName });
+			App.Settings.SetDefault("Home Space", kAppDomainName + "/home-space");
+			App.Settings.SetDefault(NodeSpace.kNewLocationGlyph, "/beltelix.org/models-glyphs/glyphs/ring");
+			App.Settings.SetDefault("ch/space/skybox/default", "/beltelix.org/environments-skies-spaces/sky-blank");
 			await CrateDepot.Startup();
 			var repoSess = new RepoSession { GrpcHostAddr = App.Settings.GetStr("repo/grpc-host") };
 			await repoSess.AutoConnect();

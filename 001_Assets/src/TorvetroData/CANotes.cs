@@ -78,10 +78,14 @@ namespace Plan
                 
                 GameObject noteCellObject = noteCell._cellGroup.gameObject;
                 noteCellObject.SetActive(false);
+                noteCellObject.transform.SetParent(null, false);     // no longer among the notes, though destroyed only at the frame's end
                 Destroy(noteCellObject);
 
-                if (selfIndex >= 0)
-                    SwitchToNote(selfIndex);
+                if (selfIndex >= 0) {
+                    _Editor.text = "";
+                    _curNote = null;                                  // gone: nothing of it to save
+                    SwitchToNote(_notesPicker.GetNoteByIndex(selfIndex) ?? _notesPicker.GetNoteByIndex(selfIndex - 1));
+                }
             }
             return false;
         }

@@ -31,7 +31,7 @@ namespace Plan
                 return null;
             try {
                 var cellCanvas = _ScrollRect.content.transform.GetChild(idx);
-                return cellCanvas.GetComponentInChildren<NoteCell>();
+                return cellCanvas.GetComponentInChildren<NoteCell>(true);
             }
             catch (IndexOutOfRangeException) {
                 return null;

@@ -24,7 +24,14 @@ namespace Plan
 
     public Image Image
     {
-      get { return _image; }
+      get
+      {
+        if (_image == null)       // asked before it wakes (made under a hidden panel)
+        {
+          _image = GetComponent<Image>();
+        }
+        return _image;
+      }
     }
 
     public RectTransform RectTransform

@@ -307,6 +307,10 @@ public class CmdrItemAttrib
 		// Clears any associated items still in effect
 		public void RemoveAll() 
 		{
+			for (CmdrItem cur = _subItemsHead; cur != null; cur = cur._nextItem) {
+				if (cur.Cell != null)
+					CmdrDispatch.Instance.CellPool.Reclaim(cur.Cell);		// their cells go back to the pool too
+			}
 			_subItemsHead	= null;
 		}
 		

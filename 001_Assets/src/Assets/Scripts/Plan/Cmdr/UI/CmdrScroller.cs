@@ -401,7 +401,7 @@ namespace Plan.Cmdr
     {
       MenuLevel focusedLevel = MenuLevelPeek();
       if (focusedLevel != null) {
-        focusedLevel.Menu.Regen(true);
+        focusedLevel.Menu.Regen();
         focusedLevel.RegenAsNeeded(animate);
       }
     }

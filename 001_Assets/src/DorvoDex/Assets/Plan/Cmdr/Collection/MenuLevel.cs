@@ -173,6 +173,7 @@ public class MenuLevel : MonoBehaviour
 		 if(RepositionRemainingCells)
 		  { cell.CellYPos = ViewSz.y;
 		    cell.RectTransform.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, cell.CellYPos, cellHeight);
+		    cell.transform.SetAsLastSibling();										// cells stand in their items' order (a new cell was added last)
 		  }
 		
 		if(addedCell)		// show this cell, now that it's in order
