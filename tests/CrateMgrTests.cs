@@ -88,7 +88,7 @@ namespace Tests
 			Assert.Equal("box", DepotTests.LoadPrefab(p, "/test.org/more/box").name);
 		}
 
-		// J28: the asset picker lists the crates, then each crate's assets by browse path (only those passing the
+		// J28: the asset picker lists the crates with their icons, then each crate's assets by browse path (only those passing the
 		// filter), and hands the chosen asset back, closing the menu.
 		[Fact]
 		public void AssetPicker_BrowsesCratesAndHandsBackTheAsset()
@@ -106,6 +106,7 @@ namespace Tests
 			};
 			click(p, kVisor + "Tray/Picker");
 			item(p, "Place", "Picker");
+			Assert.True(find(level("Picker") + "Models and Glyphs/ItemHeader(Clone)/Icon").activeSelf);	// a crate's icon is shown
 			Assert.Equal(new[] { "Place", "Models and Glyphs", "Beltelix", "Skies and Spaces", "Beltelix" }, texts(level("Picker")));
 			item(p, "Models and Glyphs", "Picker");
 			Assert.Equal(new[] { "Models and Glyphs", "Models" }, texts(level("Picker")));

@@ -101,6 +101,8 @@ namespace Plan.Common
         if ( spriteNameID[0] == '/' )
         {
           ret = DrabeTo.Crates.CrateDepot.Instance.ApplyIconSync( spriteNameID, dstImg, height );
+          if ( ret.x > 0 && autoActivate )
+            dstImg.gameObject.SetActive(true);
         }
         else
 
