@@ -52,7 +52,8 @@ namespace Tests
 		[Fact]
 		public void SystemActor_OpensItsMenu()
 		{
-			using var p = open();
+			using var p = open(false);
+			Assert.DoesNotContain(logged(() => click(p, kVisor + "Tray/System")), m => m.StartsWith("Theme sprite not found"));
 			Assert.Equal(new[] { "System", "System Status", "Settings", "Channels", "PLAN Website", "https://plan-systems.org", "Shutdown" }, texts(kStack + "System"));
 			Assert.Equal(7, find(level()).transform.childCount);
 			Assert.True(find(kStack + "System").GetComponent<CmdrCtx>().IsForeground);
