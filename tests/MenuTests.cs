@@ -34,6 +34,14 @@ namespace Tests
 		}
 		static GameObject find(string path) => Player.FindPath(path) ?? throw new Xunit.Sdk.XunitException("nothing at " + path);
 		static void click(TestPlayer p, string path) { PointerInput.Click(find(path)); p.Frames(60); }
+		static void press(TestPlayer p, string path)		// the mouse pressed and released at the object's middle on the screen
+		{
+			var rt = (RectTransform)find(path).transform;
+			Vector2 at = RectTransformUtility.WorldToScreenPoint(Camera.main, rt.TransformPoint(rt.rect.center));
+			PointerInput.Mouse(at, true);
+			PointerInput.Mouse(at, false);
+			p.Frames(60);
+		}
 		static void drag(TestPlayer p, GameObject go, float dx, float dy) { PointerInput.Drag(go, dx, dy, frame: () => p.Frames(1)); p.Frames(60); }
 		static void item(TestPlayer p, string title, string ctx = "System") => click(p, level(ctx) + title + "/_cell-background_");
 		static void type(TestPlayer p, string path, string text) { Keyboard.Type(find(path), text); p.Frames(60); }
@@ -129,7 +137,7 @@ namespace Tests
 			Assert.True(Player.QuitRequested);
 		}
 
-		// J16: panels are added with tabs; a tab click switches the shown panel; the close button closes one.
+		// J16: panels are added with tabs side by side; a press on a tab switches the shown panel; its close button closes one.
 		[Fact]
 		public void Tabs_SwitchAndClose()
 		{
@@ -139,10 +147,10 @@ namespace Tests
 			Assert.Equal(new[] { "System", "https://charisma.ai/create" }, texts(kTabs));
 			Assert.Equal(2, visor.OpenPanels.Count);
 			Assert.False(visor.SysPanel.gameObject.activeInHierarchy);
-			click(p, kTabs + "System");
+			press(p, kTabs + "System/Text");
 			Assert.True(visor.SysPanel.gameObject.activeInHierarchy);
 			Assert.Same(visor.SysPanel.ParentPanel, visor.ActivePanels[0]);
-			click(p, kTabs + "DockTab(Clone)[1]/Close");
+			press(p, kTabs + "DockTab(Clone)[1]/Close");
 			Assert.Equal(new[] { "System" }, texts(kTabs));
 			Assert.Single(visor.OpenPanels);
 		}
@@ -225,8 +233,8 @@ namespace Tests
 			Assert.Equal(tab.TransformPoint(tab.rect.xMax, tab.rect.center.y, 0).x, leader.GetPosition(0).x, 1);
 		}
 
-		// J22: an actor without a menu (the System tab's icon) floats a panel; it moves, resizes by its corner, and a
-		// click brings a panel behind another to the front.
+		// J22: an actor without a menu (the System tab's icon) floats a panel; a click brings a panel behind another to the
+		// front; it moves and resizes by its corner.
 		[Fact]
 		public void VisorPanels_MoveResizeFront()
 		{
@@ -236,15 +244,14 @@ namespace Tests
 			var panels = find(kVisor + "VisorLayer").GetComponentsInChildren<VisorPanel>();
 			Assert.Equal(2, panels.Length);
 			VisorPanel a = panels[0], b = panels[1];
-			Assert.True(a.IsForeground && b.IsForeground);
-			float x0 = b.TargetRect.x;
-			drag(p, b.gameObject, 200, -50);
-			Assert.Equal(x0 + 200 / 0.864f, b.TargetRect.x, 1);
-			Assert.True(b.IsForeground && !a.IsForeground);
-			drag(p, b.transform.Find("Grip").gameObject, 60, -40);
-			near(new Vector2(320 + 60 / 0.864f, 200 + 40 / 0.864f), b.RectTransform.sizeDelta);
+			Assert.True(b.IsForeground && !a.IsForeground);		// both float by the tab at the strip's left end, one over the other
 			click(p, "Main/Canvas/Visor/VisorLayer/ZGroup 1/" + a.name);
 			Assert.True(a.IsForeground && !b.IsForeground);
+			float x0 = a.TargetRect.x;
+			drag(p, a.gameObject, 200, -50);
+			Assert.Equal(x0 + 200 / 0.864f, a.TargetRect.x, 1);
+			drag(p, a.transform.Find("Grip").gameObject, 60, -40);
+			near(new Vector2(320 + 60 / 0.864f, 200 + 40 / 0.864f), a.RectTransform.sizeDelta);
 		}
 
 		// J23: dragging the menu's title bar moves the menu window, its corner resizes it (the menu follows), and a

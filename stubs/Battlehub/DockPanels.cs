@@ -1,6 +1,6 @@
 // Stand-in for the Battlehub DockPanels store asset: the dock (DockPanel), its regions (Region) and their tabs (Tab).
-// A region holds tab headers and their content; one tab of a region is on and its content shown. Tabs ask their
-// ITabDelegate before closing. Nothing is drawn; no drag-docking.
+// A region holds tab headers, side by side, and their content; one tab of a region is on and its content shown. Tabs ask
+// their ITabDelegate before closing. Nothing is drawn; no drag-docking.
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -82,8 +82,21 @@ namespace Battlehub.UIControls.DockPanels
 			tab.region = this;
 			tab.content = content;
 			_tabs.Add(tab);
+			layoutTabs();
 			content.gameObject.SetActive(false);
 			tab.IsOn = true;
+		}
+
+		// the tab headers side by side along the tab strip, from its left end
+		void layoutTabs()
+		{
+			float x = 0;
+			foreach (var tab in _tabs) {
+				var rt = (RectTransform)tab.transform;
+				rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0, 0.5f);
+				rt.anchoredPosition = new Vector2(x, 0);
+				x += rt.rect.width;
+			}
 		}
 
 		internal void turnedOn(Tab tab)
@@ -99,6 +112,7 @@ namespace Battlehub.UIControls.DockPanels
 			int i = _tabs.IndexOf(tab);
 			if (i < 0) return;
 			_tabs.RemoveAt(i);
+			layoutTabs();
 			Root?.raiseClosed(this, tab.content);
 			if (tab.IsOn && _tabs.Count > 0) _tabs[Mathf.Min(i, _tabs.Count - 1)].IsOn = true;
 		}
