@@ -119,7 +119,7 @@ namespace Tests
 			Assert.Equal(90, _cam.eulerAngles.x, 0);
 			Assert.Equal(400, _cam.position.y, 0);
 
-			_space.CamControl._slider.value = 1;
+			PointerInput.Drag(_space.CamControl._slider.gameObject, 0, 400, frame: () => frames(1));	// up past its top end
 			frames(120);
 			Assert.Equal(5000, _cam.position.y, 0);
 

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.UI Selectable, Button, Toggle, ToggleGroup and Slider. They answer
-// pointer clicks from the EventSystem stand-in (PointerInput) as Unity's do; nothing is drawn.
+// pointer clicks from the EventSystem stand-in (PointerInput) as Unity's do, a slider a press or drag along its length;
+// nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -102,7 +103,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Slider : Selectable
+	public class Slider : Selectable, IDragHandler
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
 
@@ -122,6 +123,23 @@ namespace UnityEngine.UI
 			if (m_Value == v) return;
 			m_Value = v;
 			if (notify) onValueChanged.Invoke(v);
+		}
+
+		public override void OnPointerDown(PointerEventData eventData)
+		{
+			base.OnPointerDown(eventData);
+			if (IsInteractable()) setFromPointer(eventData);
+		}
+		public void OnDrag(PointerEventData eventData) { if (IsInteractable()) setFromPointer(eventData); }
+
+		// the value at the pointer's place along the slider's length (its longer side), rising to the right or upwards
+		void setFromPointer(PointerEventData eventData)
+		{
+			var rt = (RectTransform)transform;
+			if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, eventData.position, eventData.pressEventCamera, out var local)) return;
+			Rect r = rt.rect;
+			float t = r.width >= r.height ? (local.x - r.xMin) / r.width : (local.y - r.yMin) / r.height;
+			value = Mathf.Lerp(m_MinValue, m_MaxValue, Mathf.Clamp01(t));
 		}
 	}
 }
