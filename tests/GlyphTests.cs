@@ -5,6 +5,7 @@ using Linefy;
 using Plan;
 using Plan.Glyph;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
@@ -49,7 +50,8 @@ namespace Tests
 			}
 		}
 
-		// J8: the sheet's dots move each frame while it tracks time, hold still when not, and change on a new seed.
+		// J8: the sheet's dots move each frame while it tracks time, hold still when not; its buttons give a new glyph and
+		// track time again.
 		[Fact]
 		public void GlyphSheet_DotsFollowTime()
 		{
@@ -71,9 +73,13 @@ namespace Tests
 			player.Frames(3);
 			Assert.Equal(held, positions());
 
-			sheet.RandomSeed();
+			PointerInput.Click(Player.FindPath("GlyphSheet/Canvas/RandomSeed"));
 			player.Frames(1);
-			Assert.NotEqual(held, positions());
+			var seeded = positions();
+			Assert.NotEqual(held, seeded);
+			PointerInput.Click(Player.FindPath("GlyphSheet/Canvas/TrackWithTime"));
+			player.Frames(1);
+			Assert.NotEqual(seeded, positions());
 		}
 	}
 }
