@@ -35,10 +35,5 @@ namespace DrabeTo.Repo
                 return parts.Length > 1 ? parts[1] : "";
             }
         }
-
-        public override string ToString()
-        {
-            return Keypath.Length == 0 ? ChURI : ChURI + "/" + Keypath;
-        }
     }
 }
