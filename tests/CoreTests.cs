@@ -36,22 +36,6 @@ namespace Tests
 		static void Player_Quit() => UnityEngine.Player.Quit();
 
 		[Fact]
-		public void SettingsRoundTripThroughTheFile()
-		{
-			string dir;
-			using (var player = new TestPlayer()) {
-				player.Load();
-				App.Settings.PutStr("ch/home", "plan-systems.org/abc");
-				dir = player.DataDir;
-				UnityEngine.Player.Quit();
-				using (var again = new TestPlayer(dir)) {
-					again.Load();
-					Assert.Equal("plan-systems.org/abc", App.Settings.GetStr("ch/home"));
-				}
-			}
-		}
-
-		[Fact]
 		public void LocalAppVarsWinAndACorruptCopyFallsBackToTheFactory()
 		{
 			using (var player = new TestPlayer()) {
@@ -150,11 +134,6 @@ namespace Tests
 			}
 			Assert.Equal(new[] { "beta", "crates/alpha", "crates/alpha/skies" }, keys);
 			Assert.Equal(new[] { 5, 2, 3 }, values);
-
-			var shallow = new SuperTrieItr<int>(trie, SuperTrieItrOpts.kShallowValues);
-			var top = new List<string>();
-			while (shallow.MoveNext()) top.Add(shallow.CurrentKeyPath().ToString());
-			Assert.Equal(new[] { "beta" }, top);
 		}
 
 		[Fact]

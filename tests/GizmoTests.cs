@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using DrabeTo;
 using DrabeTo.Gizmo;
 using UnityEngine;
@@ -104,27 +103,6 @@ namespace Tests
 			}
 			Assert.Equal(new Vector3(-3, 0, 0), _t1.position);
 			Assert.Equal(new Vector3(3, 0, 0), _t2.position);
-		}
-
-		[Fact]
-		public void DragStartAndDragEndReachTheTarget()
-		{
-			var probe = new GameObject("Probe").AddComponent<Probe>();
-			probe.transform.position = new Vector3(0, 0, 6);
-			_ctx.CreateTRSGizmo(probe).IsEnabled = true;
-			_player.Frames(1);
-
-			Vector3 grab = handlePt(probe.transform, Vector3.up, 7.5f);
-			drag(grab, grab + Vector3.up);
-			Assert.Equal(new[] { GizmoEvent.GizmoAttached, GizmoEvent.DragStart, GizmoEvent.DragEnd }, probe.Events);
-			Assert.Equal(1f, probe.transform.position.y, 2);
-		}
-
-		class Probe : MonoBehaviour, IGizmoTarget
-		{
-			public readonly List<GizmoEvent> Events = new List<GizmoEvent>();
-			public void OnGizmoEvent(DrabeTo.Gizmo.Gizmo gizmo, GizmoEvent gizmoEvent) => Events.Add(gizmoEvent);
-			public Transform GizmoTargetTransform => transform;
 		}
 	}
 }

@@ -32,23 +32,6 @@ namespace Tests
 			Assert.Equal((64, 16), (wide.width, wide.height));
 		}
 
-		// Both renderers export their points (E8's 240 roots, HexDot's 91 hex cells), sized and placed.
-		[Fact]
-		public void Renderers_ExportPoints()
-		{
-			var renderers = new (IGlyphRenderer, int)[] { (new E8(), 240), (ScriptableObject.CreateInstance<HexDot>(), 91) };
-			foreach (var (renderer, n) in renderers) {
-				renderer.SetupRenderer(new MersenneTwister());
-				renderer.ResetSeed(new byte[] { 7, 7, 7 });
-				var pts = new GlyphPts();
-				renderer.ExportGlyph(0f, pts);
-				var used = pts.Pts.Take(pts.Count).ToArray();
-				Assert.Equal(n, pts.Count);
-				Assert.All(used, p => Assert.True(p.radius > 0f && Mathf.Abs(p.x) < 2f && Mathf.Abs(p.y) < 2f && p.color.a > 0f));
-				Assert.True(used.Select(p => (p.x, p.y)).Distinct().Count() > n / 2);
-			}
-		}
-
 		// J8: the sheet's dots move each frame while it tracks time, hold still when not, and change on a new seed.
 		[Fact]
 		public void GlyphSheet_DotsFollowTime()

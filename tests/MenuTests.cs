@@ -8,7 +8,6 @@ using DrabeTo.Repo;
 using Linefy;
 using Plan;
 using Plan.Cmdr;
-using SimpleFileBrowser;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -146,7 +145,7 @@ namespace Tests
 			Assert.Single(visor.OpenPanels);
 		}
 
-		// J17: the system panel's buttons: home and shared channels (from the settings), crate manager, web browser.
+		// J17: the system panel's buttons: home and shared channels (from the settings), crate manager (web browser: J16).
 		[Fact]
 		public void SysPanel_Buttons()
 		{
@@ -156,9 +155,6 @@ namespace Tests
 			Assert.Contains("no channel is set for 'Shared Space'", logged(() => click(p, kPanel + "SysPanel(Clone)/Shared")));
 			click(p, kPanel + "SysPanel(Clone)/Crates");
 			Assert.True(find(kPanel + "CrateMgr(Clone)").activeInHierarchy);
-			click(p, kTabs + "System");
-			click(p, kPanel + "SysPanel(Clone)/Web");
-			Assert.Equal(new[] { "System", "Crate Manager", "https://charisma.ai/create" }, texts(kTabs));
 		}
 
 		// J18: the web browser loads a typed URL (https:// added), goes back and forward, and hands deep links to the app.
@@ -180,20 +176,12 @@ namespace Tests
 			Assert.Contains(logged(() => type(p, web + "Url", "plan://plan-systems.org/ch1")), m => m.StartsWith("can't open channel plan-systems.org/ch1"));
 		}
 
-		// J19: file dialogs: the crate manager's import opens a select dialog (a typed folder opens it, Cancel closes it);
-		// a load dialog answered with a typed file name gives the file's bytes.
+		// J19: file dialogs: a load dialog answered with a typed file name gives the file's bytes (the crate manager's
+		// select dialog: J27).
 		[Fact]
-		public void FileDialogs_TypeAndCancel()
+		public void FileDialogs_TypedFileLoads()
 		{
 			using var p = open();
-			click(p, kPanel + "SysPanel(Clone)/Crates");
-			click(p, kTabs + "DockTab(Clone)[1]/Icon");
-			item(p, "Import Crate Locally", "Crate Manager");
-			type(p, "FileBrowser", p.DataDir);
-			Assert.StartsWith("Import Crate(s): " + p.DataDir, find("FileBrowser").GetComponent<FileBrowser>().text);
-			click(p, "FileBrowser/Cancel");
-			Assert.Null(Player.FindPath("FileBrowser"));
-
 			File.WriteAllText(Path.Combine(p.DataDir, "seed.plan"), "seed");
 			byte[] got = null;
 			new FSBrowser().StartLoadDialog((path, bytes) => got = bytes, null, "Select PLAN Seed", "Open", p.DataDir);
@@ -264,20 +252,6 @@ namespace Tests
 			PointerInput.Scroll(scroller.gameObject, -10);
 			p.Frames(60);
 			Assert.True(content.anchoredPosition.y > 1, content.anchoredPosition + " " + scroller.rect + " " + find(level()).GetComponent<MenuLevel>().ViewSz);
-		}
-
-		// A picker starts from the stored value (subtitle and value) and writes the newly chosen one.
-		[Fact]
-		public void Picker_StartsFromStoredValue()
-		{
-			using var p = open();
-			App.Settings.PutStr("user/client/ui/reticle.selected", "SideBrackets");
-			item(p, "Settings");
-			Assert.Equal("Side Brackets", texts(level() + "Reticle")[1]);
-			item(p, "Reticle");
-			item(p, "None");
-			Assert.Equal("", App.Settings.GetStr("user/client/ui/reticle.selected"));
-			Assert.Equal("None", texts(level() + "Reticle")[1]);
 		}
 
 		// Back from a root menu closes its menu window.

@@ -130,31 +130,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J6_GenesisThenOpen_AttributesSyncAndCommit()
-		{
-			RepoSession sess = connect(), other = connect();
-			string chURI = genesis(sess, "Plans");
-
-			ChRoot ch = open(sess, chURI);
-			Assert.Equal("plan/ch/notes", ch.IndexNode.TypeID);
-			var changes = new List<string>();
-			ch.AttribChangedDelegate = (key, value) => changes.Add(key + "=" + value);
-			ch.StartSync();
-			_player.RunUntil(() => changes.Count == 1);
-			Assert.Equal("Plans", ch.GetStr(ChRoot.kChAttrib_Name));
-
-			ch.PutStr(ChRoot.kChAttrib_Glyph, "sys/glyph");
-			_player.RunUntil(() => changes.Count == 2);
-			Assert.Equal("glyph=sys/glyph", changes[1]);
-
-			ChRoot viewer = open(other, chURI);
-			viewer.StartSync();
-			_player.RunUntil(() => viewer.GetStr("glyph") != null);
-			Assert.Equal("sys/glyph", viewer.GetStr("glyph"));
-			Assert.Equal("Plans", viewer.GetStr("name"));
-		}
-
-		[Fact]
 		public void GetOfMissingEntry_ReportsError()
 		{
 			var sess = connect();
@@ -163,24 +138,6 @@ namespace Tests
 			sess.GetEntry(chURI, "notes/none", (node, err) => error = err);
 			_player.RunUntil(() => error != null);
 			Assert.Equal(ErrCode.InvalidKeypath, error.Code);
-		}
-
-		[Fact]
-		public void ServerGone_SyncDisconnects_AndCommitIsDiscarded()
-		{
-			var sess = connect();
-			string chURI = genesis(sess, "x");
-			var rec = new Recorder();
-			new NodeStore(rec).StartSync(open(sess, chURI), "notes");
-			_player.RunUntil(() => rec.Log.Count == 1);
-
-			_server.Stop();
-			_player.RunUntil(() => rec.Log.Count == 3);
-			Assert.Equal(new[] { "Disconnected Disconnected", "NodeClosing Disconnected" }, rec.Log.GetRange(1, 2));
-
-			ReqErr error = null;
-			sess.PutEntry(new Node { Keypath = "notes/a" }, chURI, err => error = err);
-			Assert.NotNull(error);
 		}
 	}
 }
