@@ -163,22 +163,12 @@ namespace UnityEngine.EventSystems
 	public static partial class PointerInput
 	{
 		internal static GameObject Over;
-		/// <summary>The camera of the root canvas above the object, as Unity's raycaster gives it: none for an overlay canvas.</summary>
-		static Camera eventCamera(GameObject go)
-		{
-			Canvas root = null;
-			for (var t = go.transform; t != null; t = t.parent) {
-				var canvas = t.GetComponent<Canvas>();
-				if (canvas != null) root = canvas;
-			}
-			return root != null && root.renderMode != RenderMode.ScreenSpaceOverlay ? root.worldCamera : null;
-		}
 		static Vector2 centre(GameObject go)
 		{
 			if (go.transform is RectTransform rt) {
 				var corners = new Vector3[4];
 				rt.GetWorldCorners(corners);
-				return RectTransformUtility.WorldToScreenPoint(eventCamera(go), (corners[0] + corners[2]) / 2);
+				return RectTransformUtility.WorldToScreenPoint(canvasCamera(rt), (corners[0] + corners[2]) / 2);
 			}
 			return Input.mousePosition;
 		}
@@ -188,7 +178,7 @@ namespace UnityEngine.EventSystems
 			Input.SetMouse(pos, true);
 			var data = new PointerEventData(EventSystem.current) {
 				position = pos, pressPosition = pos, eligibleForClick = true, clickCount = 1, clickTime = Time.unscaledTime,
-				pressEventCamera = eventCamera(target),
+				pressEventCamera = canvasCamera(target.transform),
 				pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = pos },
 			};
 			data.pointerPressRaycast = data.pointerCurrentRaycast;
