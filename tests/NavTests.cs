@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using DrabeTo;
 using DrabeTo.Gizmo;
 using GizmoTestScene;
 using Plan;
+using RepoStub;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -11,27 +13,43 @@ using Xunit;
 
 namespace Tests
 {
-	/// Part 8: touch input, camera navigation and the space viewport, on the SpaceTest view as the host drives it.
+	/// Part 8: touch input, camera navigation and the space viewport, in the home space channel (stand-in repo server's
+	/// home store) opened into the Main view from the system panel's Home button, as the host drives it.
 	public sealed class NavTests : IDisposable
 	{
+		const string kVisor = "Main/Canvas/Visor/", kPanel = kVisor + "Dock/Region/Content/DockPanel(Clone)/Content/";
+		readonly RepoServer _server = new RepoServer(0).Load(Path.Combine(Player.ProjectDir, "stubs/RepoServer/home-store.json")).Start();
 		readonly TestPlayer _player = new TestPlayer();
 		readonly CASpace _space;
 		readonly Transform _anchor, _cam;
-		static readonly Vector2 kMid = new Vector2(640, 360);
+		readonly Vector2 kMid;
+		readonly float _mm;		// mm a pixel (the Main canvas's scale)
 
 		public NavTests()
 		{
-			_player.Load("SpaceTest");
+			string varsDir = Path.Combine(_player.DataDir, AppSession.kAppDomainName), factory = Path.Combine(Player.ProjectDir,
+				"001_Assets/StreamingAssets/_factory", AppSession.kAppDomainName, "stargate-app-vars.json");
+			Directory.CreateDirectory(varsDir);
+			File.WriteAllText(Path.Combine(varsDir, "stargate-app-vars.json"), File.ReadAllText(factory).Replace(":5192", ":" + _server.Port));
+			_player.Load("Main");
+			_player.RunUntil(() => AppSession.Instance.RepoSess != null);
+			PointerInput.Click(Player.FindPath(kVisor + "Tray/System"));
+			_player.Frames(30);
+			PointerInput.Click(Player.FindPath(kPanel + "SysPanel(Clone)/Home"));
+			_player.RunUntil(() => Player.FindPath(kPanel + "Space(Clone)") != null);
 			_player.Frames(120);
-			_space = Player.FindPath("SpaceTest/Canvas/Panel/Content/Space(Clone)").GetComponent<CASpace>();
+			_space = Player.FindPath(kPanel + "Space(Clone)").GetComponent<CASpace>();
 			_anchor = _space.Container.NavTracker.viewAnchor;
 			_cam = _space.Container.Camera.transform;
+			kMid = _space.Viewport.ScreenRect.center;
+			_mm = InputPad.Instance.mmPerPixel;
 		}
 
 		public void Dispose()
 		{
 			Input.SetTouches();
 			_player.Dispose();
+			_server.Stop();
 		}
 
 		void frames(int n) => _player.Frames(n);
@@ -94,8 +112,8 @@ namespace Tests
 			Input.SetKey(KeyCode.LeftShift, true);
 			drag(-40, -20);
 			Input.SetKey(KeyCode.LeftShift, false);
-			Assert.Equal(pitch + 20, _anchor.localEulerAngles.x, 1);
-			Assert.Equal(-60, Mathf.DeltaAngle(0, _anchor.localEulerAngles.y), 1);
+			Assert.Equal(pitch + 20 * _mm, _anchor.localEulerAngles.x, 1);
+			Assert.Equal(-60 * _mm, Mathf.DeltaAngle(0, _anchor.localEulerAngles.y), 1);
 			Assert.Equal(dist, camDist, 0);
 
 			Vector3 at = _anchor.position;
@@ -140,7 +158,7 @@ namespace Tests
 
 			var tex = (RenderTexture)_space.Viewport.RenderTarget.texture;
 			Assert.Same(tex, c.Camera.targetTexture);
-			Assert.Equal((1280, 720), (tex.width, tex.height));
+			Assert.Equal((1280, 642), (tex.width, tex.height));	// the dock less its tabs
 			_space.Viewport.QueueRectUpdate();	// a resize to the same size keeps the render target
 			frames(1);
 			Assert.Same(tex, _space.Viewport.RenderTarget.texture);
@@ -228,7 +246,7 @@ namespace Tests
 			mouse(kMid, false, 1);
 			Input.SetTouches();
 			frames(120);
-			Assert.Equal(dist * Mathf.Exp(-40 * 0.02f), camDist, 0);
+			Assert.Equal(dist * Mathf.Exp(-40 * _mm * 0.02f), camDist, 0);
 			Assert.Equal(pitch, _anchor.localEulerAngles.x, 1);
 
 			Vector2 up = new Vector2(0, 5);
@@ -240,7 +258,7 @@ namespace Tests
 			}
 			Input.SetTouches();
 			mouse(kMid, false, 120);
-			Assert.Equal(pitch - 20, _anchor.localEulerAngles.x, 1);
+			Assert.Equal(pitch - 20 * _mm, _anchor.localEulerAngles.x, 1);
 		}
 
 		[Fact]
