@@ -21,7 +21,7 @@ namespace Tests
 		readonly RepoServer _server = new RepoServer(0).Load(Path.Combine(Player.ProjectDir, "stubs/RepoServer/home-store.json")).Start();
 		readonly TestPlayer _p = new TestPlayer();
 		readonly RepoSession _other = new RepoSession();
-		readonly List<string> _log = new List<string>();
+		readonly TestPlayer.Log _log = new TestPlayer.Log();
 
 		public ChannelTests()
 		{
@@ -29,7 +29,6 @@ namespace Tests
 				"001_Assets/StreamingAssets/_factory", AppSession.kAppDomainName, "stargate-app-vars.json");
 			Directory.CreateDirectory(varsDir);
 			File.WriteAllText(Path.Combine(varsDir, "stargate-app-vars.json"), File.ReadAllText(factory).Replace(":5192", ":" + _server.Port));
-			Application.logMessageReceived += onLog;
 			_p.Load("Main");
 			_p.RunUntil(() => AppSession.Instance.RepoSess != null);
 			_other.GrpcHostAddr = "127.0.0.1:" + _server.Port;
@@ -37,11 +36,9 @@ namespace Tests
 			_p.RunUntil(() => connecting.IsCompleted);
 		}
 
-		void onLog(string msg, string trace, LogType type) => _log.Add(msg);
-
 		public void Dispose()
 		{
-			Application.logMessageReceived -= onLog;
+			_log.Dispose();
 			_other.ShutdownAsync();
 			_p.Dispose();
 			_server.Stop();
@@ -248,7 +245,7 @@ namespace Tests
 			item(front(), "Delete");
 			Assert.Contains("Permanently delete 'Beacon'?", texts(level(front())));
 			click(level(front()) + "Delete/ButtonSection(Clone)/Button");
-			waitFor(() => otherGets("home-space", "global-nodes").Count == 4 && !node.gameObject.activeSelf && find(kStack).transform.childCount == 0);
+			waitFor(() => otherGets("home-space", "global-nodes").Count == 4 && !node.gameObject.activeInHierarchy && find(kStack).transform.childCount == 0);
 
 			tap(at);
 			item(front(), "Place New Channel");
@@ -271,9 +268,9 @@ namespace Tests
 			waitFor(() => chID != null);
 			AppSession.Instance.OpenChannel(kDomain + chID);
 			AppSession.Instance.OpenChannel(kDomain + "nowhere");
-			waitFor(() => _log.Count(m => m.StartsWith("can't open channel")) == 2);
-			Assert.Contains("can't open channel " + kDomain + chID + ": no adapter for type 'plan/ch/calendar'", _log);
-			Assert.Contains("can't open channel " + kDomain + "nowhere: FailedToOpenChUri no channel " + kDomain + "nowhere", _log);
+			waitFor(() => _log.Lines.Count(m => m.StartsWith("[Warning] can't open channel")) == 2);
+			Assert.Contains("[Warning] can't open channel " + kDomain + chID + ": no adapter for type 'plan/ch/calendar'", _log.Lines);
+			Assert.Contains("[Warning] can't open channel " + kDomain + "nowhere: FailedToOpenChUri no channel " + kDomain + "nowhere", _log.Lines);
 			Assert.Empty(AppSession.Visors[0].OpenPanels);
 		}
 

@@ -70,12 +70,12 @@ namespace Tests
 			Assert.Equal(new[] { "Things", "Test (test.org)", "<i>Not installed</i>", "GET" }, texts(kCells + "Things"));
 
 			PointerInput.Click(find(kCells + "Things/Action"));
-			Assert.True(find(kCells + "Things/Progress").activeSelf);
-			Assert.False(find(kCells + "Things/Action").activeSelf);
+			Assert.True(find(kCells + "Things/Progress").activeInHierarchy);
+			Assert.False(find(kCells + "Things/Action").activeInHierarchy);
 			p.RunUntil(() => CrateDepot.Instance.GetCrate("test.org/things", out var c) && c.IsInstalled);
 			p.Frames(10);
 			Assert.Equal(new[] { "Things", "Test (test.org)", "2022.01" }, texts(kCells + "Things"));
-			Assert.False(find(kCells + "Things/Progress").activeSelf);
+			Assert.False(find(kCells + "Things/Progress").activeInHierarchy);
 			Assert.Equal(PlanMath.k2PI * -0.75f, find(kCells + "Things/Progress/Disc").GetComponent<Disc>().AngRadiansEnd, 3);
 
 			string local = Directory.CreateDirectory(Path.Combine(p.DataDir, "local")).FullName;

@@ -56,25 +56,20 @@ namespace Tests
 		[Fact]
 		public void FirstStartImportsTheFactoryCratesAndTheNextRegistersTheNewestBuild()
 		{
-			var imported = new List<string>();
-			Action<string, string, LogType> onLog = (msg, _, _) => { if (msg.StartsWith("Imported Crate ")) imported.Add(msg.Substring(15)); };
-			Application.logMessageReceived += onLog;
-			try {
-				using var p = new TestPlayer();
-				Start(p);
-				Assert.Equal(new[] { "beltelix.org/core.app.ui/2021.06", "beltelix.org/environments-skies-spaces/2021.06", "beltelix.org/models-glyphs/2021.06" }, imported);
+			using var log = new TestPlayer.Log();
+			string[] imported() => log.Lines.Where(m => m.StartsWith("Imported Crate ")).Select(m => m.Substring(15)).ToArray();
+			using var p = new TestPlayer();
+			Start(p);
+			Assert.Equal(new[] { "beltelix.org/core.app.ui/2021.06", "beltelix.org/environments-skies-spaces/2021.06", "beltelix.org/models-glyphs/2021.06" }, imported());
 
-				Player.Quit();
-				string crateDir = Path.Combine(p.DataDir, "CrateDepot", "beltelix.org", "models-glyphs");
-				Directory.CreateDirectory(Path.Combine(crateDir, "2020.01", "macOS"));
-				using var again = new TestPlayer(p.DataDir);
-				var depot = Start(again);
-				Assert.Equal(3, imported.Count);
-				Assert.Equal(new[] { "2021.06" }, Directory.GetDirectories(crateDir).Select(Path.GetFileName));
-				Assert.True(depot.GetCrate("beltelix.org/models-glyphs", out var crate) && crate.Info.BuildID == "2021.06");
-			} finally {
-				Application.logMessageReceived -= onLog;
-			}
+			Player.Quit();
+			string crateDir = Path.Combine(p.DataDir, "CrateDepot", "beltelix.org", "models-glyphs");
+			Directory.CreateDirectory(Path.Combine(crateDir, "2020.01", "macOS"));
+			using var again = new TestPlayer(p.DataDir);
+			var depot = Start(again);
+			Assert.Equal(3, imported().Length);
+			Assert.Equal(new[] { "2021.06" }, Directory.GetDirectories(crateDir).Select(Path.GetFileName));
+			Assert.True(depot.GetCrate("beltelix.org/models-glyphs", out var crate) && crate.Info.BuildID == "2021.06");
 		}
 
 		[Fact]

@@ -37,7 +37,7 @@ namespace Tests
 		void drag(Vector3 fromWorld, Vector3 toWorld)
 		{
 			press(screen(fromWorld));
-			moveTo(screen(Vector3.Lerp(fromWorld, toWorld, 0.5f)));
+			moveTo(screen((fromWorld + toWorld) / 2));
 			moveTo(screen(toWorld));
 			release();
 		}
@@ -82,7 +82,7 @@ namespace Tests
 			release();
 
 			Assert.Equal(GizmoHandle.RtYSlider, ring.Id);
-			float angle = Quaternion.Angle(Quaternion.identity, _t1.rotation);
+			float angle = Vector3.Angle(Vector3.forward, _t1.rotation * Vector3.forward);
 			Assert.True(angle > 10f, "turned " + angle);
 			Assert.True((_t1.rotation * Vector3.up - Vector3.up).magnitude < 1e-4f);
 			Assert.Equal(angle, Mathf.Abs(reported), 1);

@@ -38,13 +38,11 @@ namespace Tests
 		static void type(TestPlayer p, string path, string text) { Keyboard.Type(find(path), text); p.Frames(60); }
 		static string[] texts(string path) => find(path).GetComponentsInChildren<TMP_Text>().Select(t => t.text).Where(t => t.Length > 0).ToArray();
 		static void near(Vector2 want, Vector2 got) => Assert.True((want - got).magnitude < 0.01f, want + " != " + got);
-		static List<string> logged(Action run)
+		static string[] logged(Action run)
 		{
-			var log = new List<string>();
-			Action<string, string, LogType> onLog = (msg, trace, type) => log.Add(msg);
-			Application.logMessageReceived += onLog;
-			try { run(); } finally { Application.logMessageReceived -= onLog; }
-			return log;
+			using var log = new TestPlayer.Log();
+			run();
+			return log.Lines;
 		}
 
 		// J10: clicking the System actor opens its menu (title, items, header and footer cells) in the System panel.
@@ -151,8 +149,8 @@ namespace Tests
 		{
 			using var p = open();
 			App.Settings.PutStr("Home Space", "plan-systems.org/home1");
-			Assert.Contains(logged(() => click(p, kPanel + "SysPanel(Clone)/Home")), m => m.StartsWith("can't open channel plan-systems.org/home1"));
-			Assert.Contains("no channel is set for 'Shared Space'", logged(() => click(p, kPanel + "SysPanel(Clone)/Shared")));
+			Assert.Contains(logged(() => click(p, kPanel + "SysPanel(Clone)/Home")), m => m.StartsWith("[Warning] can't open channel plan-systems.org/home1"));
+			Assert.Contains("[Warning] no channel is set for 'Shared Space'", logged(() => click(p, kPanel + "SysPanel(Clone)/Shared")));
 			click(p, kPanel + "SysPanel(Clone)/Crates");
 			Assert.True(find(kPanel + "CrateMgr(Clone)").activeInHierarchy);
 		}
@@ -173,7 +171,7 @@ namespace Tests
 			Assert.Equal("https://example.org", url.text);
 			click(p, web + "Forward");
 			Assert.Equal("https://example.com/page", url.text);
-			Assert.Contains(logged(() => type(p, web + "Url", "plan://plan-systems.org/ch1")), m => m.StartsWith("can't open channel plan-systems.org/ch1"));
+			Assert.Contains(logged(() => type(p, web + "Url", "plan://plan-systems.org/ch1")), m => m.StartsWith("[Warning] can't open channel plan-systems.org/ch1"));
 		}
 
 		// J19: file dialogs: a load dialog answered with a typed file name gives the file's bytes (the crate manager's
@@ -264,7 +262,7 @@ namespace Tests
 			ctx.PopMenu();
 			p.Frames(60);
 			Assert.Null(stack.PeekCtx(0));
-			Assert.False(stack.CmdrRect.gameObject.activeSelf);
+			Assert.False(stack.CmdrRect.gameObject.activeInHierarchy);
 		}
 
 		class Dependency : IPanelDependency

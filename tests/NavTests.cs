@@ -113,7 +113,7 @@ namespace Tests
 			drag(-40, -20);
 			Input.SetKey(KeyCode.LeftShift, false);
 			Assert.Equal(pitch + 20 * _mm, _anchor.localEulerAngles.x, 1);
-			Assert.Equal(-60 * _mm, Mathf.DeltaAngle(0, _anchor.localEulerAngles.y), 1);
+			Assert.Equal(360 - 60 * _mm, _anchor.localEulerAngles.y, 1);
 			Assert.Equal(dist, camDist, 0);
 
 			Vector3 at = _anchor.position;
@@ -123,7 +123,7 @@ namespace Tests
 			frames(120);
 			Vector3 moved = _anchor.position - at;
 			Assert.True(moved.magnitude > 20);
-			Assert.Equal(0, Vector3.Angle(moved, _anchor.forward - Vector3.Project(_anchor.forward, Vector3.up)), 1);
+			Assert.Equal(0, Vector3.Angle(moved, Vector3.ProjectOnPlane(_anchor.forward, Vector3.up)), 1);
 		}
 
 		[Fact]
@@ -143,7 +143,7 @@ namespace Tests
 
 			click("FirstPerson");
 			Assert.Equal(3, _cam.position.y, 1);
-			Assert.Equal(0, Mathf.DeltaAngle(0, _cam.eulerAngles.x), 0);
+			Assert.Equal(0, _cam.forward.y, 2);
 		}
 
 		[Fact]
@@ -196,9 +196,9 @@ namespace Tests
 		public void ATapIsShortAndStill_ALongPressLongAndStill_ADragMoves_ASwipeMovesAtTheRelease()
 		{
 			var tap = capture(kMid);
-			Input.SetMouse(kMid + Vector2.right);		// 1 px: still within 1.5 mm
+			Input.SetMouse(kMid + new Vector2(1, 0));		// 1 px: still within 1.5 mm
 			frames(3);
-			Input.SetMouse(kMid + Vector2.right, false);
+			Input.SetMouse(kMid + new Vector2(1, 0), false);
 			frames(2);
 			Assert.Contains("Tap", tap.Seen);
 			Assert.DoesNotContain(tap.Seen, s => s.StartsWith("Dragging"));

@@ -78,6 +78,16 @@ namespace Tests
 			return http;
 		}
 
+		/// <summary>Catches what the app logs (the lines the host prints on standard error) until disposed.</summary>
+		public sealed class Log : IDisposable
+		{
+			readonly StringWriter _text = new StringWriter();
+			readonly TextWriter _stderr = Console.Error, _lines;
+			public Log() => Console.SetError(_lines = TextWriter.Synchronized(_text));
+			public string[] Lines { get { lock (_lines) return _text.ToString().Split(Environment.NewLine); } }
+			public void Dispose() => Console.SetError(_stderr);
+		}
+
 		public void Dispose()
 		{
 			Player.Quit();

@@ -12,7 +12,7 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float timeScale { get; set; } = 1f;
+		public static float timeScale { get; } = 1f;
 		public static int frameCount { get; private set; }
 		public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
 		internal static void advance(float dt)
@@ -26,7 +26,7 @@ namespace UnityEngine
 		internal static void reset() { deltaTime = unscaledDeltaTime = time = unscaledTime = 0; frameCount = 0; }
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+	public enum RuntimePlatform { LinuxPlayer = 13 }
 	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
 	public static class Application
@@ -34,38 +34,28 @@ namespace UnityEngine
 		public static string persistentDataPath => ensure(Player.DataDir);
 		public static string temporaryCachePath => ensure(Path.Combine(Player.DataDir, "cache"));
 		public static string streamingAssetsPath => Path.Combine(Player.ProjectDir, "001_Assets", "StreamingAssets");
-		public static bool isPlaying => true;
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static string version => "1.0";
-		public static event Action<string, string, LogType> logMessageReceived;
 
 		public static void Quit(int exitCode = 0)
 		{
 			Player.QuitRequested = true;
 		}
-		/// <summary>No browser here: the URL is logged.</summary>
-		public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
-		internal static void log(string msg, string trace, LogType type) => logMessageReceived?.Invoke(msg, trace, type);
 		static string ensure(string dir) { Directory.CreateDirectory(dir); return dir; }
 	}
 
 	public static class Debug
 	{
-		static void write(LogType type, object message, Object context = null)
+		static void write(LogType type, object message)
 		{
 			string msg = message?.ToString() ?? "Null";
 			Console.Error.WriteLine((type == LogType.Log ? "" : "[" + type + "] ") + msg);
-			Application.log(msg, "", type);
 		}
 		public static void Log(object message) => write(LogType.Log, message);
-		public static void Log(object message, Object context) => write(LogType.Log, message, context);
 		public static void LogFormat(string format, params object[] args) => write(LogType.Log, string.Format(format, args));
 		public static void LogWarning(object message) => write(LogType.Warning, message);
-		public static void LogWarning(object message, Object context) => write(LogType.Warning, message, context);
 		public static void LogError(object message) => write(LogType.Error, message);
-		public static void LogError(object message, Object context) => write(LogType.Error, message, context);
 		public static void LogException(Exception exception) => write(LogType.Exception, exception);
-		public static void LogException(Exception exception, Object context) => write(LogType.Exception, exception);
 		public static void Assert(bool condition, object message = null) { if (!condition) write(LogType.Assert, message ?? "Assertion failed"); }
 	}
 
@@ -73,7 +63,7 @@ namespace UnityEngine
 	{
 		public static int width { get; private set; } = 1280;
 		public static int height { get; private set; } = 720;
-		public static float dpi { get; set; } = 96;
+		public static float dpi { get; } = 96;
 		public static Rect safeArea => new Rect(0, 0, width, height);
 	}
 
@@ -84,26 +74,16 @@ namespace UnityEngine
 
 	public class YieldInstruction { }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal readonly float seconds;
-		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
 	public sealed class Coroutine : YieldInstruction { internal Player.CoroutineState state; }
 
-	public abstract class CustomYieldInstruction : System.Collections.IEnumerator
+	public abstract class CustomYieldInstruction
 	{
 		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public virtual void Reset() { }
 	}
 	public class AsyncOperation : YieldInstruction
 	{
 		public virtual bool isDone { get; protected internal set; }
 		public virtual float progress => isDone ? 1f : 0f;
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 		Action<AsyncOperation> _completed;
 		public event Action<AsyncOperation> completed
 		{

@@ -13,7 +13,6 @@ namespace UnityEngine
 		internal bool _isAsset;     // a loaded view (prefab) outside the scene: no life cycle
 		int _layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
@@ -36,10 +35,7 @@ namespace UnityEngine
 		}
 
 		public Transform transform => (Transform)components[0];
-		public GameObject gameObject => this;
 		public int layer { get => _layer; set => _layer = value; }
-		public string tag { get; set; } = "Untagged";
-		public bool activeSelf => _activeSelf;
 		public bool activeInHierarchy => _activeSelf && !_destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		internal bool inScene => !_isAsset && !_destroyed;
 
@@ -85,9 +81,7 @@ namespace UnityEngine
 				if (!c._destroyed && type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public Component GetComponent(string type) => components.FirstOrDefault(c => !c._destroyed && c.GetType().Name == type);
 		public T[] GetComponents<T>() => components.Where(c => !c._destroyed && c is T).Cast<T>().ToArray();
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
@@ -117,17 +111,6 @@ namespace UnityEngine
 				if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
 			return list.ToArray();
 		}
-		public bool CompareTag(string tag) => this.tag == tag;
-
-		public static GameObject Find(string name)
-		{
-			foreach (var root in Player.Roots.ToArray()) {
-				if (!root.activeInHierarchy) continue;
-				var found = root.transform.findActive(name);
-				if (found != null) return found.gameObject;
-			}
-			return null;
-		}
 	}
 
 	public class Component : Object
@@ -136,16 +119,11 @@ namespace UnityEngine
 		public GameObject gameObject => _gameObject;
 		public Transform transform => _gameObject?.transform;
 		public override string name { get => _gameObject?.name; set { if (_gameObject != null) _gameObject.name = value; } }
-		public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
 		public T GetComponent<T>() => _gameObject.GetComponent<T>();
-		public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-		public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-		public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
 		public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>(bool includeInactive = false) => _gameObject.GetComponentInParent<T>(includeInactive);
 		public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
-		public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
 	}
 
 	public class Behaviour : Component
@@ -170,11 +148,5 @@ namespace UnityEngine
 		internal bool _awoken, _started, _onEnabled;
 
 		public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine);
-		public void StopCoroutine(Coroutine routine) => Player.StopCoroutine(routine);
-		public void StopCoroutine(IEnumerator routine) => Player.StopCoroutine(this, routine);
-		public void StopAllCoroutines() => Player.StopCoroutines(this);
-		public void Invoke(string methodName, float time) => Player.InvokeLater(this, methodName, time);
-		public void CancelInvoke() => Player.CancelInvoke(this);
-		public static void print(object message) => Debug.Log(message);
 	}
 }

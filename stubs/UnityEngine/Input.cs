@@ -15,15 +15,13 @@ namespace UnityEngine
 		Mouse0 = 323, Mouse1 = 324, Mouse2 = 325,
 	}
 
-	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3 }
 
 	public struct Touch
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 		public float pressure { get; set; }
 	}
 
@@ -37,7 +35,6 @@ namespace UnityEngine
 		public static Vector2 mouseScrollDelta { get; private set; }
 		public static bool mousePresent => true;
 		public static bool simulateMouseWithTouches { get; set; } = true;
-		public static bool anyKey => _held.Count > 0;
 		public static int touchCount => _touches.Count;
 		public static Touch GetTouch(int index) => _touches[index];
 
@@ -45,7 +42,6 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => _up.Contains(key);
 		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 		public static float GetAxisRaw(string axisName)
 		{

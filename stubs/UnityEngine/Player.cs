@@ -280,31 +280,16 @@ namespace UnityEngine
 			return co.Handle;
 		}
 
-		internal static void StopCoroutine(Coroutine c) { if (c?.state != null) c.state.Done = true; }
-		internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (var co in _coroutines) if (co.Owner == owner && co.Routine == routine) co.Done = true;
-		}
 		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (var co in _coroutines) if (co.Owner == owner) co.Done = true;
 		}
-
-		internal static void InvokeLater(MonoBehaviour owner, string method, float time) =>
-			StartCoroutine(owner, invokeAfter(owner, method, time));
-		static IEnumerator invokeAfter(MonoBehaviour owner, string method, float time)
-		{
-			yield return new WaitForSeconds(time);
-			Invoke(owner, method);
-		}
-		internal static void CancelInvoke(MonoBehaviour owner) => StopCoroutines(owner);
 
 		static bool ready(CoroutineState co, bool endOfFrame)
 		{
 			switch (co.Waiting) {
 				case null: return !endOfFrame;
 				case WaitForEndOfFrame _: return endOfFrame;
-				case WaitForSeconds w: return !endOfFrame && Time.time >= co.WaitUntil;
 				case CustomYieldInstruction cy: return !endOfFrame && !cy.keepWaiting;
 				case AsyncOperation op: return !endOfFrame && op.isDone;
 				case Coroutine c: return !endOfFrame && (c.state == null || c.state.Done);
@@ -337,7 +322,6 @@ namespace UnityEngine
 					current = StartCoroutine(co.Owner, nested);
 				}
 				co.Waiting = current;
-				if (current is WaitForSeconds w) co.WaitUntil = Time.time + w.seconds;
 				return;
 			}
 		}
@@ -348,7 +332,6 @@ namespace UnityEngine
 			public IEnumerator Routine;
 			public Coroutine Handle;
 			public object Waiting;
-			public float WaitUntil;
 			public bool Done;
 		}
 	}

@@ -61,7 +61,6 @@ namespace UnityEngine
 			var go = new GameObject(src.name, src.transform is RectTransform, false);
 			go._activeSelf = src._activeSelf;
 			go.layer = src.layer;
-			go.tag = src.tag;
 			map[src] = go;
 			map[src.transform] = go.transform;
 			foreach (var c in src.components.Skip(1)) {
@@ -173,7 +172,6 @@ namespace UnityEngine
 			var go = new GameObject(name, rect, true);
 			if (spec.TryGetProperty("active", out var a)) go._activeSelf = a.GetBoolean();
 			if (spec.TryGetProperty("layer", out var l)) go.layer = l.GetInt32();
-			if (spec.TryGetProperty("tag", out var tg)) go.tag = tg.GetString();
 			if (parent != null) {
 				go.transform._parent = parent.transform;
 				parent.transform._children.Add(go.transform);

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World = 0, Self = 1 }
-
 	public class Transform : Component, IEnumerable
 	{
 		internal Transform _parent;
@@ -23,17 +21,15 @@ namespace UnityEngine
 			if (_parent != null) _parent._children[_parent._children.IndexOf(old)] = this;
 		}
 
-		public Transform parent { get => _parent; set => SetParent(value, true); }
-		public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
+		public Transform parent { get => _parent; }
 		public int childCount => _children.Count;
 		public Transform GetChild(int index) => _children[index];
-		public bool hasChanged { get; set; }
 
 		public virtual Vector3 localPosition { get => _localPosition; set { _localPosition = value; changed(); } }
 		public Quaternion localRotation { get => _localRotation; set { _localRotation = value; changed(); } }
 		public Vector3 localScale { get => _localScale; set { _localScale = value; changed(); } }
 		public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-		internal virtual void changed() { hasChanged = true; }
+		internal virtual void changed() { }
 
 		public Matrix4x4 localToWorldMatrix
 		{
@@ -54,11 +50,11 @@ namespace UnityEngine
 			get => _parent == null ? _localRotation : _parent.rotation * _localRotation;
 			set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
 		}
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+		public Vector3 eulerAngles { get => rotation.eulerAngles; }
 		public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
-		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-		public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-		public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+		public Vector3 forward { get => rotation * Vector3.forward; }
+		public Vector3 right { get => rotation * Vector3.right; }
+		public Vector3 up { get => rotation * Vector3.up; }
 
 		public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
 		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
@@ -67,30 +63,12 @@ namespace UnityEngine
 		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 		public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
 		public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
-			position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-		{
-			var q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self) localRotation = _localRotation * q;
-			else rotation = q * rotation;
-		}
-		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-		{
-			var q = Quaternion.AngleAxis(angle, axis);
-			if (relativeTo == Space.Self) localRotation = _localRotation * q;
-			else rotation = q * rotation;
-		}
-		public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-		public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
 		{
 			var dir = worldPosition - position;
 			if (dir.sqrMagnitude > 0) rotation = Quaternion.LookRotation(dir, worldUp);
 		}
 
-		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == _parent) return;
@@ -135,17 +113,6 @@ namespace UnityEngine
 				t = next;
 			}
 			return t;
-		}
-		internal Transform findActive(string name)
-		{
-			if (name.Contains('/')) return name.StartsWith(this.name + "/") ? Find(name.Substring(this.name.Length + 1)) : null;
-			if (this.name == name) return this;
-			foreach (var c in _children) {
-				if (!c.gameObject.activeSelf) continue;
-				var f = c.findActive(name);
-				if (f != null) return f;
-			}
-			return null;
 		}
 		public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 	}
@@ -212,22 +179,6 @@ namespace UnityEngine
 		public Vector2 offsetMin
 		{
 			get => _anchoredPosition - Vector2.Scale(_sizeDelta, _pivot);
-			set {
-				var d = value - offsetMin;
-				_sizeDelta -= d;
-				_anchoredPosition += Vector2.Scale(d, Vector2.one - _pivot);
-				changed();
-			}
-		}
-		public Vector2 offsetMax
-		{
-			get => _anchoredPosition + Vector2.Scale(_sizeDelta, Vector2.one - _pivot);
-			set {
-				var d = value - offsetMax;
-				_sizeDelta += d;
-				_anchoredPosition += Vector2.Scale(d, _pivot);
-				changed();
-			}
 		}
 
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)

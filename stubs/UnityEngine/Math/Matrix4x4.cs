@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine.Matrix4x4 (Unity engine math type).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
 	// Column-major 4x4 matrix: mRC is row R, column C; index = R + C * 4; transforms column vectors (M * v).
 	[Serializable]
-	public struct Matrix4x4 : IEquatable<Matrix4x4>, IFormattable
+	public struct Matrix4x4
 	{
 		public float m00, m10, m20, m30;
 		public float m01, m11, m21, m31;
@@ -82,42 +81,7 @@ namespace UnityEngine
 			get { return new Matrix4x4(new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f), new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f)); }
 		}
 
-		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-		public void SetColumn(int index, Vector4 column)
-		{
-			this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-		}
-		public void SetRow(int index, Vector4 row)
-		{
-			this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-		}
-		public Vector3 GetPosition() { return new Vector3(m03, m13, m23); }
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-		public bool isIdentity { get { return this == identity; } }
 		public Matrix4x4 inverse { get { return Inverse(this); } }
-		public float determinant { get { return Determinant(this); } }
-		public Quaternion rotation
-		{
-			get
-			{
-				Vector3 r = new Vector3(m00, m10, m20).normalized;
-				Vector3 u = new Vector3(m01, m11, m21).normalized;
-				Vector3 f = new Vector3(m02, m12, m22).normalized;
-				if (Vector3.Dot(Vector3.Cross(r, u), f) < 0f) r = -r;	// mirrored: drop the reflection
-				return Quaternion.FromBasis(r, u, f);
-			}
-		}
-		public Vector3 lossyScale
-		{
-			get
-			{
-				Vector3 s = new Vector3(new Vector3(m00, m10, m20).magnitude, new Vector3(m01, m11, m21).magnitude, new Vector3(m02, m12, m22).magnitude);
-				if (Determinant(this) < 0f) s.x = -s.x;
-				return s;
-			}
-		}
 
 		public Vector3 MultiplyPoint(Vector3 point)
 		{
@@ -143,12 +107,6 @@ namespace UnityEngine
 				m20 * vector.x + m21 * vector.y + m22 * vector.z);
 		}
 
-		public static Matrix4x4 Translate(Vector3 vector)
-		{
-			Matrix4x4 m = identity;
-			m.m03 = vector.x; m.m13 = vector.y; m.m23 = vector.z;
-			return m;
-		}
 		public static Matrix4x4 Scale(Vector3 vector)
 		{
 			Matrix4x4 m = zero;
@@ -177,11 +135,6 @@ namespace UnityEngine
 			m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
 			return m;
 		}
-		// Object-to-world transform placed at `from` with +Z facing `to`.
-		public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
-		{
-			return TRS(from, Quaternion.LookRotation(to - from, up), Vector3.one);
-		}
 		// OpenGL-style projection (clip z in -1..1), camera looking down -Z.
 		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
 		{
@@ -207,14 +160,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static float Determinant(Matrix4x4 m)
-		{
-			float s0 = m.m00 * m.m11 - m.m10 * m.m01, s1 = m.m00 * m.m12 - m.m10 * m.m02, s2 = m.m00 * m.m13 - m.m10 * m.m03;
-			float s3 = m.m01 * m.m12 - m.m11 * m.m02, s4 = m.m01 * m.m13 - m.m11 * m.m03, s5 = m.m02 * m.m13 - m.m12 * m.m03;
-			float c5 = m.m22 * m.m33 - m.m32 * m.m23, c4 = m.m21 * m.m33 - m.m31 * m.m23, c3 = m.m21 * m.m32 - m.m31 * m.m22;
-			float c2 = m.m20 * m.m33 - m.m30 * m.m23, c1 = m.m20 * m.m32 - m.m30 * m.m22, c0 = m.m20 * m.m31 - m.m30 * m.m21;
-			return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
-		}
 		// General inverse by cofactors; a singular matrix gives zero.
 		public static Matrix4x4 Inverse(Matrix4x4 m)
 		{
@@ -264,37 +209,6 @@ namespace UnityEngine
 				lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
 				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
 				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-		}
-		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			return lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1)
-				&& lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
-		}
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
-
-		public bool Equals(Matrix4x4 other)
-		{
-			for (int i = 0; i < 16; i++) if (this[i] != other[i]) return false;
-			return true;
-		}
-		public override bool Equals(object other) { return other is Matrix4x4 m && Equals(m); }
-		public override int GetHashCode()
-		{
-			return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
-		}
-		public override string ToString() { return ToString(null, null); }
-		public string ToString(string format) { return ToString(format, null); }
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format)) format = "F5";
-			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			string s = "";
-			for (int row = 0; row < 4; row++)
-			{
-				s += this[row, 0].ToString(format, formatProvider) + "\t" + this[row, 1].ToString(format, formatProvider) + "\t"
-					+ this[row, 2].ToString(format, formatProvider) + "\t" + this[row, 3].ToString(format, formatProvider) + "\n";
-			}
-			return s;
 		}
 	}
 }

@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine.Plane (Unity engine math type).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
 	// Points p with Dot(normal, p) + distance == 0; normal is unit length.
 	[Serializable]
-	public struct Plane : IFormattable
+	public struct Plane
 	{
 		Vector3 m_Normal;
 		float m_Distance;
@@ -16,39 +15,10 @@ namespace UnityEngine
 			m_Normal = Vector3.Normalize(inNormal);
 			m_Distance = -Vector3.Dot(m_Normal, inPoint);
 		}
-		public Plane(Vector3 inNormal, float d)
-		{
-			m_Normal = Vector3.Normalize(inNormal);
-			m_Distance = d;
-		}
-		public Plane(Vector3 a, Vector3 b, Vector3 c)
-		{
-			m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-			m_Distance = -Vector3.Dot(m_Normal, a);
-		}
 
-		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+		public Vector3 normal { get { return m_Normal; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
-		public Plane flipped { get { return new Plane(-m_Normal, -m_Distance); } }
-
-		public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-		{
-			m_Normal = Vector3.Normalize(inNormal);
-			m_Distance = -Vector3.Dot(m_Normal, inPoint);
-		}
-		public void Set3Points(Vector3 a, Vector3 b, Vector3 c) { this = new Plane(a, b, c); }
-		public void Flip() { m_Normal = -m_Normal; m_Distance = -m_Distance; }
-		public void Translate(Vector3 translation) { m_Distance += Vector3.Dot(m_Normal, translation); }
-		public static Plane Translate(Plane plane, Vector3 translation) { plane.Translate(translation); return plane; }
-
 		public Vector3 ClosestPointOnPlane(Vector3 point) { return point - m_Normal * (Vector3.Dot(m_Normal, point) + m_Distance); }
-		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
-		public bool GetSide(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance > 0f; }
-		public bool SameSide(Vector3 inPt0, Vector3 inPt1)
-		{
-			float d0 = GetDistanceToPoint(inPt0), d1 = GetDistanceToPoint(inPt1);
-			return (d0 > 0f && d1 > 0f) || (d0 <= 0f && d1 <= 0f);
-		}
 
 		// True if the ray hits the plane in front of its origin; enter is the distance along the ray
 		// (negative when the plane is behind, 0 when the ray is parallel).
@@ -63,15 +33,6 @@ namespace UnityEngine
 			}
 			enter = ndot / vdot;
 			return enter > 0f;
-		}
-
-		public override string ToString() { return ToString(null, null); }
-		public string ToString(string format) { return ToString(format, null); }
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format)) format = "F2";
-			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			return "(normal:" + m_Normal.ToString(format, formatProvider) + ", distance:" + m_Distance.ToString(format, formatProvider) + ")";
 		}
 	}
 }

@@ -17,26 +17,5 @@ namespace UnityEngine
 			if (minInclusive < maxExclusive) return s_Rng.Next(minInclusive, maxExclusive);
 			return maxExclusive + 1 + s_Rng.Next(minInclusive - maxExclusive);
 		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				float angle = (float)(s_Rng.NextDouble() * 2.0 * System.Math.PI);
-				float radius = Mathf.Sqrt(value);
-				return new Vector2(radius * Mathf.Cos(angle), radius * Mathf.Sin(angle));
-			}
-		}
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				float z = 2f * value - 1f;
-				float angle = (float)(s_Rng.NextDouble() * 2.0 * System.Math.PI);
-				float rxy = Mathf.Sqrt(Mathf.Max(0f, 1f - z * z));
-				return new Vector3(rxy * Mathf.Cos(angle), rxy * Mathf.Sin(angle), z);
-			}
-		}
-		public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
 	}
 }

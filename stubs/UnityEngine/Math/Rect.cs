@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	// Axis-aligned 2D rectangle: position (x, y) is the min corner, width/height may be negative.
 	[Serializable]
-	public struct Rect : IEquatable<Rect>, IFormattable
+	public struct Rect : IFormattable
 	{
 		float m_XMin;
 		float m_YMin;
@@ -15,55 +15,32 @@ namespace UnityEngine
 
 		public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
 		public Rect(Vector2 position, Vector2 size) { m_XMin = position.x; m_YMin = position.y; m_Width = size.x; m_Height = size.y; }
-		public Rect(Rect source) { m_XMin = source.m_XMin; m_YMin = source.m_YMin; m_Width = source.m_Width; m_Height = source.m_Height; }
 
 		public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
 		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
-
-		public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
 
 		public float x { get { return m_XMin; } set { m_XMin = value; } }
 		public float y { get { return m_YMin; } set { m_YMin = value; } }
 		public float width { get { return m_Width; } set { m_Width = value; } }
 		public float height { get { return m_Height; } set { m_Height = value; } }
-		public Vector2 position { get { return new Vector2(m_XMin, m_YMin); } set { m_XMin = value.x; m_YMin = value.y; } }
-		public Vector2 size { get { return new Vector2(m_Width, m_Height); } set { m_Width = value.x; m_Height = value.y; } }
+		public Vector2 size { get { return new Vector2(m_Width, m_Height); } }
 		public Vector2 center
 		{
 			get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
 		}
-		public Vector2 min { get { return new Vector2(xMin, yMin); } set { xMin = value.x; yMin = value.y; } }
-		public Vector2 max { get { return new Vector2(xMax, yMax); } set { xMax = value.x; yMax = value.y; } }
+		public Vector2 min { get { return new Vector2(xMin, yMin); } }
+		public Vector2 max { get { return new Vector2(xMax, yMax); } }
 
-		// Setting xMin/yMin keeps the opposite edge where it is.
-		public float xMin { get { return Mathf.Min(m_XMin, m_XMin + m_Width); } set { float oldxmax = xMax; m_XMin = value; m_Width = oldxmax - m_XMin; } }
-		public float yMin { get { return Mathf.Min(m_YMin, m_YMin + m_Height); } set { float oldymax = yMax; m_YMin = value; m_Height = oldymax - m_YMin; } }
-		public float xMax { get { return Mathf.Max(m_XMin, m_XMin + m_Width); } set { m_Width = value - m_XMin; } }
-		public float yMax { get { return Mathf.Max(m_YMin, m_YMin + m_Height); } set { m_Height = value - m_YMin; } }
+		public float xMin { get { return Mathf.Min(m_XMin, m_XMin + m_Width); } }
+		public float yMin { get { return Mathf.Min(m_YMin, m_YMin + m_Height); } }
+		public float xMax { get { return Mathf.Max(m_XMin, m_XMin + m_Width); } }
+		public float yMax { get { return Mathf.Max(m_YMin, m_YMin + m_Height); } }
 
 		// Min edges inclusive, max edges exclusive.
 		public bool Contains(Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
-		public bool Contains(Vector3 point) { return Contains((Vector2)point); }
-		public bool Contains(Vector3 point, bool allowInverse)
-		{
-			if (!allowInverse) return Contains(point);
-			return OrderMinMax(this).Contains(point);
-		}
 		public bool Overlaps(Rect other)
 		{
 			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-		}
-		public bool Overlaps(Rect other, bool allowInverse)
-		{
-			if (!allowInverse) return Overlaps(other);
-			return OrderMinMax(this).Overlaps(OrderMinMax(other));
-		}
-		static Rect OrderMinMax(Rect r)
-		{
-			if (r.m_Width < 0f) { r.m_XMin += r.m_Width; r.m_Width = -r.m_Width; }
-			if (r.m_Height < 0f) { r.m_YMin += r.m_Height; r.m_Height = -r.m_Height; }
-			return r;
 		}
 
 		// Point to 0..1 coordinates within the rect (clamped).
@@ -75,11 +52,8 @@ namespace UnityEngine
 		public static bool operator ==(Rect lhs, Rect rhs) { return lhs.m_XMin == rhs.m_XMin && lhs.m_YMin == rhs.m_YMin && lhs.m_Width == rhs.m_Width && lhs.m_Height == rhs.m_Height; }
 		public static bool operator !=(Rect lhs, Rect rhs) { return !(lhs == rhs); }
 
-		public bool Equals(Rect other) { return this == other; }
 		public override bool Equals(object other) { return other is Rect r && this == r; }
 		public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
-		public override string ToString() { return ToString(null, null); }
-		public string ToString(string format) { return ToString(format, null); }
 		public string ToString(string format, IFormatProvider formatProvider)
 		{
 			if (string.IsNullOrEmpty(format)) format = "F2";

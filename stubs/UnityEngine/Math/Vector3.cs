@@ -45,18 +45,14 @@ namespace UnityEngine
 		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
 		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
 		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
-		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
 		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-		public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-		public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public float magnitude { get { return MathF.Sqrt(x * x + y * y + z * z); } }
 		public Vector3 normalized { get { return Normalize(this); } }
 
-		public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
 		public void Normalize() { this = Normalize(this); }
 		public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 
@@ -72,31 +68,12 @@ namespace UnityEngine
 		}
 		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
 		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-		public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z)); }
 		public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z)); }
-		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
-		{
-			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-		}
 		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
 		{
 			float sq = vector.sqrMagnitude;
 			if (sq > maxLength * maxLength) return vector * (maxLength / MathF.Sqrt(sq));
 			return vector;
-		}
-		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-		{
-			Vector3 d = target - current;
-			float sq = d.sqrMagnitude;
-			if (sq == 0f || (maxDistanceDelta >= 0f && sq <= maxDistanceDelta * maxDistanceDelta)) return target;
-			return current + d / MathF.Sqrt(sq) * maxDistanceDelta;
-		}
-		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-		{
-			float sq = Dot(onNormal, onNormal);
-			if (sq < Mathf.Epsilon) return zero;
-			return onNormal * (Dot(vector, onNormal) / sq);
 		}
 		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
 		{
@@ -104,7 +81,6 @@ namespace UnityEngine
 			if (sq < Mathf.Epsilon) return vector;
 			return vector - planeNormal * (Dot(vector, planeNormal) / sq);
 		}
-		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) { return inDirection - 2f * Dot(inNormal, inDirection) * inNormal; }
 		// Unsigned angle in degrees, 0..180.
 		public static float Angle(Vector3 from, Vector3 to)
 		{
@@ -116,35 +92,6 @@ namespace UnityEngine
 		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
 		{
 			return Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
-		}
-		// Rotates direction `a` toward `b` (and lerps magnitudes).
-		public static Vector3 Slerp(Vector3 a, Vector3 b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
-		public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
-		{
-			float ma = a.magnitude, mb = b.magnitude;
-			if (ma < kEpsilon || mb < kEpsilon) return LerpUnclamped(a, b, t);
-			Vector3 na = a / ma, nb = b / mb;
-			float angle = Angle(na, nb);
-			Quaternion q = Quaternion.AngleAxis(angle * t, RotationAxis(na, nb));
-			return q * na * (ma + (mb - ma) * t);
-		}
-		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-		{
-			float mc = current.magnitude, mt = target.magnitude;
-			if (mc < kEpsilon || mt < kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
-			Vector3 nc = current / mc, nt = target / mt;
-			float angle = Angle(nc, nt) * Mathf.Deg2Rad;
-			float step = angle > 0f ? Mathf.Min(1f, maxRadiansDelta / angle) : 1f;
-			Quaternion q = Quaternion.AngleAxis(angle * step * Mathf.Rad2Deg, RotationAxis(nc, nt));
-			return q * nc * Mathf.MoveTowards(mc, mt, maxMagnitudeDelta);
-		}
-		static Vector3 RotationAxis(Vector3 na, Vector3 nb)
-		{
-			Vector3 axis = Cross(na, nb);
-			if (axis.sqrMagnitude > kEpsilonNormalSqrt) return axis;
-			axis = Cross(na, right);
-			if (axis.sqrMagnitude < 1e-6f) axis = Cross(na, up);
-			return axis;
 		}
 
 		// Critically damped spring (Game Programming Gems 4, 1.10).
@@ -170,7 +117,6 @@ namespace UnityEngine
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
@@ -180,8 +126,6 @@ namespace UnityEngine
 		public bool Equals(Vector3 other) { return x == other.x && y == other.y && z == other.z; }
 		public override bool Equals(object other) { return other is Vector3 v && Equals(v); }
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
-		public override string ToString() { return ToString(null, null); }
-		public string ToString(string format) { return ToString(format, null); }
 		public string ToString(string format, IFormatProvider formatProvider)
 		{
 			if (string.IsNullOrEmpty(format)) format = "F2";
