@@ -1,11 +1,5 @@
-// Stand-in for the Unity engine: CanvasRenderer (keeps its state, draws nothing).
+// Stand-in for the Unity engine: CanvasRenderer (draws nothing; the project only requires it beside its graphics).
 namespace UnityEngine
 {
-	public class CanvasRenderer : Component
-	{
-		public float GetAlpha() => _alpha;
-		public void SetAlpha(float alpha) => _alpha = alpha;
-		public bool cull { get; set; }
-		float _alpha = 1;
-	}
+	public class CanvasRenderer : Component { }
 }

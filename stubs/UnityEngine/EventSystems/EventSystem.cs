@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.EventSystems (handler interfaces, event data, ExecuteEvents,
 // EventSystem and UIBehaviour). Events go to the handlers on the target and bubble up its parents as Unity's do.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
@@ -16,57 +15,28 @@ namespace UnityEngine.EventSystems
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 	public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
-	public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 	public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
 	public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
 	public class BaseEventData
 	{
-		public BaseEventData(EventSystem eventSystem) { currentInputModule = null; }
-		public bool used { get; private set; }
-		public void Use() { used = true; }
-		public void Reset() { used = false; }
-		public object currentInputModule { get; }
-		public GameObject selectedObject { get => EventSystem.current?.currentSelectedGameObject; set => EventSystem.current?.SetSelectedGameObject(value); }
-	}
-
-	public struct RaycastResult
-	{
-		public GameObject gameObject;
-		public float distance;
-		public Vector3 worldPosition;
-		public Vector3 worldNormal;
-		public Vector2 screenPosition;
-		public bool isValid => gameObject != null;
+		public BaseEventData(EventSystem eventSystem) { }
 	}
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+		public enum InputButton { Left = 0 }
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-		public int pointerId { get; set; } = -1;
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
 		public Vector2 pressPosition { get; set; }
 		public Vector2 scrollDelta { get; set; }
-		public InputButton button { get; set; }
-		public int clickCount { get; set; }
-		public float clickTime { get; set; }
+		public InputButton button { get; }
 		public bool dragging { get; set; }
 		public bool eligibleForClick { get; set; }
-		public bool useDragThreshold { get; set; } = true;
-		public GameObject pointerEnter { get; set; }
 		public GameObject pointerPress { get; set; }
-		public GameObject rawPointerPress { get; set; }
-		public GameObject lastPress { get; set; }
 		public GameObject pointerDrag { get; set; }
-		public GameObject pointerClick { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
-		public RaycastResult pointerPressRaycast { get; set; }
-		public Camera enterEventCamera => null;
 		public Camera pressEventCamera { get; internal set; }
-		public List<GameObject> hovered { get; } = new List<GameObject>();
-		public bool IsPointerMoving() => delta.sqrMagnitude > 0;
 		public bool IsScrolling() => scrollDelta.sqrMagnitude > 0;
 	}
 
@@ -84,7 +54,6 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IDragHandler> dragHandler => (h, d) => h.OnDrag((PointerEventData)d);
 		public static EventFunction<IEndDragHandler> endDragHandler => (h, d) => h.OnEndDrag((PointerEventData)d);
 		public static EventFunction<IScrollHandler> scrollHandler => (h, d) => h.OnScroll((PointerEventData)d);
-		public static EventFunction<ISubmitHandler> submitHandler => (h, d) => h.OnSubmit(d);
 		public static EventFunction<ISelectHandler> selectHandler => (h, d) => h.OnSelect(d);
 		public static EventFunction<IDeselectHandler> deselectHandler => (h, d) => h.OnDeselect(d);
 
@@ -134,18 +103,14 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnDestroy() { }
 		protected virtual void OnRectTransformDimensionsChange() { }
 		protected virtual void OnTransformParentChanged() { }
-		protected virtual void OnCanvasGroupChanged() { }
 		public virtual bool IsActive() => isActiveAndEnabled;
-		public bool IsDestroyed() => this == null;
 	}
 
 	public class EventSystem : UIBehaviour
 	{
 		static EventSystem _current;
-		public static EventSystem current { get => _current; set => _current = value; }
+		public static EventSystem current { get => _current; }
 		public GameObject currentSelectedGameObject { get; private set; }
-		public bool alreadySelecting => false;
-		public int pixelDragThreshold { get; set; } = 10;
 		protected override void OnEnable() { if (_current == null) _current = this; }
 		protected override void OnDisable() { if (_current == this) _current = null; }
 		public void SetSelectedGameObject(GameObject selected)
@@ -156,13 +121,11 @@ namespace UnityEngine.EventSystems
 			currentSelectedGameObject = selected;
 			ExecuteEvents.Execute(selected, data, ExecuteEvents.selectHandler);
 		}
-		public bool IsPointerOverGameObject(int pointerId = -1) => PointerInput.Over != null;
 	}
 
 	/// <summary>The pointer input the host sends (in place of Unity's input module and raycasters); it moves Input's mouse too.</summary>
 	public static partial class PointerInput
 	{
-		internal static GameObject Over;
 		static Vector2 centre(GameObject go)
 		{
 			if (go.transform is RectTransform rt) {
@@ -177,15 +140,12 @@ namespace UnityEngine.EventSystems
 			var pos = at ?? centre(target);
 			Input.SetMouse(pos, true);
 			var data = new PointerEventData(EventSystem.current) {
-				position = pos, pressPosition = pos, eligibleForClick = true, clickCount = 1, clickTime = Time.unscaledTime,
+				position = pos, pressPosition = pos, eligibleForClick = true,
 				pressEventCamera = canvasCamera(target.transform),
-				pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = pos },
 			};
-			data.pointerPressRaycast = data.pointerCurrentRaycast;
-			Over = target;
-			data.pointerEnter = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerEnterHandler) ?? target;
+			ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerEnterHandler);
 			var pressed = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
-			data.pointerPress = pressed; data.rawPointerPress = target;
+			data.pointerPress = pressed;
 			data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(target);
 			if (data.pointerDrag != null) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
 			return data;
@@ -198,7 +158,6 @@ namespace UnityEngine.EventSystems
 			if (click && data.pointerPress == clickHandler && data.eligibleForClick) ExecuteEvents.Execute(clickHandler, data, ExecuteEvents.pointerClickHandler);
 			if (data.pointerDrag != null && data.dragging) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
 			ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerExitHandler);
-			Over = null;
 		}
 
 		/// <summary>Press and release on the object: down, up, click.</summary>

@@ -5,8 +5,7 @@ namespace UnityEngine.UI
 
 	public class ContentSizeFitter : EventSystems.UIBehaviour
 	{
-		public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
-		public FitMode horizontalFit;
+		public enum FitMode { Unconstrained = 0, PreferredSize = 2 }
 		public FitMode verticalFit;
 	}
 

@@ -4,6 +4,6 @@ namespace UnityEngine.UI
 	public class ScrollRect : EventSystems.UIBehaviour
 	{
 		[SerializeField] RectTransform m_Content;
-		public RectTransform content { get => m_Content; set => m_Content = value; }
+		public RectTransform content { get => m_Content; }
 	}
 }

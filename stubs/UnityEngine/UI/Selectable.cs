@@ -13,7 +13,7 @@ namespace UnityEngine.UI
 		[SerializeField] Graphic m_TargetGraphic;
 
 		public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-		public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+		public Image image { get => m_TargetGraphic as Image; }
 		public virtual bool IsInteractable() => m_Interactable && CanvasGroup.allowsInteraction(gameObject);
 		public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
 		public virtual void OnPointerDown(PointerEventData eventData) { if (IsInteractable()) Select(); }
@@ -26,7 +26,7 @@ namespace UnityEngine.UI
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-		public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+		public ButtonClickedEvent onClick { get => m_OnClick; }
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
@@ -44,16 +44,6 @@ namespace UnityEngine.UI
 
 		public bool isOn { get => m_IsOn; set => set(value, true); }
 		public void SetIsOnWithoutNotify(bool value) => set(value, false);
-
-		public ToggleGroup group
-		{
-			get => m_Group;
-			set {
-				m_Group?.UnregisterToggle(this);
-				m_Group = value;
-				if (m_Group != null && IsActive()) m_Group.RegisterToggle(this);
-			}
-		}
 
 		void set(bool value, bool notify)
 		{
