@@ -9,7 +9,6 @@ namespace UnityEngine
 
 		// camera space looks down -z (OpenGL convention); the transform's scale is not part of the view
 		public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-		public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 		public Matrix4x4 projectionMatrix => orthographic ?
 			Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane) :
 			Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
@@ -37,15 +36,5 @@ namespace UnityEngine
 			return new Ray(near, far - near);
 		}
 		public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
-
-		/// <summary>The world point under the viewport point at z units in front of the camera.</summary>
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			Ray ray = ViewportPointToRay(position);
-			Vector3 fwd = transform.forward;
-			float t = (position.z - Vector3.Dot(ray.origin - transform.position, fwd)) / Vector3.Dot(ray.direction, fwd);
-			return ray.GetPoint(t);
-		}
-		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 	}
 }

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public static class GL
 	{
-		public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1, LINE_STRIP = 2;
+		public const int TRIANGLES = 4, LINES = 1, LINE_STRIP = 2;
 
 		/// <summary>The primitive mode between Begin and End (-1 outside), and the vertices sent in it.</summary>
 		public static int Mode { get; private set; } = -1;

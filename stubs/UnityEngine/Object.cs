@@ -30,14 +30,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original, null, false);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent, false);
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
-		{
-			var clone = Instantiate(original, parent);
-			var t = clone is GameObject g ? g.transform : (clone as Component)?.transform;
-			if (t != null) { t.position = position; t.rotation = rotation; }
-			return clone;
-		}
-		public static Object Instantiate(Object original) => Instantiate(original, null, false);
 		public static Object Instantiate(Object original, Transform parent, bool worldPositionStays = false)
 		{
 			if (isNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -57,7 +49,6 @@ namespace UnityEngine
 		}
 
 		public static void Destroy(Object obj, float t = 0f) => Player.Destroy(obj, t);
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => Player.DestroyNow(obj);
 
 		public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
 		{
@@ -88,12 +79,9 @@ namespace UnityEngine
 	{
 		public readonly Type[] Types;
 		public RequireComponent(Type type) { Types = new[] { type }; }
-		public RequireComponent(Type type, Type type2) { Types = new[] { type, type2 }; }
 	}
 	[AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute
 	{
 		public string menuName { get; set; }
-		public string fileName { get; set; }
-		public int order { get; set; }
 	}
 }

@@ -30,7 +30,7 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled { get; set; } = true;
+		public bool enabled { get; } = true;
 		internal virtual bool raycast(Ray ray, out RaycastHit hit, float maxDistance) { hit = default; return false; }
 	}
 

@@ -29,7 +29,6 @@ namespace UnityEngine
 		}
 
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-		public static Object Load(string path) => Load(path, typeof(Object));
 		public static Object Load(string path, Type type)
 		{
 			lock (_cache) {
@@ -79,18 +78,12 @@ namespace UnityEngine
 			foreach (var root in Player.Roots.ToArray()) found.AddRange(root.GetComponentsInChildren<T>(true));
 			return found.ToArray();
 		}
-
-		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.complete(); return op; }
 	}
 
 	public class TextAsset : Object
 	{
 		readonly byte[] _bytes;
-		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text)) { }
 		internal TextAsset(byte[] bytes) { _bytes = bytes; }
 		public string text => Encoding.UTF8.GetString(_bytes);
-		public byte[] bytes => _bytes;
-		public long dataSize => _bytes.Length;
-		public override string ToString() => text;
 	}
 }

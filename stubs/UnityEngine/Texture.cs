@@ -4,8 +4,8 @@ using System;
 namespace UnityEngine
 {
 	public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
-	public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum TextureWrapMode { Repeat, Clamp }
+	public enum FilterMode { Point, Bilinear }
 	public enum SpriteMeshType { FullRect, Tight }
 
 	public class Texture : Object

@@ -8,7 +8,7 @@ namespace UnityEngine.Networking
 {
 	public class UnityWebRequest : IDisposable
 	{
-		public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+		public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 		static readonly HttpClient _http = new HttpClient();
 
 		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
@@ -21,8 +21,6 @@ namespace UnityEngine.Networking
 		public Result result { get; private set; }
 		public string error { get; private set; }
 		public bool isDone { get; private set; }
-		public float downloadProgress { get; private set; }
-		public int timeout { get; set; }
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
@@ -39,13 +37,11 @@ namespace UnityEngine.Networking
 					result = Result.ConnectionError;
 					error = e.InnerException?.Message ?? e.Message;
 				}
-				downloadProgress = 1;
 				Player.Post(() => { isDone = true; op.complete(); });
 			});
 			return op;
 		}
 
-		public void Abort() { }
 		public void Dispose() { }
 	}
 

@@ -7,8 +7,8 @@ namespace UnityEngine.Rendering
 {
 	public struct ScriptableRenderContext { }
 
-	public enum CompareFunction { Disabled = 0, Never = 1, Less = 2, Equal = 3, LessEqual = 4, Greater = 5, NotEqual = 6, GreaterEqual = 7, Always = 8 }
-	public enum CullMode { Off = 0, Front = 1, Back = 2 }
+	public enum CompareFunction { Always = 8 }
+	public enum CullMode { Off = 0, Back = 2 }
 
 	public static class RenderPipelineManager
 	{
