@@ -15,7 +15,6 @@ namespace Com.TheFallenGames.OSA.Util
 		void ResetItems(int count);
 		void InsertItems(int index, int count);
 		void RemoveItems(int index, int count);
-		int GetItemsCount();
 	}
 }
 
@@ -136,7 +135,6 @@ namespace Com.TheFallenGames.OSA.DataHelpers
 		public SimpleDataHelper(IOSA adapter, bool paginateInChunks = false) { _adapter = adapter; }
 
 		public List<T> List { get; } = new List<T>();
-		public int Count => List.Count;
 		public T this[int index] => List[index];
 
 		public void InsertOneAtEnd(T item) => InsertItems(List.Count, new[] { item });

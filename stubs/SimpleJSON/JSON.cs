@@ -1,6 +1,6 @@
 // Stand-in for the SimpleJSON library: JSON.Parse into JSONNode trees (JSONObject, JSONArray, JSONString,
-// JSONNumber, JSONBool, JSONNull) over System.Text.Json; ToString() writes the JSON back. A missing key or index
-// reads as null, and a null node casts to a null string.
+// JSONNumber, JSONBool, JSONNull) over System.Text.Json. A missing key or index reads as null, and a null node
+// casts to a null string.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -26,8 +26,6 @@ namespace SimpleJSON
 		public JSONObject AsObject => this as JSONObject;
 		public JSONArray AsArray => this as JSONArray;
 		public static implicit operator string(JSONNode d) => d?.Value;
-		public override string ToString() => JsonSerializer.Serialize(toElement());
-		internal abstract object toElement();
 
 		internal static JSONNode from(JsonElement e)
 		{
@@ -62,7 +60,6 @@ namespace SimpleJSON
 		public override JSONNode this[string aKey] => _items.FirstOrDefault(p => p.Key == aKey).Value;
 		public override JSONNode this[int aIndex] => aIndex >= 0 && aIndex < _items.Count ? _items[aIndex].Value : null;
 		public override int Count => _items.Count;
-		internal override object toElement() => _items.ToDictionary(p => p.Key, p => p.Value.toElement());
 	}
 
 	public class JSONArray : JSONNode
@@ -71,7 +68,6 @@ namespace SimpleJSON
 		internal void add(JSONNode value) => _items.Add(value);
 		public override JSONNode this[int aIndex] => aIndex >= 0 && aIndex < _items.Count ? _items[aIndex] : null;
 		public override int Count => _items.Count;
-		internal override object toElement() => _items.Select(i => i.toElement()).ToList();
 	}
 
 	public class JSONString : JSONNode
@@ -79,7 +75,6 @@ namespace SimpleJSON
 		readonly string _value;
 		public JSONString(string value) { _value = value; }
 		public override string Value => _value;
-		internal override object toElement() => _value;
 	}
 
 	public class JSONNumber : JSONNode
@@ -87,7 +82,6 @@ namespace SimpleJSON
 		readonly string _raw;
 		public JSONNumber(string raw) { _raw = raw; }
 		public override string Value => _raw;
-		internal override object toElement() => JsonDocument.Parse(_raw).RootElement.Clone();
 	}
 
 	public class JSONBool : JSONNode
@@ -95,12 +89,10 @@ namespace SimpleJSON
 		readonly bool _value;
 		public JSONBool(bool value) { _value = value; }
 		public override string Value => _value ? "true" : "false";
-		internal override object toElement() => _value;
 	}
 
 	public class JSONNull : JSONNode
 	{
 		public override string Value => null;
-		internal override object toElement() => null;
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for the TextMesh Pro package: TMP_InputField. Text typed by the host (`type PATH TEXT`, through
 // UnityEngine.EventSystems.Keyboard) sets the text (onValueChanged), submits it (onSubmit, unless the field takes
-// new lines) and ends the edit (onEndEdit), as a person typing and pressing Enter would.
+// new lines) and ends the edit, as a person typing and pressing Enter would.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -11,7 +11,7 @@ namespace TMPro
 {
 	public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler
 	{
-		public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
+		public enum LineType { SingleLine = 0, MultiLineNewline = 2 }
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
@@ -24,7 +24,6 @@ namespace TMPro
 		[SerializeField] float m_GlobalPointSize = 14;
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		[SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
-		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		bool _focused;
 
 		static TMP_InputField()
@@ -50,15 +49,14 @@ namespace TMPro
 				m_OnValueChanged.Invoke(v);
 			}
 		}
-		public TMP_Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
-		public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
+		public TMP_Text textComponent { get => m_TextComponent; }
+		public Graphic placeholder { get => m_Placeholder; }
 		public LineType lineType { get => m_LineType; set => m_LineType = value; }
 		public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = value; text = m_Text; } }
 		public int lineLimit { get => m_LineLimit; set => m_LineLimit = value; }
 		public float pointSize { get => m_GlobalPointSize; set { m_GlobalPointSize = value; if (m_TextComponent != null) m_TextComponent.fontSize = value; } }
 		public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-		public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
-		public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
+		public SubmitEvent onSubmit { get => m_OnSubmit; }
 		public bool isFocused => _focused;
 		public float preferredHeight => m_TextComponent != null ? m_TextComponent.preferredHeight : TMP_Text.Measure(m_Text, m_GlobalPointSize, 0).y;
 
@@ -67,7 +65,6 @@ namespace TMPro
 		{
 			if (!_focused) return;
 			_focused = false;
-			m_OnEndEdit.Invoke(m_Text);
 		}
 		public virtual void OnSelect(BaseEventData eventData) => ActivateInputField();
 		public virtual void OnDeselect(BaseEventData eventData) => deactivate();

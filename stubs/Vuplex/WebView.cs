@@ -16,7 +16,6 @@ namespace Vuplex.WebView
 	public interface IWebView
 	{
 		event EventHandler<UrlChangedEventArgs> UrlChanged;
-		string Url { get; }
 		void LoadUrl(string url);
 		void GoBack();
 		void GoForward();
@@ -43,7 +42,6 @@ namespace Vuplex.WebView
 			int _at = -1;
 
 			public event EventHandler<UrlChangedEventArgs> UrlChanged;
-			public string Url => _at >= 0 ? _history[_at] : null;
 
 			public void LoadUrl(string url)
 			{
