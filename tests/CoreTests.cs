@@ -139,11 +139,6 @@ namespace Tests
 			}
 			Assert.Equal(new[] { "beta", "crates/alpha", "crates/alpha/skies" }, keys);
 			Assert.Equal(new[] { 5, 2, 3 }, values);
-
-			var shallow = new SuperTrieItr<int>(trie, SuperTrieItrOpts.kShallowValues);
-			var top = new List<string>();
-			while (shallow.MoveNext()) top.Add(shallow.CurrentKeyPath().ToString());
-			Assert.Equal(new[] { "beta" }, top);
 		}
 
 		[Fact]

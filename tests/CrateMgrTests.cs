@@ -70,12 +70,12 @@ namespace Tests
 			Assert.Equal(new[] { "Things", "Test (test.org)", "<i>Not installed</i>", "GET" }, texts(kCells + "Things"));
 
 			PointerInput.Click(find(kCells + "Things/Action"));
-			Assert.True(find(kCells + "Things/Progress").activeSelf);
-			Assert.False(find(kCells + "Things/Action").activeSelf);
+			Assert.True(find(kCells + "Things/Progress").activeInHierarchy);
+			Assert.False(find(kCells + "Things/Action").activeInHierarchy);
 			p.RunUntil(() => CrateDepot.Instance.GetCrate("test.org/things", out var c) && c.IsInstalled);
 			p.Frames(10);
 			Assert.Equal(new[] { "Things", "Test (test.org)", "2022.01" }, texts(kCells + "Things"));
-			Assert.False(find(kCells + "Things/Progress").activeSelf);
+			Assert.False(find(kCells + "Things/Progress").activeInHierarchy);
 			Assert.Equal(PlanMath.k2PI * -0.75f, find(kCells + "Things/Progress/Disc").GetComponent<Disc>().AngRadiansEnd, 3);
 
 			string local = Directory.CreateDirectory(Path.Combine(p.DataDir, "local")).FullName;
@@ -107,7 +107,7 @@ namespace Tests
 			};
 			click(p, kVisor + "Tray/Picker");
 			item(p, "Place", "Picker");
-			Assert.True(find(level("Picker") + "Models and Glyphs/ItemHeader(Clone)/Icon").activeSelf);	// a crate's icon is shown
+			Assert.True(find(level("Picker") + "Models and Glyphs/ItemHeader(Clone)/Icon").activeInHierarchy);	// a crate's icon is shown
 			Assert.Equal(new[] { "Place", "Models and Glyphs", "Beltelix", "Skies and Spaces", "Beltelix" }, texts(level("Picker")));
 			item(p, "Models and Glyphs", "Picker");
 			Assert.Equal(new[] { "Models and Glyphs", "Models" }, texts(level("Picker")));

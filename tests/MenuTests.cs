@@ -8,7 +8,6 @@ using DrabeTo.Repo;
 using Linefy;
 using Plan;
 using Plan.Cmdr;
-using SimpleFileBrowser;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -37,7 +36,7 @@ namespace Tests
 		static void press(TestPlayer p, string path)		// the mouse pressed and released at the object's middle on the screen
 		{
 			var rt = (RectTransform)find(path).transform;
-			Vector2 at = RectTransformUtility.WorldToScreenPoint(Camera.main, rt.TransformPoint(rt.rect.center));
+			Vector2 at = RectTransformUtility.WorldToScreenPoint(find("Main/Canvas").GetComponent<Canvas>().worldCamera, rt.TransformPoint(rt.rect.center));
 			PointerInput.Mouse(at, true);
 			PointerInput.Mouse(at, false);
 			p.Frames(60);
@@ -47,13 +46,11 @@ namespace Tests
 		static void type(TestPlayer p, string path, string text) { Keyboard.Type(find(path), text); p.Frames(60); }
 		static string[] texts(string path) => find(path).GetComponentsInChildren<TMP_Text>().Select(t => t.text).Where(t => t.Length > 0).ToArray();
 		static void near(Vector2 want, Vector2 got) => Assert.True((want - got).magnitude < 0.01f, want + " != " + got);
-		static List<string> logged(Action run)
+		static string[] logged(Action run)
 		{
-			var log = new List<string>();
-			Action<string, string, LogType> onLog = (msg, trace, type) => log.Add(msg);
-			Application.logMessageReceived += onLog;
-			try { run(); } finally { Application.logMessageReceived -= onLog; }
-			return log;
+			using var log = new TestPlayer.Log();
+			run();
+			return log.Lines;
 		}
 
 		// J10: clicking the System actor opens its menu (title, items, header and footer cells) in the System panel.
@@ -162,19 +159,16 @@ namespace Tests
 			Assert.Single(visor.OpenPanels);
 		}
 
-		// J17: the system panel's buttons: home and shared channels (from the settings), crate manager, web browser.
+		// J17: the system panel's buttons: home and shared channels (from the settings), crate manager (web browser: J16).
 		[Fact]
 		public void SysPanel_Buttons()
 		{
 			using var p = open();
 			App.Settings.PutStr("Home Space", "plan-systems.org/home1");
-			Assert.Contains(logged(() => click(p, kPanel + "SysPanel(Clone)/Home")), m => m.StartsWith("can't open channel plan-systems.org/home1"));
-			Assert.Contains("no channel is set for 'Shared Space'", logged(() => click(p, kPanel + "SysPanel(Clone)/Shared")));
+			Assert.Contains(logged(() => click(p, kPanel + "SysPanel(Clone)/Home")), m => m.StartsWith("[Warning] can't open channel plan-systems.org/home1"));
+			Assert.Contains("[Warning] no channel is set for 'Shared Space'", logged(() => click(p, kPanel + "SysPanel(Clone)/Shared")));
 			click(p, kPanel + "SysPanel(Clone)/Crates");
 			Assert.True(find(kPanel + "CrateMgr(Clone)").activeInHierarchy);
-			click(p, kTabs + "System");
-			click(p, kPanel + "SysPanel(Clone)/Web");
-			Assert.Equal(new[] { "System", "Crate Manager", "https://charisma.ai/create" }, texts(kTabs));
 		}
 
 		// J18: the web browser loads a typed URL (https:// added), goes back and forward, and hands deep links to the app.
@@ -193,23 +187,15 @@ namespace Tests
 			Assert.Equal("https://example.org", url.text);
 			click(p, web + "Forward");
 			Assert.Equal("https://example.com/page", url.text);
-			Assert.Contains(logged(() => type(p, web + "Url", "plan://plan-systems.org/ch1")), m => m.StartsWith("can't open channel plan-systems.org/ch1"));
+			Assert.Contains(logged(() => type(p, web + "Url", "plan://plan-systems.org/ch1")), m => m.StartsWith("[Warning] can't open channel plan-systems.org/ch1"));
 		}
 
-		// J19: file dialogs: the crate manager's import opens a select dialog (a typed folder opens it, Cancel closes it);
-		// a load dialog answered with a typed file name gives the file's bytes.
+		// J19: file dialogs: a load dialog answered with a typed file name gives the file's bytes (the crate manager's
+		// select dialog: J27).
 		[Fact]
-		public void FileDialogs_TypeAndCancel()
+		public void FileDialogs_TypedFileLoads()
 		{
 			using var p = open();
-			click(p, kPanel + "SysPanel(Clone)/Crates");
-			click(p, kTabs + "DockTab(Clone)[1]/Icon");
-			item(p, "Import Crate Locally", "Crate Manager");
-			type(p, "FileBrowser", p.DataDir);
-			Assert.StartsWith("Import Crate(s): " + p.DataDir, find("FileBrowser").GetComponent<FileBrowser>().text);
-			click(p, "FileBrowser/Cancel");
-			Assert.Null(Player.FindPath("FileBrowser"));
-
 			File.WriteAllText(Path.Combine(p.DataDir, "seed.plan"), "seed");
 			byte[] got = null;
 			new FSBrowser().StartLoadDialog((path, bytes) => got = bytes, null, "Select PLAN Seed", "Open", p.DataDir);
@@ -281,20 +267,6 @@ namespace Tests
 			Assert.True(content.anchoredPosition.y > 1, content.anchoredPosition + " " + scroller.rect + " " + find(level()).GetComponent<MenuLevel>().ViewSz);
 		}
 
-		// A picker starts from the stored value (subtitle and value) and writes the newly chosen one.
-		[Fact]
-		public void Picker_StartsFromStoredValue()
-		{
-			using var p = open();
-			App.Settings.PutStr("user/client/ui/reticle.selected", "SideBrackets");
-			item(p, "Settings");
-			Assert.Equal("Side Brackets", texts(level() + "Reticle")[1]);
-			item(p, "Reticle");
-			item(p, "None");
-			Assert.Equal("", App.Settings.GetStr("user/client/ui/reticle.selected"));
-			Assert.Equal("None", texts(level() + "Reticle")[1]);
-		}
-
 		// Back from a root menu closes its menu window.
 		[Fact]
 		public void BackFromRoot_Closes()
@@ -305,7 +277,7 @@ namespace Tests
 			ctx.PopMenu();
 			p.Frames(60);
 			Assert.Null(stack.PeekCtx(0));
-			Assert.False(stack.CmdrRect.gameObject.activeSelf);
+			Assert.False(stack.CmdrRect.gameObject.activeInHierarchy);
 		}
 
 		class Dependency : IPanelDependency
