@@ -25,12 +25,7 @@ namespace Tests
 
 		public ChannelTests()
 		{
-			string varsDir = Path.Combine(_p.DataDir, AppSession.kAppDomainName), factory = Path.Combine(Player.ProjectDir,
-				"001_Assets/StreamingAssets/_factory", AppSession.kAppDomainName, "stargate-app-vars.json");
-			Directory.CreateDirectory(varsDir);
-			File.WriteAllText(Path.Combine(varsDir, "stargate-app-vars.json"), File.ReadAllText(factory).Replace(":5192", ":" + _server.Port));
-			_p.Load("Main");
-			_p.RunUntil(() => AppSession.Instance.RepoSess != null);
+			_p.LoadConnectedTo(_server.Port);
 			_other.GrpcHostAddr = "127.0.0.1:" + _server.Port;
 			var connecting = _other.AutoConnect();
 			_p.RunUntil(() => connecting.IsCompleted);

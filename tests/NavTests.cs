@@ -27,12 +27,7 @@ namespace Tests
 
 		public NavTests()
 		{
-			string varsDir = Path.Combine(_player.DataDir, AppSession.kAppDomainName), factory = Path.Combine(Player.ProjectDir,
-				"001_Assets/StreamingAssets/_factory", AppSession.kAppDomainName, "stargate-app-vars.json");
-			Directory.CreateDirectory(varsDir);
-			File.WriteAllText(Path.Combine(varsDir, "stargate-app-vars.json"), File.ReadAllText(factory).Replace(":5192", ":" + _server.Port));
-			_player.Load("Main");
-			_player.RunUntil(() => AppSession.Instance.RepoSess != null);
+			_player.LoadConnectedTo(_server.Port);
 			PointerInput.Click(Player.FindPath(kVisor + "Tray/System"));
 			_player.Frames(30);
 			PointerInput.Click(Player.FindPath(kPanel + "SysPanel(Clone)/Home"));

@@ -33,6 +33,17 @@ namespace Tests
 			return go;
 		}
 
+		/// <summary>The Main view loaded with a copy of the factory app vars pointing it at the repo server on this port, until connected.</summary>
+		public void LoadConnectedTo(int repoPort)
+		{
+			string varsDir = Path.Combine(DataDir, Plan.AppSession.kAppDomainName), factory = Path.Combine(Player.ProjectDir,
+				"001_Assets/StreamingAssets/_factory", Plan.AppSession.kAppDomainName, "stargate-app-vars.json");
+			Directory.CreateDirectory(varsDir);
+			File.WriteAllText(Path.Combine(varsDir, "stargate-app-vars.json"), File.ReadAllText(factory).Replace(":5192", ":" + repoPort));
+			Load("Main");
+			RunUntil(() => Plan.AppSession.Instance.RepoSess != null);
+		}
+
 		public void Frames(int n)
 		{
 			for (int i = 0; i < n; i++) Player.Step(1f / 60);
