@@ -131,6 +131,8 @@ namespace Tests
 		public void J34_Talk_SendAndReceive()
 		{
 			open<CATalk>("home-talk", "Lobby");
+			_p.Press(find(kPanel + "Talk(Clone)/MsgInput"), 2);
+			Assert.True(find(kPanel + "Talk(Clone)/MsgInput").GetComponent<TMP_InputField>().isFocused);
 			type(kPanel + "Talk(Clone)/MsgInput", "hello from here");
 			waitFor(() => texts(kPanel + "Talk(Clone)/Messages/Content").Length == 2);
 			Assert.Equal("hello from here", otherGets("home-talk", "talk0")[0].Text);

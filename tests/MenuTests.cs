@@ -33,14 +33,7 @@ namespace Tests
 		}
 		static GameObject find(string path) => Player.FindPath(path) ?? throw new Xunit.Sdk.XunitException("nothing at " + path);
 		static void click(TestPlayer p, string path) { PointerInput.Click(find(path)); p.Frames(60); }
-		static void press(TestPlayer p, string path)		// the mouse pressed and released at the object's middle on the screen
-		{
-			var rt = (RectTransform)find(path).transform;
-			Vector2 at = RectTransformUtility.WorldToScreenPoint(find("Main/Canvas").GetComponent<Canvas>().worldCamera, rt.TransformPoint(rt.rect.center));
-			PointerInput.Mouse(at, true);
-			PointerInput.Mouse(at, false);
-			p.Frames(60);
-		}
+		static void press(TestPlayer p, string path) => p.Press(find(path));
 		static void drag(TestPlayer p, GameObject go, float dx, float dy) { PointerInput.Drag(go, dx, dy, frame: () => p.Frames(1)); p.Frames(60); }
 		static void item(TestPlayer p, string title, string ctx = "System") => click(p, level(ctx) + title + "/_cell-background_");
 		static void type(TestPlayer p, string path, string text) { Keyboard.Type(find(path), text); p.Frames(60); }
@@ -147,11 +140,11 @@ namespace Tests
 		{
 			using var p = open();
 			var visor = AppSession.Visors[0];
-			click(p, kPanel + "SysPanel(Clone)/Web");
+			press(p, kPanel + "SysPanel(Clone)/Web");
 			Assert.Equal(new[] { "System", "https://charisma.ai/create" }, texts(kTabs));
 			Assert.Equal(2, visor.OpenPanels.Count);
 			Assert.False(visor.SysPanel.gameObject.activeInHierarchy);
-			press(p, kTabs + "System/Text");
+			press(p, kTabs + "System/Icon");		// a hidden tab's icon takes no press: its header does
 			Assert.True(visor.SysPanel.gameObject.activeInHierarchy);
 			Assert.Same(visor.SysPanel.ParentPanel, visor.ActivePanels[0]);
 			press(p, kTabs + "DockTab(Clone)[1]/Close");
@@ -165,9 +158,9 @@ namespace Tests
 		{
 			using var p = open();
 			App.Settings.PutStr("Home Space", "plan-systems.org/home1");
-			Assert.Contains(logged(() => click(p, kPanel + "SysPanel(Clone)/Home")), m => m.StartsWith("[Warning] can't open channel plan-systems.org/home1"));
-			Assert.Contains("[Warning] no channel is set for 'Shared Space'", logged(() => click(p, kPanel + "SysPanel(Clone)/Shared")));
-			click(p, kPanel + "SysPanel(Clone)/Crates");
+			Assert.Contains(logged(() => press(p, kPanel + "SysPanel(Clone)/Home")), m => m.StartsWith("[Warning] can't open channel plan-systems.org/home1"));
+			Assert.Contains("[Warning] no channel is set for 'Shared Space'", logged(() => press(p, kPanel + "SysPanel(Clone)/Shared")));
+			press(p, kPanel + "SysPanel(Clone)/Crates");
 			Assert.True(find(kPanel + "CrateMgr(Clone)").activeInHierarchy);
 		}
 
@@ -179,13 +172,15 @@ namespace Tests
 			click(p, kPanel + "SysPanel(Clone)/Web");
 			string web = kPanel + "WebBrowser(Clone)/";
 			var url = find(web + "Url").GetComponent<TMP_InputField>();
+			press(p, web + "Url");
+			Assert.True(url.isFocused);
 			type(p, web + "Url", "example.org");
 			Assert.Equal("https://example.org", url.text);
 			Assert.Equal("example.org", texts(kTabs + "DockTab(Clone)[1]")[0]);
 			type(p, web + "Url", "https://example.com/page");
-			click(p, web + "Back");
+			press(p, web + "Back");
 			Assert.Equal("https://example.org", url.text);
-			click(p, web + "Forward");
+			press(p, web + "Forward");
 			Assert.Equal("https://example.com/page", url.text);
 			Assert.Contains(logged(() => type(p, web + "Url", "plan://plan-systems.org/ch1")), m => m.StartsWith("[Warning] can't open channel plan-systems.org/ch1"));
 		}

@@ -51,7 +51,7 @@ namespace Tests
 		void drag(float dx, float dy) { PointerInput.Drag(_space.Viewport.gameObject, dx, dy, frame: () => frames(1)); frames(90); }
 		void mouse(Vector2 at, bool? pressed, int n) { PointerInput.Mouse(at, pressed); frames(n); }
 		Toggle toggle(string name) => _space.CamControl.transform.Find(name).GetComponent<Toggle>();
-		void click(string toggleName) { PointerInput.Click(toggle(toggleName).gameObject); frames(120); }
+		void click(string toggleName) => _player.Press(toggle(toggleName).gameObject, 120);
 		float camDist => Vector3.Distance(_cam.position, _anchor.position);
 
 		/// Writes down the touch states a capture gets.

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -47,6 +48,16 @@ namespace Tests
 		public void Frames(int n)
 		{
 			for (int i = 0; i < n; i++) Player.Step(1f / 60);
+		}
+
+		/// <summary>The mouse pressed and released at the middle of the UI object as the screen shows it, then frames run.</summary>
+		public void Press(GameObject go, int frames = 60)
+		{
+			var rt = (RectTransform)go.transform;
+			Vector2 at = RectTransformUtility.WorldToScreenPoint(go.GetComponentsInParent<Canvas>()[^1].worldCamera, rt.TransformPoint(rt.rect.center));
+			PointerInput.Mouse(at, true);
+			PointerInput.Mouse(at, false);
+			Frames(frames);
 		}
 
 		/// <summary>Runs frames (in real time) until the condition holds; fails after the timeout.</summary>
