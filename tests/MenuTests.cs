@@ -58,6 +58,18 @@ namespace Tests
 			Assert.Equal(new[] { "System" }, texts(kTabs));
 		}
 
+		// J18: a URL typed while the web view is still starting: each later page hands its deep link to the app once.
+		[Fact]
+		public void WebBrowser_UrlWhileStarting()
+		{
+			using var p = open();
+			PointerInput.Click(find(kPanel + "SysPanel(Clone)/Web"));
+			p.Frames(1);
+			string url = kPanel + "WebBrowser(Clone)/Url";
+			type(p, url, "plan://plan-systems.org/ch1");
+			Assert.Single(logged(() => type(p, url, "plan://plan-systems.org/ch2")), m => m.StartsWith("[Warning] can't open channel"));
+		}
+
 		// J11: an item opens its submenu (header and back button follow); back returns to the root.
 		[Fact]
 		public void Submenu_AndBack()

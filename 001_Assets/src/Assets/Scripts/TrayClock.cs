@@ -15,8 +15,9 @@ public class TrayClock : MonoBehaviour {
 	{
 		_timeUntilCheck -= Time.unscaledDeltaTime;
 		if(_timeUntilCheck <= 0) {
-			_timeText.text = DateTime.Now.ToString("HH:mm");
-			_timeUntilCheck = 60f - 0.45f;
+			var now = DateTime.Now;
+			_timeText.text = now.ToString("HH:mm");
+			_timeUntilCheck = 60f - now.Second - now.Millisecond / 1000f;
 		}
 	}
 }

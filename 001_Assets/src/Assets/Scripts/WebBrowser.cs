@@ -71,6 +71,7 @@ public class WebBrowser : ContentRect
 			if (_initNeeded || _canvasWebView.WebView == null)
 			{
 				_initNeeded = false;
+				_canvasWebView.Initialized -= onWebViewInitialized;	// a URL given while it starts: still one handler
 				_canvasWebView.Initialized += onWebViewInitialized;
 				return;
 			}

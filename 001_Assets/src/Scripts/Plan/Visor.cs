@@ -125,6 +125,7 @@ namespace Plan
 
     void OnDestroy()
     {
+      AppSession.Visors.Remove(this);
       Dock.TabActivated -= OnPanelActivated;
       Dock.TabDeactivated -= OnPanelDeactivated;
       Dock.TabClosed -= OnPanelClosed;

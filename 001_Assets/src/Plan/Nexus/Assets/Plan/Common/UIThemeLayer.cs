@@ -190,7 +190,7 @@ namespace Plan.Common
           {
             if ( asset.Colorize > 0 )
             {
-              sprite = Sprite.Create( MultiplyTexWithColor(asset.Sprite.texture, _imgModColor1), sprite.rect, sprite.pivot, sprite.pixelsPerUnit, 1, SpriteMeshType.FullRect, sprite.border, false );
+              sprite = Sprite.Create( MultiplyTexWithColor(asset.Sprite.texture, _imgModColor1), sprite.rect, new Vector2( sprite.pivot.x / sprite.rect.width, sprite.pivot.y / sprite.rect.height ), sprite.pixelsPerUnit, 1, SpriteMeshType.FullRect, sprite.border, false );
             }
 
             if ( _sprites.ContainsKey(asset.UIElementNameID) )
