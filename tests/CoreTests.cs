@@ -151,5 +151,53 @@ namespace Tests
 			Assert.Equal("lower", trie["sky"]);
 			Assert.Null(trie["SKY"]);
 		}
+
+		// A partial file is resumed by what the server answers: its range (206, even without Accept-Ranges) is appended, a whole file (200, even offering ranges) replaces it
+		[Fact]
+		public void DownloadResumesAPartialFileAsTheServerAnswers()
+		{
+			var body = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Range(0, 20000).Select(i => i % 7)));
+			using (var http = TestPlayer.Serve(ctx => {
+				string range = ctx.Request.Headers["Range"];
+				int from = 0;
+				if (ctx.Request.Url.AbsolutePath == "/ranged.bin" && range != null) {
+					from = int.Parse(range.Substring(6).TrimEnd('-'));
+					ctx.Response.StatusCode = 206;
+					ctx.Response.AddHeader("Content-Range", "bytes " + from + "-" + (body.Length - 1) + "/" + body.Length);
+				} else
+					ctx.Response.AddHeader("Accept-Ranges", "bytes");
+				ctx.Response.ContentLength64 = body.Length - from;
+				ctx.Response.OutputStream.Write(body, from, body.Length - from);
+				return true;
+			}, out var url))
+			using (var player = new TestPlayer()) {
+				player.Load();
+				foreach (var name in new[] { "ranged.bin", "whole.bin" }) {
+					File.WriteAllBytes(Path.Combine(player.DataDir, name), body.Take(5000).ToArray());
+					var dl = download(player, url + name, new List<string>());
+					Assert.Equal(DownloadStatus.Completed, dl.Status);
+					Assert.Equal(body, File.ReadAllBytes(Path.Combine(player.DataDir, name)));
+				}
+			}
+		}
+
+		// A listener that leaves before a status sent to it arrives (a crate cell closed) is not called, and nothing fails
+		[Fact]
+		public void DownloadStatusForALeftListenerIsDropped()
+		{
+			using (var http = serve(new byte[0], out var url))
+			using (var player = new TestPlayer())
+			using (var log = new TestPlayer.Log()) {
+				player.Load();
+				var dl = new Download(url + "file.bin") { DstDir = player.DataDir };
+				Action<Download> listener = d => { };
+				dl.OnStatusUpdate += listener;
+				dl.AddToQueue();
+				dl.OnStatusUpdate -= listener;
+				player.RunUntil(() => dl.IsFinished);
+				player.Frames(2);
+				Assert.DoesNotContain(log.Lines, l => l.Contains("Exception"));
+			}
+		}
 	}
 }

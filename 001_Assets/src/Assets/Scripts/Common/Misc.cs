@@ -155,7 +155,7 @@ namespace DrabeTo
         public System.Collections.IEnumerator LoadVarsFromHost(Action onCompletion) {
             {
                 string URL = "https://" + Vars.HostDomain + "/.well-known/stargate-app-vars.json";
-                UnityWebRequest req = UnityWebRequest.Get(URL);
+                using UnityWebRequest req = UnityWebRequest.Get(URL);
                 yield return req.SendWebRequest();
                 while(!req.isDone)
                     yield return new WaitForEndOfFrame();
@@ -318,7 +318,7 @@ namespace DrabeTo
             if(msg != null) {
                 StatusMsg = msg;
                 if(OnStatusUpdate != null) {
-                    Runtime.EnqueueAction(() => OnStatusUpdate(this)); // could be called from another thread than Unity
+                    Runtime.EnqueueAction(() => OnStatusUpdate?.Invoke(this)); // could be called from another thread than Unity
                 }
             }
         }
@@ -388,6 +388,7 @@ namespace DrabeTo
                 // checked so that user callbacks can terminate download cooperatively
                 if(_download.AbortRequested) {
                     _download.Status = DownloadStatus.Aborted;
+                    _download.pushStatus(_scrap);
                 } else {
                     if(_attemptsRemaining == 0) {
                         throw new Exception("Download retry attempts exceeded");
@@ -423,6 +424,7 @@ namespace DrabeTo
                     pushAbort("Aborted", "DownloadMgr shutting down");
                 } else if(_download.AbortRequested) {
                     _download.Status = DownloadStatus.Aborted;
+                    _download.pushStatus(_scrap);
                 } else {
                     bool reportProgress = true;
                     switch(_download.Status) {
@@ -430,14 +432,14 @@ namespace DrabeTo
                             _httpResp = _httpReq.EndGetResponse(result) as HttpWebResponse;
 
                             if(_isRangeReq) {
-                                if(_httpResp.GetResponseHeader("Accept-Ranges").ToLowerInvariant() != "bytes") {
+                                if(_httpResp.StatusCode != HttpStatusCode.PartialContent) {
                                     _fileStream.Close(); _fileStream.Dispose(); // re-create inits to zero length
                                     _fileStream = new FileStream(_download.DstPathname, FileMode.Create);
                                     _download.BytesDownloaded = 0;
                                 }
                             }
                             _respStream = _httpResp.GetResponseStream();
-                            _download.BytesTotal = _download.BytesDownloaded + _httpResp.ContentLength;
+                            _download.BytesTotal = _httpResp.ContentLength < 0 ? -1 : _download.BytesDownloaded + _httpResp.ContentLength;
                             _download.Status = DownloadStatus.Transferring;
                             break;
                         case DownloadStatus.Transferring: {
@@ -456,8 +458,6 @@ namespace DrabeTo
                             break;
                     }
                     if(_download.Status == DownloadStatus.Transferring) {
-                        _respStream.BeginRead(_respBuf, 0, _respBuf.Length, _asyncCallback, this);
-    
                         int now = Environment.TickCount;
                         // don't flood the main thread with notifications
                         if(now < _nextProgressEvent) {
@@ -468,6 +468,9 @@ namespace DrabeTo
                     }
                     if(reportProgress) {
                         _download.pushStatus(_scrap);
+                    }
+                    if(_download.Status == DownloadStatus.Transferring) {
+                        _respStream.BeginRead(_respBuf, 0, _respBuf.Length, _asyncCallback, this); // last: its callback may run on another thread at once
                     }
                 }
             } catch(WebException httpErr) {
@@ -498,7 +501,7 @@ namespace DrabeTo
                         statusMsg = "Connection error";
                         break;
                 }
-                pushAbort(statusMsg, httpErr.ToString());
+                if(!retry) pushAbort(statusMsg, httpErr.ToString());
             } catch(Exception appErr) {
                 pushAbort("Error", appErr.ToString());
             }
