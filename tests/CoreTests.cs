@@ -41,6 +41,35 @@ namespace Tests
 		static void Player_Quit() => UnityEngine.Player.Quit();
 
 		[Fact]
+		public void FirstLineWithNoLimitIsTheWholeFirstLine()
+		{
+			Assert.Equal("Groceries", "\nGroceries\nmilk".FirstLine());
+			Assert.Equal("Groc", "Groceries".FirstLine(4));
+		}
+
+		[Fact]
+		public void RuntimeFoundAfterAReloadTicksAndAPoolOutlivesASceneChange()
+		{
+			using (var player = new TestPlayer()) {
+				UnityEngine.Object.Destroy(Runtime.Instance);	// a script reload: the static is lost, the object stays without its unserialized timers
+				player.Frames(1);
+				UnityEngine.ScriptableObject.CreateInstance<Runtime>();
+				player.Load();
+				bool ran = false;
+				Runtime.EnqueueAction(() => ran = true);
+				player.Frames(2);
+				Assert.True(ran);
+
+				var prefab = UnityEngine.Resources.Load<Plan.VisorPanel>("VisorPanel");	// an asset outlives the scene
+				Assert.True(prefab.Acquire<Plan.VisorPanel>(null) != null);
+				UnityEngine.Player.Reset();	// a scene change destroys the scene's objects, the pool among them
+				var layer = new UnityEngine.GameObject("Layer").transform;
+				var panel = prefab.Acquire<Plan.VisorPanel>(layer);
+				Assert.True(panel != null && panel.transform.parent == layer);
+			}
+		}
+
+		[Fact]
 		public void LocalAppVarsWinAndACorruptCopyFallsBackToTheFactory()
 		{
 			using (var player = new TestPlayer()) {

@@ -22,7 +22,7 @@ public class TempDir : IDisposable
 
     public static void AppendRandomName(StringBuilder path, int numChars = 16)
     {
-        var rgen = new System.Random();
+        var rgen = new System.Random(Guid.NewGuid().GetHashCode());
         int ndx = 0;
         while( ndx < numChars)
         {

@@ -22,8 +22,8 @@ namespace DrabeTo
 				if ( _instance == null )
 				{
 					_instance = CreateInstance<T>();
-					_instance.OnAnonymousInit();
 				}
+				_instance.OnAnonymousInit();
 				
 				return _instance;
 			}

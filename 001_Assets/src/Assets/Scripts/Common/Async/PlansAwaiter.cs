@@ -19,7 +19,7 @@ namespace PlansSDK.Common
 		public bool IsCompleted => _asyncOperation.isDone;
 		public void OnCompleted(Action continuation) =>
 			_asyncOperation.completed += _ => continuation();
-		public UnityWebRequest Result() => _asyncOperation.webRequest;
+		public UnityWebRequest GetResult() => _asyncOperation.webRequest;
 	}
 
 	[DebuggerNonUserCode]
@@ -35,6 +35,6 @@ namespace PlansSDK.Common
 		public bool IsCompleted => _asyncOperation.isDone;
 		public void OnCompleted(Action continuation) =>
 			_asyncOperation.completed += _ => continuation();
-		public void Result() { }
+		public void GetResult() { }
 	}
 }

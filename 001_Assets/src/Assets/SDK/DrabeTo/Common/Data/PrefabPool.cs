@@ -68,7 +68,7 @@ namespace DrabeTo
 			}
 			else
 			{
-				Destroy(this);
+				Destroy(this.gameObject);
 			}
 		}
 		
@@ -98,7 +98,7 @@ namespace DrabeTo
 		{
 			var pID = ParentPoolID;
 			Pool pool;
-			if ( pID != 0 )
+			if ( pID != 0 && sPools[pID] != null )
 			{
 				pool = sPools[pID];
 			}
@@ -115,7 +115,7 @@ namespace DrabeTo
 				
 				pool.PairWithPrefab(this);
 				
-				sPools.Add( pID, pool );
+				sPools[pID] = pool;
 			}
 			
 			return pool;

@@ -25,7 +25,7 @@ namespace DrabeTo
 			for (; endCharIdx < strLen; endCharIdx++)
 			{
 				var curChar = str[endCharIdx];
-				if ( ((endCharIdx - firstCharIdx) == lenLimit) || curChar == '\n' || curChar == '\r' )
+				if ( (lenLimit > 0 && (endCharIdx - firstCharIdx) == lenLimit) || curChar == '\n' || curChar == '\r' )
 					break;
 			}
 			

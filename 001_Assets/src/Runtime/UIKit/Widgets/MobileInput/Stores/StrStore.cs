@@ -8,7 +8,7 @@ namespace DrabeTo {
 [Serializable]
 public class StrStore : Repo.IStore
 {
-    [SerializeField]
+    [SerializeField, JsonProperty]
     protected int   _rev;
     [SerializeField]
     public Dictionary<string, object> _state = new Dictionary<string, object>();
@@ -68,7 +68,7 @@ public class StrStore : Repo.IStore
             using(var sr = new StreamReader(new FileStream(path, FileMode.Open))) {
                 inst = JsonConvert.DeserializeObject<StrStore>(sr.ReadToEnd());
             }
-        } else {
+        } else if(autoCreate) {
             inst = new StrStore();
         }
         return inst;
