@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using DrabeTo.Crates;
 using DrabeTo.Repo;
+using Google.Protobuf;
 using Plan;
 using RepoStub;
 using TMPro;
@@ -281,6 +284,38 @@ namespace Tests
 			item(front(), "Open Channel");
 			waitFor(() => Player.FindPath(kTabs + "Talk Channel") != null);
 			Assert.Equal(new[] { "Home Space", "Talk Channel" }, texts(kTabs));
+		}
+
+		// A space's auto-scaled nodes: a flat asset (no depth) is sized as a cube of its side, one with no bounds is not
+		// scaled to nothing; a camera move speed left empty is passed over and the nodes still arrive.
+		[Fact]
+		public void Space_FlatOrBoundlessAsset_EmptyMoveSpeed()
+		{
+			string crate(string name, params float[] bounds)
+			{
+				string path = DepotTests.MakeCrate(Directory.CreateDirectory(Path.Combine(_p.DataDir, name)).FullName, "test.org/" + name);
+				using (var zip = ZipFile.Open(path, ZipArchiveMode.Update)) {
+					var entry = zip.GetEntry("macOS/_CrateManifest.pb");
+					CrateManifest m;
+					using (var s = entry.Open()) m = CrateManifest.Parser.ParseFrom(s);
+					m.Bundles[0].Assets[0].Bounds.Add(bounds);
+					entry.Delete();
+					using (var s = zip.CreateEntry(entry.FullName).Open()) m.WriteTo(s);
+				}
+				var import = CrateDepot.Instance.ImportCrateFromFile(path);
+				waitFor(() => import.IsCompleted);
+				return "/test.org/" + name + "/box";
+			}
+			foreach (string uri in new[] { "/beltelix.org/models-glyphs/shapes/cube", crate("flat", 0, 0, 0, 1, 1, 0), crate("bare") })
+				otherPuts("home-space", new Node { Keypath = "global-nodes/" + uri.Split('/')[2], TypeID = "plan/node/1", AssetURI = uri, X2 = 40 });
+			otherPuts("home-space", new Node { Keypath = ChRoot.kChAttribsPath + "cam-move-speed", Str = "" });
+			var space = open<CASpace>("home-space", "Home Space");
+			SpaceNode[] nodes() => space.NodeSpace.GetComponentsInChildren<SpaceNode>().Where(n => n.Asset != null && n.Node.X2 == 40).ToArray();
+			waitFor(() => nodes().Length == 3);
+			float scale(string crateName) => nodes().Single(n => n.Node.AssetURI.Contains(crateName)).transform.localScale.x;
+			Assert.InRange(scale("flat") / scale("models-glyphs"), 0.99f, 1.01f);
+			Assert.InRange(scale("bare") / scale("models-glyphs"), 0.49f, 0.51f);
+			Assert.Equal(10, space.Container.NavTracker.MoveSpeed);
 		}
 
 		// J30: the space's settings (its tab's menu) offer skybox, grid and camera settings; a grid picked is committed

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.XR;
 using UnityEngine.Assertions;
@@ -71,7 +72,8 @@ namespace Plan
                 CamControl.SetOpts(opts);
             }
             else if (attrib == "cam-move-speed") {
-                _container.NavTracker.MoveSpeed = float.Parse(value);
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float moveSpeed))
+                    _container.NavTracker.MoveSpeed = moveSpeed;
             }
             else if (attrib == "cam-state" && _awaitingCamState) {
                 _awaitingCamState = false;

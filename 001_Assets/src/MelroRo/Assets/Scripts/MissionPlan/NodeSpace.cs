@@ -190,6 +190,7 @@ public class NodeSpace : MonoBehaviour, DrabeTo.Repo.INodeProtocol
 					for(int i=1; i < hitCount; i++) {
 						if(_hitScore[slot] > _hitScore[i]) slot = i;
 					}
+					if(_hitScore[slot] >= score) continue;		// weaker than every hit kept
 				}
 				_hitScore[slot] = score;
 				_raycastHits[slot] = spNode;

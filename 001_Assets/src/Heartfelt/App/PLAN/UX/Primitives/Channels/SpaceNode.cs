@@ -32,7 +32,7 @@ namespace Plan
     /// </summary>
     public NodeSpace ParentSpace
     {
-      get { return transform.parent.GetComponentInParent<NodeSpace>(); }
+      get { return transform.parent?.GetComponentInParent<NodeSpace>(); }
     }
 
     /// <summary>
@@ -120,8 +120,10 @@ namespace Plan
 
       if (AutoScaleMode)
       {
-        Vector3 size = crateAsset.Bounds.size;
-        _autoScaleNormalizer = Mathf.Sqrt(Mathf.Max(size.x, size.y, size.z) / (size.x * size.y * size.z + 1e-5f));
+        Vector3 size = _assetBounds.size;
+        float maxSize = Mathf.Max(size.x, size.y, size.z);
+        size = new Vector3(size.x > 0 ? size.x : maxSize, size.y > 0 ? size.y : maxSize, size.z > 0 ? size.z : maxSize);   // a flat asset's missing side counts as its longest
+        _autoScaleNormalizer = Mathf.Sqrt(maxSize / (size.x * size.y * size.z + 1e-5f));
         resetScale();
       }
 
