@@ -301,5 +301,22 @@ namespace Tests
 			Assert.Empty(visor.OpenPanels);
 			Assert.Null(Player.FindPath(kTabs + "System"));
 		}
+
+		// Dragging the front menu's title bar ends its window's drag at the release (the pointer-up comes before the
+		// end-drag); the ctx enumerator goes on past two panels' stacks that hold no menu.
+		[Fact]
+		public void TitleDragEnds_EnumeratorPassesEmptyStacks()
+		{
+			using var p = open();
+			var ctx = find(kStack + "System").GetComponent<CmdrCtx>();
+			drag(p, find(kStack + "System/Tab"), -100, -50);
+			Assert.False(ctx.ParentStack.CmdrRect.DragInProgress);
+			press(p, kPanel + "SysPanel(Clone)/Web");
+			press(p, kTabs + "System/Icon");
+			press(p, kPanel + "SysPanel(Clone)/Crates");
+			var stacks = AppSession.Visors[0].OpenPanels.Select(panel => panel.CmdrStack).Where(s => s != ctx.ParentStack).Append(ctx.ParentStack).ToList();
+			Assert.Equal(3, stacks.Count);
+			Assert.Same(ctx, new CmdrCtxEnumerator().Reset(stacks));
+		}
 	}
 }

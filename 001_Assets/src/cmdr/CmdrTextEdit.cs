@@ -46,7 +46,7 @@ public class CmdrTextEdit : CmdrItemControl
 	private void onSubmit(CellContent content)
 	{
 		ContentText				= content.str;
-		Subtitle				= content.str;
+		Subtitle				= string.IsNullOrEmpty(content.str) ? Placeholder : content.str;
 		Cell.MarkForRegen();
 
 		// notify derived classes

@@ -63,6 +63,10 @@ public class CmdrCtxTab : MonoBehaviour, IPointerDownHandler, IEventSystemHandle
 
 	public void OnPointerUp(PointerEventData evt)
 	{
+		if (_draggingStack) {
+			// the stack's drag ends here: the end-drag comes after the pointer-up, when the reference below is cleared
+			_draggingStack.OnEndDrag(evt);
+		}
 		if (dragStep(evt)) {
 			_ctx.DragInProgress	= false;
 			_draggingStack		= null;

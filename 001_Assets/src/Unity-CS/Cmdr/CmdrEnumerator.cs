@@ -55,7 +55,7 @@ public class CmdrCtxEnumerator
 		if (!_foregroundOnly || _curCmdrIdx == 0) { // './' not necessary, but just sayin'
 			curCtx			= _ctxStacks[_curStackIdx].PeekCtx(_curCmdrIdx);
 		}
-		if (curCtx == null) {
+		while (curCtx == null && !_end) {
 			_curCmdrIdx		= 0;
 			_curStackIdx++;
 			if (_curStackIdx < _ctxStacks.Count) {

@@ -10,6 +10,7 @@ namespace Plan.Cmdr
         [SerializeField] Image _img;
 
         private Vector2 _imgSz;
+        private Sprite _texSprite;      // made here from a handler's texture, destroyed when replaced or reclaimed
 
         public override CellSectionID SectionID => CellSectionID.ImageSection;
 
@@ -23,12 +24,14 @@ namespace Plan.Cmdr
             item.InvokeHandlers(ref evt);
 
             Sprite sprite = null;
+            Destroy(_texSprite);
+            _texSprite = null;
 
             if (evt.Content != null)
             {
                 if (evt.Content is Texture2D tex)
                 {
-                    sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+                    sprite = _texSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                 }
                 else
                 {
@@ -79,6 +82,8 @@ namespace Plan.Cmdr
         public override void Reclaim(CellPool pool)
         {
             _img.sprite = null;
+            Destroy(_texSprite);
+            _texSprite = null;
             _imgSz.x = 0;
             _imgSz.y = 0;
         }

@@ -332,6 +332,7 @@ namespace Plan.Cmdr
 
       _menuLevels.Clear();
       _curStackIdx = 0;
+      _animRemain = 0.0f;
     }
 
     public void OnResized(bool forceRegen=false)
