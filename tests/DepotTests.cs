@@ -113,12 +113,14 @@ namespace Tests
 		[Fact]
 		public void AnUnknownAssetGetsThePlaceholder()
 		{
+			using var log = new TestPlayer.Log();
 			using var p = new TestPlayer();
 			var depot = Start(p);
 			Assert.Equal(CrateDepot.kAssetMissing, LoadPrefab(p, "/beltelix.org/models-glyphs/shapes/nope").name);
 			var img = new GameObject("Icon").AddComponent<Image>();
 			depot.ApplyIconSync("/nobody.org/nothing/thing", img);
 			Assert.Equal(CrateDepot.kAssetMissing, img.sprite.name);
+			Assert.Contains("[Warning] crate not found: 'nobody.org/nothing'", log.Lines);
 		}
 
 		[Fact]

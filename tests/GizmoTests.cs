@@ -90,6 +90,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void APointerThatMissesTheDragPlaneForAFrameMakesNoJump()
+		{
+			Vector3 grab = handlePt(_t1, Vector3.forward, 7.5f);
+			press(screen(grab));
+			Assert.Equal(GizmoHandle.MvZSlider, _ctx.HoveredGizmo.HoveredHandle.Id);
+			moveTo(screen(grab + Vector3.forward * 0.5f));
+			moveTo(new Vector2(Screen.width, Screen.height));	// this ray misses the drag plane
+			moveTo(screen(grab + Vector3.forward));
+			release();
+
+			Assert.True((_t1.position - new Vector3(-3, 0, 1)).magnitude < 1e-3f, "at " + _t1.position);
+		}
+
+		[Fact]
+		public void ATorusWireClosesEachTubeCircle()
+		{
+			new TorusShape3D { CoreRadius = 1f, TubeRadius = 0.2f }.RenderWire();
+			Assert.Equal(2 * 2 * 8 * 64, GL.VertexCount);	// 8 rings along the tube, 64 circles of 8 segments across it
+		}
+
+		[Fact]
 		public void APressThatMissesEveryHandleChangesNothing()
 		{
 			press(new Vector2(60, 60));

@@ -33,6 +33,48 @@ namespace Tests
 			Assert.Equal((64, 16), (wide.width, wide.height));
 		}
 
+		// Points added to a glyph that already holds some: the count is what was asked, and a rasterizer draws those
+		// points alone, as it draws the same glyph from an empty start.
+		[Fact]
+		public void AGrownGlyphCountsAndDrawsOnlyItsPoints()
+		{
+			Color32[] draw(int startCount, out int count) {
+				var hex = ScriptableObject.CreateInstance<HexDot>();
+				hex.SetupRenderer(new MersenneTwister());
+				hex.ResetSeed(Encoding.UTF8.GetBytes("ch-one"));
+				var r = new CPURasterizer();
+				r.ResetViewport(new GlyphViewport());
+				var pts = r.ResetGlyphPts();
+				pts.Count = startCount;
+				hex.ExportGlyph(0f, pts);
+				count = pts.Count;
+				return r.RasterizeToTex().GetPixels32();
+			}
+			var fresh = draw(0, out int n);
+			Assert.Equal(91, n);
+			Assert.Equal(fresh, draw(90, out int grown));
+			Assert.Equal(91, grown);
+		}
+
+		// E8 colours its roots from the centre out: at time 0 a point farther from the centre is never cooler.
+		[Fact]
+		public void E8ColoursItsPointsByDistanceFromTheCentre()
+		{
+			var e8 = new E8();
+			e8.SetupRenderer(new MersenneTwister());
+			var pts = new GlyphPts();
+			for (int s = 0; s < 20; s++) {
+				e8.ResetSeed(Encoding.UTF8.GetBytes("seed " + s));
+				e8.ExportGlyph(0f, pts);
+				var byDist = Enumerable.Range(0, pts.Count).OrderBy(i => pts[i].x * pts[i].x + pts[i].y * pts[i].y).ToArray();
+				Color c0 = pts[byDist[0]].color, c1 = pts[byDist[^1]].color, c;
+				float warmth(int i) { c = pts[i].color; return (c.r - c0.r) * (c1.r - c0.r) + (c.g - c0.g) * (c1.g - c0.g) + (c.b - c0.b) * (c1.b - c0.b); }
+				float r2(int i) => pts[i].x * pts[i].x + pts[i].y * pts[i].y;
+				for (int k = 1; k < byDist.Length; k++)
+					Assert.True(r2(byDist[k]) == r2(byDist[k - 1]) || warmth(byDist[k]) > warmth(byDist[k - 1]), "seed " + s + ", point " + byDist[k]);
+			}
+		}
+
 		// J8: the sheet's dots move each frame while it tracks time, hold still when not; its buttons give a new glyph and
 		// track time again.
 		[Fact]

@@ -140,7 +140,7 @@ namespace DrabeTo.Crates
 
 			bool ftFound = false;
 
-			ReadOnlySpan<char> crateNameID = assetURI.AsSpan(crateURIStart, assetURI.Length - assetNameLen - crateURIStart);
+			ReadOnlySpan<char> crateNameID = assetURI.AsSpan(crateURIStart, assetNameStart - crateURIStart);
 
 			AssetCrate crate;
 			GetCrate (crateNameID, out crate);
@@ -435,6 +435,7 @@ namespace DrabeTo.Crates
             
 			} catch (Exception e) {
 				Debug.LogWarning (e);
+				newCrate = null;
 			}
 
 			return newCrate;
@@ -761,6 +762,9 @@ namespace DrabeTo.Crates
 							}
 						};
 					}
+				} else if (req.doSync) {
+					onBundleLoaded (_crateReq.assetBundle);
+					loadAsset (ref req);
 				} else {
 					_pendingReqs.Enqueue (req);
 				}

@@ -72,6 +72,7 @@ namespace DrabeTo.Gizmo
             Vector3 prevPlanePos = _dragPosNow;
             if (!raycastToPlane(out _dragPosNow))
             {
+                _dragPosNow = prevPlanePos;
                 _dragFrameDelta = Vector3.zero;
                 return false;
             }

@@ -152,7 +152,7 @@ namespace DrabeTo.Gizmo
                     Shape.RenderSolid();
             }
 
-            else
+            else if (Id == CamXYRotation)
             {
                 theme.BindColorMaterial(IsHovered? theme.HoverColor : theme.CamXYRotateBorder);
                 GLRenderer.DrawSphereBorder(

@@ -270,7 +270,7 @@ namespace DrabeTo.Gizmo
         {
             renderRevolved(new[] { new Vector2(CoreRadius, 0f) }, WireRenderDesc.NumSlices, false, false);
             if (WireRenderDesc.NumTubeSlices > 0)
-                renderRevolved(circleProfile(new Vector2(CoreRadius, 0f), TubeRadius, WireRenderDesc.NumTubeSlices), WireRenderDesc.NumSlices, false, false);
+                renderRevolved(circleProfile(new Vector2(CoreRadius, 0f), TubeRadius, WireRenderDesc.NumTubeSlices), WireRenderDesc.NumSlices, true, false);
         }
     }
 

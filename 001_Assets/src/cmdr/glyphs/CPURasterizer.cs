@@ -17,7 +17,7 @@ public class CPURasterizer : GlyphRasterizer
 
     _pts = pts.Pts;
     for( int i = 0; i < n; i++ ) { _pts[i].Bake(); }
-    System.Array.Sort(_pts, (a,b) => a.z > b.z ? 1 : (a.z < b.z ? -1 : 0) );
+    System.Array.Sort(_pts, 0, n, System.Collections.Generic.Comparer<GlyphPt>.Create((a,b) => a.z > b.z ? 1 : (a.z < b.z ? -1 : 0)) );
   }
 
   protected override void rasterizeToTex()

@@ -28,7 +28,7 @@ public class GlyphPts : IGlyphPts
           if( _pts != null ) Array.Copy(_pts, ptsCopy, _N);
           _pts = ptsCopy;
         }
-        _N = sz;
+        _N = value;
       }
     }
   }

@@ -53,7 +53,7 @@ namespace Plan.Glyph {
 				_roots[i].temperature = itmp * i;
 			}
 
-			Array.Sort(_roots, (a, b) => a.idx > b.idx ? 1 : -1);
+			Array.Sort(_roots, (a, b) => a.idx > b.idx ? 1 : a.idx < b.idx ? -1 : 0);
 		}
 
 		public void ExportGlyph(float t, IGlyphPts pts) {
