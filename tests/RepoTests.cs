@@ -130,6 +130,49 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SessionEnds_OpenRequestsHearIt_ReconnectSendsOnlyNewRequests()
+		{
+			var sess = connect();
+			string chURI = genesis(sess, "ends");
+			List<Node> watch() {
+				var msgs = new List<Node>();
+				sess.IssueReq(new ChReq { ChURI = chURI, GetOp = new GetOp { Keypath = "watch", Scope = KeypathScope.EntryAtKeypath, MaintainSync = true } }, msgs.Add);
+				_player.RunUntil(() => msgs.Count == 1);
+				return msgs;
+			}
+			void reconnect(List<Node> watched) {
+				_player.RunUntil(() => watched.Count == 2);
+				Assert.Equal(ErrCode.Disconnected, watched[1].Err.Code);
+				var connecting = sess.AutoConnect();
+				_player.RunUntil(() => connecting.IsCompleted);
+				put(sess, chURI, new Node { Keypath = "notes/a", Text = "after" });
+			}
+
+			var watched = watch();			// the server drops the session
+			_server.Stop();
+			_server.Start();
+			reconnect(watched);
+
+			watched = watch();				// a request's delegate throws on its reply
+			sess.GetEntry(chURI, "__index__", (node, err) => { if (node != null) throw new InvalidOperationException("delegate failed"); });
+			reconnect(watched);
+
+			watched = watch();				// the app disconnects with two puts still queued
+			sess.ShutdownAsync();
+			var errs = new List<ReqErr>();
+			sess.PutEntry(new Node { Keypath = "lost/0" }, chURI, errs.Add);
+			sess.PutEntry(new Node { Keypath = "lost/1" }, chURI, errs.Add);
+			reconnect(watched);
+			Assert.Equal(new[] { ErrCode.Disconnected, ErrCode.Disconnected }, errs.ConvertAll(err => err.Code));
+			foreach (string keypath in new[] { "lost/0", "lost/1" }) {
+				string got = null;
+				sess.GetEntry(chURI, keypath, (node, err) => got = node != null ? "stored" : err.Code.ToString());
+				_player.RunUntil(() => got != null);
+				Assert.Equal("InvalidKeypath", got);
+			}
+		}
+
+		[Fact]
 		public void GetOfMissingEntry_ReportsError()
 		{
 			var sess = connect();

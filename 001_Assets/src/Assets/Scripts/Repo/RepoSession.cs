@@ -42,6 +42,7 @@ namespace DrabeTo.Repo {
                 }
                 catch (Grpc.Core.RpcException exc) {
                     Debug.LogException(exc);
+                    await _grpcChannel.ShutdownAsync();
                     this.cleanup();
                 }
             }
@@ -176,7 +177,7 @@ namespace DrabeTo.Repo {
                 }
                 closeMsg = "response stream closed";
             }
-            catch (Grpc.Core.RpcException exc) {
+            catch (Exception exc) {
                 closeMsg = exc.ToString();
             }
 
@@ -220,11 +221,15 @@ namespace DrabeTo.Repo {
                 _sess = null;
             }
             if (_sessCancel != null) {
+                _sessCancel.Cancel();
                 _sessCancel.Dispose();
                 _sessCancel = null;
             }
             _grpcClient = null;
             _grpcChannel = null;
+            while (_reqOutbox.TryDequeue(out _)) {
+                _reqOutboxCount.Wait(0);
+            }
         }
 
         private void dispatchNodes(List<Node> msgs) {
