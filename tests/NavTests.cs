@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using DrabeTo;
 using DrabeTo.Gizmo;
 using GizmoTestScene;
@@ -157,6 +158,16 @@ namespace Tests
 			_space.Viewport.QueueRectUpdate();	// a resize to the same size keeps the render target
 			frames(1);
 			Assert.Same(tex, _space.Viewport.RenderTarget.texture);
+
+			ContainerMgr.Instance.MakeFullscreen(c);
+			Assert.Null(c.Camera.targetTexture);
+			_space.Viewport.RectTransform.sizeDelta = new Vector2(-100, 0);	// a resize renders to a new texture, the old one released
+			frames(1);
+			Assert.True(tex == null);
+			Assert.Equal(Mathf.RoundToInt(_space.Viewport.ScreenRect.width), c.Camera.targetTexture.width);
+			ContainerMgr.Instance.MakeFullscreen(c);	// live again
+			Assert.Equal(ContainerStatus.RenderLive, c.Status);
+			Assert.Null(c.Camera.targetTexture);
 		}
 
 		[Fact]
@@ -224,6 +235,17 @@ namespace Tests
 			Input.SetMouse(kMid + new Vector2(40, 0), false);
 			frames(2);
 			Assert.Contains("Swipe", swipe.Seen);
+
+			var six = new Probe();					// more fingers than a touch state holds
+			Touch[] fingers(TouchPhase phase) => Enumerable.Range(0, 6).Select(i => touch(i, kMid + new Vector2(20 * i, 0), phase)).ToArray();
+			Input.SetTouches(fingers(TouchPhase.Began));
+			InputPad.Instance.BeginCapture(six);
+			frames(2);
+			Input.SetTouches(fingers(TouchPhase.Ended));
+			frames(1);
+			Input.SetTouches();
+			frames(2);
+			Assert.Contains("Tap", six.Seen);
 		}
 
 		[Fact]
@@ -266,6 +288,11 @@ namespace Tests
 			nav.OnAltChanged(-10);
 			frames(180);
 			Assert.Equal(1.5f, _cam.position.y, 1);
+			nav.OnAltChanged(400);
+			frames(180);
+			_space.CamControl.SetMinMax(1.5f, 1000);	// a new range keeps the altitude
+			frames(120);
+			Assert.Equal(400, _cam.position.y, 0);
 
 			var p = new NavCameraParams { altitudeMin = 1.5f, altitudeMax = 5000 };
 			var behind = new NavCurves_Behind();

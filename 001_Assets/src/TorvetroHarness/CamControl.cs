@@ -76,6 +76,7 @@ namespace Plan
                 resetAltitude = AltValue;
             else
                 _altPreset = resetAltitude;
+            AltValue = float.NaN;       // the range changed: the slider is placed anew
             SetAltitude(resetAltitude);
             OnAltSliderChanged();
         }

@@ -154,6 +154,9 @@ public class Container : MonoBehaviour, IInputTarget
 	{
 		ContainerMgr.ReleaseContainer(this);
 		OnContainerCameraUpdated = null;
+		onViewportDisabled(_viewport);
+		_viewport.OnRectResized -= onViewportResized;
+		_viewport.OnDisabled -= onViewportDisabled;
 	}
 
 	/// <summary>
@@ -189,13 +192,16 @@ public class Container : MonoBehaviour, IInputTarget
 	private void resetRenderTex()
 	{
 		if (_status == ContainerStatus.RenderToTex && _renderTexDesc.width > 0 && _renderTexDesc.height > 0) {
+			if (_renderTex != null) {
+				GameObject.Destroy(_renderTex);
+			}
 			_renderTex = new RenderTexture(_renderTexDesc);
 			_renderTex.autoGenerateMips = false;
 			_renderTex.filterMode = FilterMode.Point;
 			_camera.targetTexture = _renderTex;
 			_camera.forceIntoRenderTexture = true;
 			_viewport.RenderTarget.texture = _renderTex;
-			OnContainerCameraUpdated();
+			OnContainerCameraUpdated?.Invoke();
 		}
 	}
 

@@ -26,7 +26,7 @@ public class ContainerMgr : MonoBehaviour
 		get { return _liveContainer; }
 		set
 		{
-			if (_liveContainer != null) {
+			if (_liveContainer != null && _liveContainer != value) {
 				_liveContainer.Status = ContainerStatus.RenderToTex;
 			}
 			_liveContainer = value;

@@ -24,6 +24,14 @@ public class InputRect : MonoBehaviour,
         }
     }
 
+    protected virtual void OnDisable()
+    {
+        if(_parentViewport != null) {
+            _parentViewport.OnRectResized -= onRectResized;
+            _parentViewport = null;
+        }
+    }
+
     protected virtual void onRectResized(ViewportRect viewport) {}
 
     // We don't have access to GetWorldCorners on our self unless inheriting from graphic or selectable. So... just do it manually.

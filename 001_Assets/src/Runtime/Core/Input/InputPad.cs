@@ -235,7 +235,7 @@ public class InputPad : MonoBehaviour
 
     private bool _PackageTouchUpdate(TouchState s)
     {
-        s.FingerCount = _fingers.Count;
+        s.FingerCount = Mathf.Min(_fingers.Count, s.Finger.Length);
         s.mmPerPixel = mmPerPixel;
         if(s.mmPerPixel <= 0.0f) // sanity check - though weird, happens on rapid parent close
             return false;
