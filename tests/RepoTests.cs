@@ -34,6 +34,7 @@ namespace Tests
 		RepoSession connect()
 		{
 			var sess = new RepoSession { GrpcHostAddr = "127.0.0.1:" + _server.Port };
+			_player.Frames(1);	// the frame loop's context, not xunit's: a connect that completes at once starts its reader and writer there
 			var connecting = sess.AutoConnect();
 			_player.RunUntil(() => connecting.IsCompleted);
 			return sess;
