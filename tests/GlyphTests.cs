@@ -63,13 +63,13 @@ namespace Tests
 			var e8 = new E8();
 			e8.SetupRenderer(new MersenneTwister());
 			var pts = new GlyphPts();
+			float r2(int i) => pts[i].x * pts[i].x + pts[i].y * pts[i].y;
 			for (int s = 0; s < 20; s++) {
 				e8.ResetSeed(Encoding.UTF8.GetBytes("seed " + s));
 				e8.ExportGlyph(0f, pts);
-				var byDist = Enumerable.Range(0, pts.Count).OrderBy(i => pts[i].x * pts[i].x + pts[i].y * pts[i].y).ToArray();
-				Color c0 = pts[byDist[0]].color, c1 = pts[byDist[^1]].color, c;
-				float warmth(int i) { c = pts[i].color; return (c.r - c0.r) * (c1.r - c0.r) + (c.g - c0.g) * (c1.g - c0.g) + (c.b - c0.b) * (c1.b - c0.b); }
-				float r2(int i) => pts[i].x * pts[i].x + pts[i].y * pts[i].y;
+				var byDist = Enumerable.Range(0, pts.Count).OrderBy(r2).ToArray();
+				Color c0 = pts[byDist[0]].color, c1 = pts[byDist[^1]].color;
+				float warmth(int i) { Color c = pts[i].color; return (c.r - c0.r) * (c1.r - c0.r) + (c.g - c0.g) * (c1.g - c0.g) + (c.b - c0.b) * (c1.b - c0.b); }
 				for (int k = 1; k < byDist.Length; k++)
 					Assert.True(r2(byDist[k]) == r2(byDist[k - 1]) || warmth(byDist[k]) > warmth(byDist[k - 1]), "seed " + s + ", point " + byDist[k]);
 			}
