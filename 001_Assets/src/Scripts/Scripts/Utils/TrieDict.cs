@@ -19,14 +19,14 @@ namespace DrabeTo
 
 	public class SuperTrie<T>
 	{
-		private const MethodImplOptions INLINE = MethodImplOptions.AggressiveInlining; //256;		
+		private const MethodImplOptions INLINE = MethodImplOptions.AggressiveInlining;
 		public readonly Dictionary<ulong, ulong> _nodes;  //maps parent node and glyph to nodeID
 		
 		private const byte kNodeBits = 31;              //bits holding the node ID
 		private const byte kKeyGlyphShift = 32;         //bits holding the glyph maps to the spot to the right of nodeID bits
 
-		private const uint kGetChildren = 1u << (int)kNodeBits; //key offset in _siblings under which a node's children catalog is stored
-		private const uint kNodeMask = (1u << (int)kNodeBits) - 1; //used to mask off the 31 bit node value
+		private const uint kGetChildren = 1u << kNodeBits; //key offset in _siblings under which a node's children catalog is stored
+		private const uint kNodeMask = (1u << kNodeBits) - 1; //used to mask off the 31 bit node value
 
 		private const byte kNodeValueBits = 31;         //bits holding the value ID
 		private const byte kValueIDShift = kNodeBits;   //bit position of the valueID alongside node data in _nodes
@@ -160,15 +160,15 @@ namespace DrabeTo
 				 
 				nextNode = GetSubNode(parentNode, glyphLookup, out valueID);
 				
-				bool markIteratorSubNodesDirty = false;
+				bool nodeChanged = false;
 				if (pos >= keyLen)
 				{
-					markIteratorSubNodesDirty = _values.Upsert(ref valueID, value);
+					nodeChanged = _values.Upsert(ref valueID, value);
 				}
 
 				if (nextNode == 0)
 				{
-					markIteratorSubNodesDirty = true;
+					nodeChanged = true;
 					nextNode = _nextNodeID++;
 					if (nextNode > kNodeMask)
 					{
@@ -181,7 +181,7 @@ namespace DrabeTo
 					}
 				}
 				
-				if (markIteratorSubNodesDirty)
+				if (nodeChanged)
 				{					
 					setSubNode(parentNode, glyphLookup, nextNode, valueID);
 				}
@@ -379,7 +379,7 @@ namespace DrabeTo
 			ulong val;
 			bool found = _siblings.TryGetValue(kGetChildren | parentNodeID, out val);
 			tailGlyph = (uint)val;
-			headGlyph = (uint)((val >> kKeyGlyphShift));
+			headGlyph = (uint)(val >> kKeyGlyphShift);
 
 			return found;
 		}
@@ -394,8 +394,8 @@ namespace DrabeTo
 		{
 			ulong val;
 			bool found = _siblings.TryGetValue(parentNodeID | ((ulong)glyph << kKeyGlyphShift), out val);
-			prevG = ((uint)val);
-			nextG = ((uint)(val >> kKeyGlyphShift));
+			prevG = (uint)val;
+			nextG = (uint)(val >> kKeyGlyphShift);
 			return found;
 		}
 
@@ -404,7 +404,7 @@ namespace DrabeTo
 		{
 			ulong val;
 			bool found = _siblings.TryGetValue(parentNodeID | ((ulong)glyph << kKeyGlyphShift), out val);
-			prevG = ((uint)val);
+			prevG = (uint)val;
 			return found;
 		}
 
@@ -414,7 +414,7 @@ namespace DrabeTo
 		{
 			ulong val;
 			bool found = _siblings.TryGetValue(parentNodeID | ((ulong)glyph << kKeyGlyphShift), out val);
-			nextG = ((uint)(val >> kKeyGlyphShift));
+			nextG = (uint)(val >> kKeyGlyphShift);
 			return found;
 		}
 
