@@ -43,21 +43,21 @@ namespace DrabeTo
 			var generatedLen = InflateGlyph(glyphActual, pathStr, 0);
 
 			int i = 0;
-			uint unusedGlyphLookup;
-			NextGlyph(pathStr.AsSpan(0, generatedLen), generatedLen, ref i, out unusedGlyphLookup);
+			uint glyphLookup;
+			NextGlyph(pathStr.AsSpan(0, generatedLen), generatedLen, ref i, out glyphLookup);
 
 			if ((glyphActual & kEndsPathComponent) == 0)
 			{
-				unusedGlyphLookup ^= kEndsPathComponent;
+				glyphLookup ^= kEndsPathComponent;
 			}
-			return unusedGlyphLookup;
+			return glyphLookup;
 		}
 
 		[MethodImpl(INLINE)]
 		private static ushort toLower(ushort c)
 		{
 			c = c < 128
-					? (c <= (64) || c >= (91))
+					? (c <= 64 || c >= 91)
 						? c
 						: (ushort)(c + 32)
 					: char.ToLowerInvariant((char)c);
@@ -149,17 +149,17 @@ namespace DrabeTo
 			}
 			else if (codeLen == 3)
 			{
-				glyphActual = ((uint)char1 << 16) | ((uint)char2 << 8) | (uint)char3;
+				glyphActual = ((uint)char1 << 16) | ((uint)char2 << 8) | char3;
 				gLookup = ((uint)char1Lower << 16) | ((uint)char2Lower << 8) | char3Lower;
 			}
 			else if (codeLen == 2)
 			{
-				glyphActual = ((uint)char1 << 14) | (uint)char2;
+				glyphActual = ((uint)char1 << 14) | char2;
 				gLookup = ((uint)char1Lower << 14) | char2Lower;
 			}
 			else if (codeLen == 1)
 			{
-				glyphActual = (uint)char1;
+				glyphActual = char1;
 				gLookup = char1Lower;
 			}
 			glyphActual |= (uint)codeLen << kGlyphLenShift;
@@ -253,8 +253,8 @@ namespace DrabeTo
 		[MethodImpl(INLINE)]
 		public int CompareGlyphs(uint A, uint B)
 		{
-			byte a_asUint = (byte)(_caseSensitive ? 2 : 0);
-			byte num7bits = 14 + 4;
+			byte caseBit = (byte)(_caseSensitive ? 2 : 0);
+			byte shift = 14 + 4;
 			byte i = 0;
 			while (i < 4)
 			{
@@ -265,8 +265,8 @@ namespace DrabeTo
 				{
 					var aCiLow = toLower((ushort)aCi);
 					var bCiLow = toLower((ushort)bCi);
-					var a = (aCiLow << 2) | (aCi == aCiLow ? a_asUint : 0u) | aEnds;
-					var b = (bCiLow << 2) | (bCi == bCiLow ? a_asUint : 0u) | bEnds;
+					var a = (aCiLow << 2) | (aCi == aCiLow ? caseBit : 0u) | aEnds;
+					var b = (bCiLow << 2) | (bCi == bCiLow ? caseBit : 0u) | bEnds;
 
 					var cmpint = (int)a - (int)b;
 					if (cmpint != 0)
@@ -275,20 +275,20 @@ namespace DrabeTo
 						var diff = cmpint;				
 
 						//log_2(diff)
-						var cmpint2 = 0;
+						var log2Diff = 0;
 						do
 						{
-							cmpint2 += add;
+							log2Diff += add;
 							diff >>= 1;
 						}
 						while ((diff < -1) || (diff > 0));
 
-						return (int) (cmpint2 << num7bits);
+						return log2Diff << shift;
 					}
 				}
 
 					i++;
-				num7bits -= 2+4;
+				shift -= 2+4;
 			}
 			return 0;
 		}
