@@ -82,8 +82,7 @@ namespace DrabeTo
 					return true;
 				}
 				
-				PathSplitEntry pathSplitEntry = new(span.Slice(0, index));
-				Current = pathSplitEntry;
+				Current = new PathSplitEntry(span.Slice(0, index));
 				_str = span.Slice(index + 1);
 				return true;
 			}

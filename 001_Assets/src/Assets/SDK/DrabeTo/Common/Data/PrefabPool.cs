@@ -30,7 +30,7 @@ namespace DrabeTo
 		
 		public void GrowPool(int numToGrow)
 		{
-			for ( var sum=0; sum<numToGrow; sum++ )
+			for ( var i=0; i<numToGrow; i++ )
 			{
 				var item = Instantiate(_prefab, this.transform);
 				
