@@ -5,7 +5,7 @@ public static class Parse
     #region constants
 
     private static readonly HashSet<string> BoolTrue =
-        new HashSet<string> { { "true" }, { "True" }, { "TRUE" }, { "yes" }, { "Yes" }, { "YES" }, { "1" }, { "-1" }
+        new HashSet<string> { "true", "True", "TRUE", "yes", "Yes", "YES", "1", "-1"
         };
 
 
