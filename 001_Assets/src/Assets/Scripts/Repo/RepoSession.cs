@@ -24,7 +24,7 @@ namespace DrabeTo.Repo {
         public async Task AutoConnect() {
             if (this._grpcChannel == null) {
                 try {
-                    int colonPos = _grpcHostAddr.LastIndexOf(':'), grpcPort = 5192;
+                    int colonPos = _grpcHostAddr.LastIndexOf(':'), grpcPort = (int)Const.DefaultGrpcServicePort;
                     string host = _grpcHostAddr;
                     if (colonPos >= 0) {
                         host = _grpcHostAddr.Substring(0, colonPos);
