@@ -23,7 +23,7 @@ namespace Plan
         Dictionary<string, Node> _cellLookup = new Dictionary<string, Node>();
         bool _needsRenderStart;
 
-        const string kSkeetNodeID = "sheet0";
+        const string kSheetNodeID = "sheet0";
         public NodeStore _sheetRoot;
 
         void Awake ()
@@ -102,7 +102,7 @@ namespace Plan
         public void StartSync (string memberID, string subKeypath = null)
         {
             _sheetRoot = new NodeStore(this);
-            _sheetRoot.StartSync(_CA.ChRoot, subKeypath ?? kSkeetNodeID);
+            _sheetRoot.StartSync(_CA.ChRoot, subKeypath ?? kSheetNodeID);
         }
         public void CancelSync ()
         {
