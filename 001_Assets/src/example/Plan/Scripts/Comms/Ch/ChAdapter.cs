@@ -47,7 +47,7 @@ public class ChType {
 
 public class ChTypeRegistry {
 	ChType[]						_chTypes;
-	Dictionary<string, ChType>		_chTypesByID = new Dictionary<string, ChType>();
+	Dictionary<string, ChType>		_chTypesByDisplayName = new Dictionary<string, ChType>();
 
 	public ChType[] ChTypesByName {
 		get { return _chTypes; }
@@ -55,7 +55,7 @@ public class ChTypeRegistry {
 
 	public ChType this [string displayName] {
 		get {
-			_chTypesByID.TryGetValue (displayName, out var chType);
+			_chTypesByDisplayName.TryGetValue (displayName, out var chType);
 			return chType;
 		}
 	}
@@ -76,7 +76,7 @@ public class ChTypeRegistry {
 		_chTypes = builtinChTypes.ToArray();
 		for (var i=0; i<builtinChTypes.Count; i++) {
 			var typeInfo = builtinChTypes[i];
-			_chTypesByID[typeInfo.DisplayName] = typeInfo;
+			_chTypesByDisplayName[typeInfo.DisplayName] = typeInfo;
 		}
 	}
 }
