@@ -15,7 +15,7 @@ namespace DrabeTo.Gizmo {
                 case GizmoCapType.Sphere: _controller = new GizmoSphereCapController(this); break;
             }
 
-            if (handleId == 10) {
+            if (handleId == CamXYRotation) {
 				this.Rmin = -this.Gizmo.Ctx.RtAxisRadius;
 				this.Rmax = this.Gizmo.Ctx.RtAxisRadius;
 			}
