@@ -5,7 +5,7 @@ namespace DrabeTo
 	public interface IInputTarget
 	{
 
-		bool OnPointerDown(InputRect InputRect, UnityEngine.Vector2 screenPos);
+		bool OnPointerDown(InputRect inputRect, UnityEngine.Vector2 screenPos);
 
 		bool OnCaptureUpdate(TouchState state);
 
