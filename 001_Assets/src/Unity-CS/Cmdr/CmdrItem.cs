@@ -245,7 +245,7 @@ public class CmdrItemAttrib
 			}
 
 			// propogate event to parents if we got nothin' - while we *should* check interest in event, we already did *above*
-			if (numExec == 0 && (int)evt.EventID < 300 && ParentItem != null) { // client (uie) side uses custom event ids that we do not want to be handled by cmdr
+			if (numExec == 0 && evt.EventID < CmdrEventID.SelfOnlyEvents && ParentItem != null) { // client (uie) side uses custom event ids that we do not want to be handled by cmdr
 				numExec				+= ParentItem.InvokeHandlers(ref evt, depth+1);
 			}
 
