@@ -374,7 +374,7 @@ public class CmdrItemAttrib
 				CmdrItem	loadItem		= null;
 
 				if (actionType == "picker") {
-					loadItem			= CmdrItemPicker.AddToMenu(this, src as JSONNode);
+					loadItem			= CmdrItemPicker.AddToMenu(this, src);
 				}
 				else if (actionType == "toggle") {
 					loadItem			= CmdrToggle.AddToMenu(this, null, (string)src["key"]);
