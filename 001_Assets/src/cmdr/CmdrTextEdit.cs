@@ -81,10 +81,10 @@ public class CmdrTextEdit : CmdrItemControl
 	// Cell invocation creates a sub-menu
 	private void onCellInvoked()
 	{
-		CmdrItem			iexec		= new CmdrItem() { ParentItem = this, IconID = IconID, Title = Title, IsMenu = true };
+		CmdrItem			menu		= new CmdrItem() { ParentItem = this, IconID = IconID, Title = Title, IsMenu = true };
 		
-		CmdrItem			editItem	= iexec.AddItem(Title, IconID, CellTypeID.TextEditCell, Subtitle);
-		CmdrItem			action		= iexec.AddItem("Submit", "button/enter", CellTypeID.ButtonCell);
+		CmdrItem			editItem	= menu.AddItem(Title, IconID, CellTypeID.TextEditCell, Subtitle);
+		CmdrItem			action		= menu.AddItem("Submit", "button/enter", CellTypeID.ButtonCell);
 
 		action.BindInvoke((ref CmdrEvent evt) => {
 			// Finalize editing first
@@ -102,7 +102,7 @@ public class CmdrTextEdit : CmdrItemControl
 			evt.Ctx.PopMenu();
 		});
 
-		Ctx.PushMenu(iexec);
+		Ctx.PushMenu(menu);
 	}
 }
 }
