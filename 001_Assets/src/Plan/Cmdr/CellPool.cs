@@ -89,7 +89,7 @@ namespace Plan.Cmdr
       {
         var cellTypeID = forItem.CellTypeID;
 
-        for ( byte ty = 0; ty < (byte) MAX_SECTION_TYPES; ty++ )
+        for ( byte ty = 0; ty < MAX_SECTION_TYPES; ty++ )
         {
           var tyMask = (CellTypeID) (1 << ty);
           if ( (tyMask & cellTypeID) != 0 )
