@@ -431,15 +431,15 @@ namespace Plan.Cmdr
         return;
       }
 
-      var badMenu = _menuStack[ bindex-1 ];
+      var outgoingMenu = _menuStack[ bindex-1 ];
       var oncomingMenu = _menuStack[ bindex-2 ];
 
-      badMenu.Invoke( CmdrEventID.WillPopMenu ); 
+      outgoingMenu.Invoke( CmdrEventID.WillPopMenu ); 
 
-      if ( badMenu.HasFlags( CmdrItemFlags.RegenOnPresent ) )
+      if ( outgoingMenu.HasFlags( CmdrItemFlags.RegenOnPresent ) )
       {
-        badMenu.RemoveAll();
-        badMenu.NeedsRegen = true;
+        outgoingMenu.RemoveAll();
+        outgoingMenu.NeedsRegen = true;
       }
 
       if ( oncomingMenu.HasFlags( CmdrItemFlags.RegenOnPresent ) )
