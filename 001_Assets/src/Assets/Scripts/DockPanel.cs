@@ -76,11 +76,11 @@ public class DockPanel : ViewportRect, ITabDelegate, IActorDispatch
 		{
 			CmdrStack stack	= _activeStacks[i];
 			CmdrCtx ctx;
-			int ctxItrType	= 0;
-			while ((ctx=stack.PeekCtx(ctxItrType))!=null)
+			int ctxIdx	= 0;
+			while ((ctx=stack.PeekCtx(ctxIdx))!=null)
 			{
 				ctx.UpdateReticle();
-				ctxItrType++;
+				ctxIdx++;
 			}
 		}
 	}
