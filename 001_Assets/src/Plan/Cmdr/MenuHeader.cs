@@ -16,7 +16,6 @@ namespace Plan.Cmdr
         public override void ApplyTheme(LayoutInfoIN IN)
         {
             IN.Theme.ApplyFont(UIPropID.NavTitleStyle, _title);
-            float titleSz = _title.fontSize;
             _titleInset = IN.Inset.L;
         }
 
