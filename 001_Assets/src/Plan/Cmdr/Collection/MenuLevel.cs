@@ -12,7 +12,7 @@ public class MenuLevel : MonoBehaviour
 {	float						_updateStepPeriod = 1.155f;		// sec period between cell generations when animating
 	
 	[NonSerialized] public Vector2				ViewPos;		// current pos if animating; final pos if not animating
-	[NonSerialized] public Vector2				ViewSz;			// height (x) and width (y) of option holder
+	[NonSerialized] public Vector2				ViewSz;			// width (x) and height (y) of option holder
 	
 	MenuItemEnumerator			_layoutQueue = new MenuItemEnumerator();
 	[NonSerialized] LayoutInfoIN 			_LI;
