@@ -154,9 +154,9 @@ namespace Plan
 
             var zGroup = _ZGroups[0];
             var zGroupPanels = zGroup.Panels;
-            for (int zIndx = 0; zIndx < zGroupPanels.Count; zIndx++)
+            for (int panelIdx = 0; panelIdx < zGroupPanels.Count; panelIdx++)
             {
-              var panelInZ0 = zGroupPanels[zIndx];
+              var panelInZ0 = zGroupPanels[panelIdx];
 
               if (panelInZ0 == panel)
                 continue;
