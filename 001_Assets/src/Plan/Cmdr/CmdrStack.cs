@@ -171,7 +171,7 @@ namespace Plan.Cmdr
                 _wakeTime = 0;
             }
 
-            bool anyCloseEnough = !_aboutToAddCtx;
+            bool allCloseEnough = !_aboutToAddCtx;
 
             if (_stackOrderChanged)
             {
@@ -189,7 +189,7 @@ namespace Plan.Cmdr
             {
                 if (_ctxAll[i].TimeStep(dt))
                 {
-                    anyCloseEnough = false;
+                    allCloseEnough = false;
                 }
             }
 
@@ -235,13 +235,13 @@ namespace Plan.Cmdr
 
                     if (visible)
                     {
-                        anyCloseEnough = false;
+                        allCloseEnough = false;
                         ctx.UpdateReticle();
                     }
                 }
 
                 // if anychange was still going, then stay awake to keep optimizing
-                if (anyCloseEnough && !_asleep)
+                if (allCloseEnough && !_asleep)
                 {
                     _asleep = true;
 
