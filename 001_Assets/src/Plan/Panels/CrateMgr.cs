@@ -99,12 +99,12 @@ public class CrateMgr : ContentRect
 	{
 		_scroller.content.transform.DestroyChildren();
 
-		List<AssetCrate> cicso = new List<AssetCrate>();
-		CrateDepot.Instance.GetCrates(CrateScope.All, cicso);
+		List<AssetCrate> crates = new List<AssetCrate>();
+		CrateDepot.Instance.GetCrates(CrateScope.All, crates);
 
-		foreach (var cic in cicso) {
+		foreach (var crate in crates) {
 			var c = GameObject.Instantiate<CrateCell>(_cellPrototype, _scroller.content, false);
-			c.AssignCrate(cic);
+			c.AssignCrate(crate);
 		}
 	}
 
