@@ -404,7 +404,7 @@ namespace DrabeTo.Crates
 			return setupGood;
 		}
 
-		public AssetCrate RegisterCrate (string createDir, CrateInfo crateInfo = null)
+		public AssetCrate RegisterCrate (string crateDir, CrateInfo crateInfo = null)
 		{
 			AssetCrate newCrate = null;
 			
@@ -413,8 +413,8 @@ namespace DrabeTo.Crates
 				string crateFilesDir = null;
 				CrateManifest manifest = null;
 				
-				if (createDir != null) {
-					crateFilesDir = createDir + "/macOS";
+				if (crateDir != null) {
+					crateFilesDir = crateDir + "/macOS";
 
 					byte[] protoBuf = File.ReadAllBytes (crateFilesDir + "/_CrateManifest.pb");
 					manifest = CrateManifest.Parser.ParseFrom (protoBuf);
