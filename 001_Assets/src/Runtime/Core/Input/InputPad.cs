@@ -287,7 +287,7 @@ public class InputPad : MonoBehaviour
 
         if(s.FingerCount > 1)
         {
-            float rFingerCount = 1.0f / (float) s.FingerCount;
+            float rFingerCount = 1.0f / s.FingerCount;
             s.Center.x *= rFingerCount;
             s.Center.y *= rFingerCount;
         }
@@ -572,7 +572,7 @@ public class TouchState
 
     public TouchState()
     {
-        Finger = new Finger[5];
+        Finger = new Finger[MAX_POINTERS];
         Clear();
     }
 
