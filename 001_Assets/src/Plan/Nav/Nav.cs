@@ -136,7 +136,7 @@ public class NavTracker : MonoBehaviour, ICamControlDelegate
 	NavController _navController = new NavController();
 	INavCurves _navCurves = new NavCurves_Behind();
 
-	static readonly LayerMask[] _layers = new LayerMask[3];
+	static readonly LayerMask[] _layers = new LayerMask[(byte)SurfaceLayers.Count];
 
 	bool _ignoreStick = false;
 	SmoothVector3 _stick;
@@ -286,7 +286,7 @@ public class NavTracker : MonoBehaviour, ICamControlDelegate
 			_viewAnchorPos.Reset (localPos    + transform.position);
 			_viewAnchorRot.Reset (new Vector3(camState.rx, camState.ry, camState.rz));
 		}
-		_viewCamera.fieldOfView = (float)camState.fov;
+		_viewCamera.fieldOfView = camState.fov;
 		_viewCamera.orthographic = camState.ortho;
 		CameraMode mode;
 		try {
