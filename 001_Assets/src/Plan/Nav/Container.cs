@@ -251,8 +251,7 @@ public class Container : MonoBehaviour, IInputTarget
 			_GizmoCtx.ResetSizeScale(InputPad.Instance.mmPerPixel);
 		}
 
-		bool gizmoCaptured = updateGizmoPointerState(screenPt, TouchStatus.Starting);
-		_GizmoCaptured = gizmoCaptured;
+		_GizmoCaptured = updateGizmoPointerState(screenPt, TouchStatus.Starting);
 
 		InputPad.Instance.BeginCapture(this);
 		return true;

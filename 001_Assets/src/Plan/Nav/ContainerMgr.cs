@@ -49,8 +49,7 @@ public class ContainerMgr : MonoBehaviour
 
 	public Container InstantiateContainer()
 	{
-		var prefab = _ContainerPrefab;
-		return GameObject.Instantiate<Container>(prefab, transform, false);
+		return GameObject.Instantiate<Container>(_ContainerPrefab, transform, false);
 	}
 
 	public void OnContainerRealloc(Container container)
