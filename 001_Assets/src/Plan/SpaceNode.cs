@@ -607,9 +607,9 @@ namespace Plan
 
 
           tmpStore.PutStr( "auto-scale", AutoScaleMode ? "True" : "False" );
-          var allowTransform = CmdrToggle.AddToMenu( editMenu, "Auto Scale Glyph", "auto-scale", tmpStore );
-          allowTransform.IconID = "sys/setting";
-          allowTransform.OnToggled = (bool autoScale ) =>
+          var autoScaleAction = CmdrToggle.AddToMenu( editMenu, "Auto Scale Glyph", "auto-scale", tmpStore );
+          autoScaleAction.IconID = "sys/setting";
+          autoScaleAction.OnToggled = (bool autoScale ) =>
           {
             CommitRev(( rev ) =>
             {
