@@ -352,7 +352,7 @@ namespace DrabeTo.Crates {
     public const int FlagsFieldNumber = 4;
     private uint flags_;
     /// <summary>
-    /// AssetFlags bits (DrabeTo/Toolkit/Crates.cs).
+    /// AssetFlags bits (DrabeTo/Toolkit/Crates.Enums.cs).
     /// </summary>
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
