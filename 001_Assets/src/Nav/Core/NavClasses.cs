@@ -98,7 +98,7 @@ public struct NavViewState
 //		interface IPanelDependency
 // ===========================================================================================================================
 /// <summary>
-/// Implemented by the hosting class for Nav, i.e.Pancir.
+/// Implemented by the hosting class for Nav.
 /// </summary>
 public interface IPanelDependency
 {
